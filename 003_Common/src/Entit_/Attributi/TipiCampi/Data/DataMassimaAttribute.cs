@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Common.Entità.Attributi.TipiCampi.Data;
+
+/// <summary>
+/// Adds no validation of its own beyond what TipoCampoAttribute provides.
+/// </summary>
+public class DataMassimaAttribute : TipoCampoAttribute
+{
+    public DataMassimaAttribute(){}
+}

@@ -1,0 +1,7 @@
+namespace Common.FileSystem {
+    public enum FiltroTipoFile {
+        TuttiIFile = 0,
+        Immagini = 10,
+        Bancari = 20,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Common.Istat;
+
+public interface IIstatCAP {
+    string CAP { get; set; }
+    string Provincia { get; set; }
+}

@@ -1,0 +1,43 @@
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
+
+namespace Common.PDF;
+
+/// <summary>
+/// Maps the Arial family only to font files read from the Windows fonts folder.
+/// </summary>
+public class CFontResolver : IFontResolver {
+	public static readonly Dictionary<PDF_Font, string> FontMapping = new() { {PDF_Font.Arial, "Arial"},{PDF_Font.Helvetica, "Helvetica"},{PDF_Font.LiberationSans, "LiberationSans"},{PDF_Font.HankenGrotesk, "HankenGrotesk"}};
+	public static readonly string DefaultFontPath = @"C:\Windows\Fonts\";
+	/// <summary>
+	/// Throws KeyNotFoundException for a PDF_Font value with no entry in FontMapping.
+	/// </summary>
+	public static XFont BuildFont(PDF_Font pFont, int pSize, XFontStyleEx pStyle) {
+		string _NomeFont = FontMapping[pFont];
+		XFont _FontSalute = new(_NomeFont, pSize, pStyle);
+		return _FontSalute;
+	}
+	public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic) {
+		
+		// Each bold/italic combination picks its own file name under DefaultFontPath.
+		if (familyName.Equals("Arial", StringComparison.OrdinalIgnoreCase)) {
+			if (isBold && isItalic)
+				return new FontResolverInfo("arialbi.ttf");
+			if (isBold)
+				return new FontResolverInfo("arialbd.ttf");
+			if (isItalic)
+				return new FontResolverInfo("ariali.ttf");
+			return new FontResolverInfo("arial.ttf");
+		}
+		// Any family other than Arial returns null here.
+		return null;
+	}
+
+	/// <summary>
+	/// The face name is the file name returned by ResolveTypeface, appended to the folder path.
+	/// </summary>
+	public byte[] GetFont(string faceName) {
+		// Carica i dati della font
+		return File.ReadAllBytes(DefaultFontPath + faceName);
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace MessaggiTrayObridex
+{
+    /// <summary>
+    /// Request for the price list.
+    /// </summary>
+    public class CMessaggioRichiestaListino : CMessaggioNamedPipesBase
+    {
+        public CMessaggioRichiestaListino()
+        {
+            Action = TipoMessaggioEnum.RichiestaListino;
+        }
+
+    }
+}

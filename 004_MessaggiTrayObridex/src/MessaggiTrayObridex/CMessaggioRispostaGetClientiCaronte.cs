@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using DalriNixCommon;
+
+namespace MessaggiTrayObridex
+{
+    /// <summary>
+    /// Reply with the Caronte client list; Anagrafiche is null, not empty, until assigned.
+    /// </summary>
+    public class CMessaggioRispostaGetClientiCaronte :CMessaggioNamedPipesBase
+    {
+        public CEsitoOperazione Esito { get; set; }
+        public List<CResGetAnaCliCaronte> Anagrafiche { get; set; }
+
+        public CMessaggioRispostaGetClientiCaronte()
+        {
+            Action = TipoMessaggioEnum.RispostaGetClientiCaronte;
+        }
+
+    }
+}
