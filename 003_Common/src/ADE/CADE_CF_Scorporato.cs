@@ -1,6 +1,6 @@
 using Common.Estensioni;
 using Common.Istanza;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using Common.Istat;
 
 namespace Common.ADE;

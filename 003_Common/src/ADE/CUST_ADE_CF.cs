@@ -6,6 +6,7 @@ using Common.GestioneErrori;
 using Common.Istanza;
 using Common.Istat;
 using Common.Validatori;
+using Common.Varie;
 
 namespace Common.ADE {
 
@@ -363,7 +364,7 @@ namespace Common.ADE {
                 oEC.AggiungiEsito(ecErrore);
             }
 
-            if (!pDataNascita.IsValida(false, false)) {
+            if (!CDateTimeBase.IsValida(pDataNascita, false, false)) {
                 ecErrore = new(EsitoOperazione.Errore, "");
                 ecErrore.Descrizione = "Indicare la data di nascita";
                 oEC.AggiungiEsito(ecErrore);

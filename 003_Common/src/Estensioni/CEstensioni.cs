@@ -1,5 +1,4 @@
 using Common.Entità;
-using Common.Internal;
 using Microsoft.VisualBasic;
 using System.Data;
 using System.Net.Mime;
@@ -407,7 +406,7 @@ namespace Common.Estensioni {
                 if (pCacheEntità.TipoEntità != pTipoAttuale) {
                     pCacheEntità = Istanza.Globale.App.GestoreCache.GetCacheEntità(pTipoAttuale);
                 }
-                var pPropertyTrovata = pCacheEntità.GetCacheCampo(propertyName: progressiviDaRisolvere[i]).Proprietà;
+                var pPropertyTrovata = pCacheEntità.GetCacheCampo(progressiviDaRisolvere[i]).Proprietà;
                 // Any unresolved segment makes the whole path resolve to null.
                 if (pPropertyTrovata == null) return null;
                 if (i == (progressiviDaRisolvere.Length - 1)) { //'Se è l'ultima property, to return

@@ -1,4 +1,4 @@
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,5 +1,5 @@
 using Common.Entità;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using Common.Utility;
 
 namespace Common.Estensioni {

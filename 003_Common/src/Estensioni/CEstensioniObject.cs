@@ -2,7 +2,7 @@ using Common.Annotazioni;
 using Common.Entità.Attributi;
 using Common.Interfacce;
 using Common.Istanza;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Reflection;

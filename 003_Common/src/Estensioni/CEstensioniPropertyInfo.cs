@@ -1,7 +1,7 @@
 using Common.Annotazioni;
 using Common.Entità;
 using Common.Entità.Attributi;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Reflection;

@@ -1,7 +1,5 @@
 using Common.Entità;
 using Common.Estensioni;
-using Common.Istanza.Globale;
-using Common.Internal;
 using Microsoft.VisualBasic;
 using PdfSharp.Pdf.Filters;
 using System.Data;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Common.GestioneErrori;
-using Common.Istanza.Globale;
 
 namespace Common.Istanza
 {

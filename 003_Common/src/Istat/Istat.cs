@@ -6,7 +6,7 @@ using System.Linq;
 using System;
 using Common.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using Common.Estensioni;
 using System.ComponentModel.DataAnnotations.Schema;
 

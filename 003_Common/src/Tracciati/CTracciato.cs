@@ -1,6 +1,6 @@
 using Common.Entità;
 using Common.GestioneErrori;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 using Common.Validatori;
 using System;
 using System.Collections.Generic;

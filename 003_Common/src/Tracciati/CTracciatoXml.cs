@@ -1,6 +1,5 @@
 using Common.Entità;
 using Common.GestioneErrori;
-using Common.Istanza.Globale;
 using Common.Json;
 using Common.Json.Xml;
 using Common.Tracciati.Record;

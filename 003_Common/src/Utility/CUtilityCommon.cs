@@ -1,6 +1,5 @@
 using Common.Entità;
 using Common.Estensioni;
-using Common.Istanza.Globale;
 using Common.Validatori;
 using System;
 using System.Collections.Generic;
@@ -74,7 +73,7 @@ namespace Common.Utility
         {
             // This overload hands the check to CDateTime.ValidaDalAl rather than to the DateTime
             // overload below.
-            return Varie.CDateTime.ValidaDalAl(out pEsito, pDal.ToDateTime(), pAl.ToDateTime());
+            return Varie.CDateTime.ValidaDalAl(out pEsito, pDal.ToDateTime(TimeOnly.MinValue), pAl.ToDateTime(TimeOnly.MinValue));
         }
 
         public static bool DataValidaDalAl(out CEsitoBase pEsito, DateTime pDal, DateTime pAl)

@@ -6,12 +6,8 @@ using Common.Entità;
 using System.Text.Json;
 using System.Diagnostics.CodeAnalysis;
 using Common.Estensioni;
-using Common.Formattazione;
 using Common.GestioneErrori;
-using Common.GestioneErrori.Interfacce;
-using Common.Interfacce.Validabili;
 using Common.Istanza;
-using Common.Localizzazione;
 
 namespace Common.Validatori
 {

@@ -1,10 +1,8 @@
 using Common.Estensioni;
 using Common.GestioneErrori;
-using Common.Dati;
 using Common.Entità;
 using Common.Utility;
 using Common.Validatori;
-using Common.Traduzioni;
 using System.Collections;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
@@ -264,7 +262,7 @@ namespace Common.Validatori
             }
             else
             {
-                pEsitoDaAggiornare.AggiungiEsito(CreaEsitoValidazione(pEntità, EsitoOperazione.OK, "", pProprietà), pSoloLogico:false);
+                pEsitoDaAggiornare.AggiungiEsito(CreaEsitoValidazione(pEntità, EsitoOperazione.OK, "", pProprietà), pIgnoraSeOK:false);
             }
         }
         public virtual CEsitoBase_Validazione Validazione(CBase pEntità, COpzioniValidazioneBase pOpzioni, 
@@ -291,7 +289,7 @@ namespace Common.Validatori
             CEsitoBase_Validazione _anagraficaRes = new CEsitoBase_Validazione(pEntità, EsitoOperazione.OK, "");
             if (pMomentoDiValidazione == MomentoDiValidazione.Salvataggio)
             {
-                _anagraficaRes.AggiungiEsito(pEntità.CompletaOggetto(pOpzioni), pSoloLogico:true);
+                _anagraficaRes.AggiungiEsito(pEntità.CompletaOggetto(pOpzioni), pIgnoraSeOK:true);
             }
 
             _anagraficaRes.Titolo = "Validazione";
@@ -303,7 +301,7 @@ namespace Common.Validatori
             {
                 _proprietà.Add(pProprietàPrincipale);
             }
-            if (pProprietàCorrelate.IEnumerable_IsEmpty() == false)
+            if (CUtilityCommon.IEnumerable_IsEmpty(pProprietàCorrelate) == false)
             {
                 _proprietà.AddRangeNonNullo(pProprietàCorrelate);
             }
@@ -379,12 +377,12 @@ namespace Common.Validatori
                 {
                     _validatori.AddRange(GetValidatori(pEntità, pProprietàPrincipale, pMomentoDiValidazione, _validatori));
                 }
-                if (pProprietàCorrelate.IEnumerable_IsEmpty() == false)
+                if (CUtilityCommon.IEnumerable_IsEmpty(pProprietàCorrelate) == false)
                 {
                     // When a value is being edited, related properties are checked at the
-                    // Validazione moment instead of ModificaValore, while the main property keeps
+                    // Validazione moment instead of Modifica, while the main property keeps
                     // the requested moment.
-                    if (pMomentoDiValidazione == MomentoDiValidazione.ModificaValore && pProprietàPrincipale != null)
+                    if (pMomentoDiValidazione == MomentoDiValidazione.Modifica && pProprietàPrincipale != null)
                     {
                         _momentoCopiaPerRimediare = MomentoDiValidazione.Validazione;
                     }
@@ -405,7 +403,7 @@ namespace Common.Validatori
                 {
                     // Each validation function of a validator runs in turn, and its result is
                     // attached to that validator's group.
-                    _validatoreRes.AggiungiEsito(_validatore.EseguiFunzioneValidazione(pEntità, _funzioneValidatore, pOpzioni, pEntitàDaIgnorare), pSoloLogico:false);
+                    _validatoreRes.AggiungiEsito(_validatore.EseguiFunzioneValidazione(pEntità, _funzioneValidatore, pOpzioni, pEntitàDaIgnorare), pIgnoraSeOK:false);
                 }
 
                 _anagraficaRes.AggiungiEsiti(_validatoreRes.Esiti, false);

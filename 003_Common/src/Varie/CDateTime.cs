@@ -16,7 +16,7 @@ namespace Common.Varie
         //====================================================
         {
             // Converts to DateTime so both overloads apply the same rule.
-            return CDateTime.ValidaDalAl(out pEsito, pDal.ToDateTime(), pAl.ToDateTime());
+            return CDateTime.ValidaDalAl(out pEsito, pDal.ToDateTime(TimeOnly.MinValue), pAl.ToDateTime(TimeOnly.MinValue));
         }
 
         //====================================================

@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Common.Estensioni;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 
 namespace Common.Varie;
 
@@ -456,7 +456,7 @@ public static class CDateTimeBase
 
         // Inclusive count: 1 Jan to 1 Jan gives 1, 1 Jan to 31 Jan gives 31; an end before the
         // start gives zero or a negative result.
-        var diff = (pAl.ToDateTime() - pDal.ToDateTime()).TotalDays + 1;
+        var diff = (pAl.ToDateTime(TimeOnly.MinValue) - pDal.ToDateTime(TimeOnly.MinValue)).TotalDays + 1;
 
         return (int)diff;
     }

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 
 namespace Common.Varie;
 

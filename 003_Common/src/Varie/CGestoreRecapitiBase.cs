@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using Common.Estensioni;
-using Common.Istanza.Globale;
-using Common.Lingue;
+using static Common.Istanza.Globale;
 
 namespace Common.Varie;
 

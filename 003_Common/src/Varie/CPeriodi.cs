@@ -29,7 +29,7 @@ namespace Common.Varie
             // Returns null on empty input, so callers must check for it.
             CPeriodo x = null;
             var lista = Ordina(pPeriodi).ToList();
-            if (lista.IEnumerable_IsEmpty() == false)
+            if (CUtilityCommon.IEnumerable_IsEmpty(lista) == false)
             {
                 x = new CPeriodo();
                 // The start comes from the earliest start, but the end is the end of the period

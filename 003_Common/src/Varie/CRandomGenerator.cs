@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Common.Entità;
 using Common.Estensioni;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 
 namespace Common.Varie;
 

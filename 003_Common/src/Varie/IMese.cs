@@ -1,7 +1,4 @@
-using Common.Lingue;
-using Common.Lingue.LabelLingua;
 using Common.Estensioni;
-using Common.Istanza.Globale;
 
 namespace Common.Varie;
 

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using Common.Entità;
 using Common.Estensioni;
 using Common.Istanza.Cache;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 
 namespace Common.Tracciati.Record
 {
@@ -108,7 +108,7 @@ namespace Common.Tracciati.Record
 				var campo = campi[i];
 				// Each field appends to the text built so far, so output follows the order of
 				// GetCampi.
-				result = AggiungiValoreARigaTracciato(pTracciato,result,this,(dynamic)campo,pIndiceElemento);
+				result = pTracciato.AggiungiValoreARigaTracciato(result,this,(dynamic)campo,pIndiceElemento);
 			}
 
 			return result;

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 using Common.Estensioni;
-using Common.Istanza.Globale;
+using static Common.Istanza.Globale;
 
 namespace Common.Tracciati.Record
 {
@@ -40,7 +40,7 @@ namespace Common.Tracciati.Record
 			foreach (CacheCampoRecord campo in GetCampi())
 			{
 				// Ottiene il valore per il campo
-				var valoreStringa = LeggiCampoDaRiga(pTracciato,this,riga,(dynamic)campo);
+				var valoreStringa = pTracciato.LeggiCampoDaRiga(this,riga,(dynamic)campo);
 
 				campo.Proprietà.SetValue(this,valoreStringa);
 			}

@@ -1,13 +1,9 @@
 using Common.Annotazioni;
-using Common.Constanti;
-using Common.DataOra;
 using Common.Entità;
-using Common.Error;
+using Common.GestioneErrori;
 using Common.Estensioni;
 using Common.Istanza.Cache;
-using Common.Istanza.Globale;
-using Common.Reflection;
-using Common.TracciatiOld.DataModel;
+using static Common.Istanza.Globale;
 using Common.TracciatiOld.Struttura;
 using Common.Validatori;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
 using Common.Estensioni;
-using Common.Istanza.Globale;
 
 namespace Common.TracciatiOld.Campi
 {

@@ -17,7 +17,7 @@ namespace Common.TracciatiOld.Campi
         }
         int GetPosizioneInizioNelTracciato()
         {
-            var vPosizione = Campo.ContenutoIn is Struttura.CGruppoCampi vGruppoCampi ? vGruppoCampi.Posizione : 0;
+            var vPosizione = Campo.ContenutoIn is Common.TracciatiOld.Struttura.CGruppoCampi vGruppoCampi ? vGruppoCampi.Posizione : 0;
             int vPosizioneInizioNelTracciato = Inizio + vPosizione;
 
             return vPosizioneInizioNelTracciato;

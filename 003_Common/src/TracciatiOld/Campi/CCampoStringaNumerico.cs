@@ -1,9 +1,7 @@
 using Common.Annotazioni;
 using Common.Entità;
-using Common.Liste;
 using Common.Validatori;
 using Common.GestioneErrori;
-using Common.Error;
 using System.Text.Json.Serialization;
 using Common.Istanza.Cache;
 

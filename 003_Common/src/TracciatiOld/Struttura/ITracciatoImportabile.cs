@@ -1,7 +1,6 @@
 using Common.Entità;
 using Common.GestioneErrori;
 using Common.Istanza.Cache;
-using Common.Liste;
 using Common.TracciatiOld.Campi;
 using Common.Validatori;
 using System.Text.Json.Serialization;

@@ -28,7 +28,7 @@ public abstract class CTracciato : CBase
       CEsitoBase vEsito = new CEsitoBase(GestioneErrori.EsitoOperazione.ND, "") { Titolo = "Importazione dati" };
 
       // Validazione preliminare dati da processare
-      vEsito.AggiungiEsito(Istanza.Globale.App.GestoreValidazione.Validazione(pDatiInput));
+      vEsito.AggiungiEsito(Istanza.Globale.App.GestoreValidazione.Validazione(pDatiInput, null));
       if (vEsito.IsErrore) return vEsito;
 
       // Elaborazione dati
@@ -36,7 +36,7 @@ public abstract class CTracciato : CBase
       if (vEsito.IsErrore) return vEsito;
 
       // Validazione finale elementi appena importati
-      vEsito.AggiungiEsito(Istanza.Globale.App.GestoreValidazione.Validazione(this));
+      vEsito.AggiungiEsito(Istanza.Globale.App.GestoreValidazione.Validazione(this, null));
 
       return vEsito;
    }

@@ -1,5 +1,4 @@
 using Common.Json;
-using Common.TracciatiOld.Internali;
 using Common.TracciatiOld.Struttura;
 using System.Reflection;
 

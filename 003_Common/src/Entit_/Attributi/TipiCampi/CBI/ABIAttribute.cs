@@ -1,8 +1,5 @@
 using Common.CBI;
-using Common.Entità.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 
@@ -17,7 +14,7 @@ public class ABIAttribute : TipoCampoAttribute
     {
         CEsitoBase esito = new(EsitoOperazione.OK) { Titolo = "Validazione ABI" };
         string? valore = this.Proprietà.GetValue(pEntità) as string;
-        if(this.IsValoreDaValidare(valore, new('0', CCBI.LunghezzaABI)))
+        if(this.IsValoreDaValidare(valore, new string('0', CCBI.LunghezzaABI)))
         {
             esito.AggiungiEsito(CCBI.IsABIValido(valore!, this.EsitoSeNonValido));
         }

@@ -1,9 +1,6 @@
 using Common.CBI;
-using Common.Entità.Validatori;
 using Common.Estensioni;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
@@ -33,7 +30,7 @@ namespace Common.Entità.Attributi.TipiCampi.CBI
 
             // Validazione CAB
             string? valore = this.Proprietà.GetValue(pEntità) as string;
-            if(this.IsValoreDaValidare(valore, new('0', CCBI.LunghezzaCAB)))
+            if(this.IsValoreDaValidare(valore, new string('0', CCBI.LunghezzaCAB)))
             {
                 esito.AggiungiEsito(CCBI.IsCABValido(valore!, valoreABI, this.EsitoSeNonValido));
             }

@@ -1,8 +1,5 @@
 using Common.CBI;
-using Common.Entità.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 
@@ -20,7 +17,7 @@ namespace Common.Entità.Attributi.TipiCampi.CBI
 
             // Validazione CUC
             string? valore = this.Proprietà.GetValue(pEntità) as string;
-            if (this.IsValoreDaValidare(valore, new('0', CCBI.LunghezzaCUC)))
+            if (this.IsValoreDaValidare(valore, new string('0', CCBI.LunghezzaCUC)))
             {
                 // The CUC check is on length only. Content is not inspected.
                 esito.AggiungiEsito(CCBI.IsCUCValido(valore!, this.EsitoSeNonValido));

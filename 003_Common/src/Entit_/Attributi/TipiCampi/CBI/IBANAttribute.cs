@@ -1,8 +1,5 @@
 using Common.CBI;
-using Common.Entità.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 

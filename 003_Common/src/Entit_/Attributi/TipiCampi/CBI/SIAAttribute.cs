@@ -1,8 +1,5 @@
 using Common.CBI;
-using Common.Entità.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 
@@ -19,7 +16,7 @@ namespace Common.Entità.Attributi.TipiCampi.CBI
 
             // Validazione SIA
             string? valore = this.Proprietà.GetValue(pEntità) as string;
-            if (this.IsValoreDaValidare(valore, new('0', CCBI.LunghezzaSIA)))
+            if (this.IsValoreDaValidare(valore, new string('0', CCBI.LunghezzaSIA)))
             {
                 esito.AggiungiEsito(CCBI.IsSIAValido(valore!, this.EsitoSeNonValido));
             }

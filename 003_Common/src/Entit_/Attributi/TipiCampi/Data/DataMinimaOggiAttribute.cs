@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Common.SistemaMat;
 using Common.Validatori;
 using Common.GestioneErrori;
 

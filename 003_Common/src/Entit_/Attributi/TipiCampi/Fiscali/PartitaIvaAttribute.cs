@@ -1,8 +1,5 @@
 using Common.ADE;
-using Common.Entità.Validatori;
 using Common.GestioneErrori;
-using Common.Istanza.Errori;
-using Common.SistemaMat;
 using Common.Validatori;
 using System.ComponentModel.DataAnnotations;
 
@@ -18,7 +15,7 @@ public class PartitaIvaAttribute : TipoCampoAttribute
         CEsitoBase esito = new(EsitoOperazione.OK) { Titolo = "Validazione Codice Fiscale" };
         string? valore = (this.Proprietà.GetValue(pEntità) as string);
         // The zero-filled string has the VAT length, matching the form this field accepts.
-        if (this.IsValoreDaValidare(valore, new('0', CADE_CF.LunghezzaPIVA)))
+        if (this.IsValoreDaValidare(valore, new string('0', CADE_CF.LunghezzaPIVA)))
         {
             esito.AggiungiEsito(CADE_CF.IsValido_Numerico(valore!, this.EsitoSeNonValido));
         }
