@@ -8,4 +8,5 @@ dotnet build Program.sln -c Debug
 for p in tests/Common.Tests; do
   [ -d "$p" ] && dotnet test "$p" --no-build -c Debug
 done
+bash tests/SolteDex.Tests/run.sh
 echo "all tests passed"

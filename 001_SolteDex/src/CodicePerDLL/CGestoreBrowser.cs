@@ -167,7 +167,7 @@ namespace CodicePerDLL
             this.ContenutoFile = "";
         }
 
-        public void OnLavoroCompletato(EventArgs e)
+        public void OnLavoroCompletato(EventArgs e = null)
         {
             EventHandler handler = LavoroCompletato;
             handler?.Invoke(this, e); // If not null, calls event handler, and passes it the arguments you pass it

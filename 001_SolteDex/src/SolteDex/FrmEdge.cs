@@ -367,8 +367,7 @@ namespace SolteDex
                        , plistaSdiEsclusi
                        , pMostraBrowser
                        , pVerificaCondomini,
-                       anno: null,
-                       pTipoProfilo: TipoProfilo);
+                       pTipologiaUtente: TipoProfilo);
                 }
 
                 // Pumps the UI message loop while the operation task runs, because the scraping

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DalriNixCommon;
+using SolteDex.Classi;
 
 namespace MessaggiTrayObridex
 {

@@ -1,5 +1,5 @@
 using System;
-using DalriNixCommon;
+using SolteDex.Classi;
 
 namespace MessaggiTrayObridex
 {

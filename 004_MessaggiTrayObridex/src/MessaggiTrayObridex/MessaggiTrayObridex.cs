@@ -229,7 +229,7 @@ namespace MessaggiTrayObridex.Privacy
     using System;
     using System.Collections.Generic;
     using MessaggiTrayObridex;
-    using DalriNixCommon;
+    using SolteDex.Classi;
 
     public class CIndirizzo
     {
@@ -334,7 +334,7 @@ namespace MessaggiTrayObridex.GestioneBackup
 {
     using System;
     using System.Collections.Generic;
-    using DalriNixCommon;
+    using SolteDex.Classi;
 
     /// <summary>
     /// Every backup response inherits an Esito that is created up front, so a reader can inspect
@@ -440,7 +440,6 @@ namespace MessaggiTrayObridex
 {
     using System;
     using System.Collections.Generic;
-    using DalriNixCommon;
 
     /// <summary>
     /// The gaps of ten between states leave room to add intermediate states without renumbering.
@@ -519,7 +518,7 @@ namespace MessaggiTrayObridex.Fiscali
         /// </summary>
         public string RispostaFormatoTesto { get; set; }
 
-        public DalriNixCommon.CEsitoOperazione Esito { get; set; } = new DalriNixCommon.CEsitoOperazione();
+        public SolteDex.Classi.CEsitoOperazione Esito { get; set; } = new SolteDex.Classi.CEsitoOperazione();
     }
 
     public class CMessaggioRispostaInvioFileFiscale : CMessaggioRispostaFiscaleBase

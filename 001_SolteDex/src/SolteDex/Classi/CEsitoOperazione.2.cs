@@ -6,7 +6,7 @@ public class CEsitoOperazione<T> : CEsitoOperazione
     /// Hides the base object datoAggiuntivo; code holding a CEsitoOperazione reference reads the
     /// base property, which this class never sets.
     /// </summary>
-    public T datoAggiuntivo { get; set; }
+    public new T datoAggiuntivo { get; set; }
 
     /// <summary>
     /// Unlike the base default constructor, the default here is ok, not nonDefinito.
@@ -25,6 +25,10 @@ public class CEsitoOperazione<T> : CEsitoOperazione
         this.esito = pEsito;
         this.codiceErrore = pCodice;
         this.descrizione = pDescrizione;
+    }
+
+    public CEsitoOperazione(EsitoOperazioneEnum pEsito, TipoErroreEnum pCodice) : this(pEsito, pCodice, "")
+    {
     }
 
     public CEsitoOperazione(EsitoOperazioneEnum pEsito, string pDescrizione)

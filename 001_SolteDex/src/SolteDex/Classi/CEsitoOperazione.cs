@@ -65,6 +65,14 @@ public class CEsitoOperazione
         CEsitoSoggetto.ResetIdCounter();
     }
 
+    public CEsitoOperazione(EsitoOperazioneEnum pEsito) : this(pEsito, TipoErroreEnum.nonDefinito, "")
+    {
+    }
+
+    public CEsitoOperazione(EsitoOperazioneEnum pEsito, TipoErroreEnum pCodice) : this(pEsito, pCodice, "")
+    {
+    }
+
     /// <summary>
     /// Costruttore
     /// </summary>
@@ -179,10 +187,11 @@ public class CEsitoOperazione
 
     /// <summary>
     /// The global result is raised only when the subject is more severe, never lowered; pass false
-    /// to record a subject without affecting it.
+    /// to record a subject without affecting it. The subject is always added, which is what
+    /// pForzaInserimento asks for.
     /// </summary>
     public CEsitoSoggetto AggiungiEsitoSoggetto(string pIdentificativoSoggetto, EsitoOperazioneEnum pEsito, TipoErroreEnum pCodice, string pDescrizione, bool pModificaEsitoGlobale = true
-        ,string pPercorsoFile = "", OperazioneSuFileEnum pOperazioneSuFile = OperazioneSuFileEnum.Apri)
+        ,string pPercorsoFile = "", OperazioneSuFileEnum pOperazioneSuFile = OperazioneSuFileEnum.Apri, bool pForzaInserimento = false)
     {
         var lEsitoSoggetto = new CEsitoSoggetto(pIdentificativoSoggetto, pEsito, pCodice, pDescrizione);
         lEsitoSoggetto.percorsoFile = pPercorsoFile;

@@ -35,7 +35,7 @@ namespace SolteDex.Classi
 			{
 				if (pMostraBrowser)
 				{
-					browserHost.MostraFinestraBrowser(Forza: false, pApriConPrimaScheda: false);
+					browserHost.MostraFinestraBrowser(false, false);
 				}
 				// Licence handling is turned off only when both licence user and password are
 				// empty. If just one is given, the flag is kept as passed in.
@@ -336,7 +336,7 @@ namespace SolteDex.Classi
 			// framework's own state.
 			script = "\r\n\t\t\t\tvar element = document.getElementById('codicefiscale');\r\n\t\t\t\tvar nativeInputValueSetter = Object.getOwnPropertyDescriptor(window.HTMLInputElement.prototype, \"value\").set;\r\n\t\t\t\tnativeInputValueSetter.call(element, '<<cfCondominio>>');\r\n\t\t\t\tvar ev2 = new Event('input', { bubbles: true});\r\n\t\t\t\telement.dispatchEvent(ev2);\r\n\t\t\t".Replace("<<cfCondominio>>", cfCondominio);
 			await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(script);
-			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-primary", "textContent", "Avanti", pFerma: true);
+			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-primary", "textContent", "Avanti", pEffettuaClick: true);
 			string idDomErrore = "div.alert.alert-danger";
 			string idDomBottoneAggiungiIncaricato = "button.btn.btn-primary[data-bs-target='#modalAggiungiIncaricato']";
 			// The wait ends when either the add-delegate button or the red error box appears. The
@@ -397,7 +397,7 @@ namespace SolteDex.Classi
 				SegnalaAnomalia(err.descrizione);
 				return false;
 			}
-			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-primary[data-bs-target='#modalAggiungiIncaricato']", "textContent", "Aggiungi gestore incaricato", pFerma: true);
+			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-primary[data-bs-target='#modalAggiungiIncaricato']", "textContent", "Aggiungi gestore incaricato", pEffettuaClick: true);
 			if (!await browserHost.GestoreBrowser.WaitForVisibility("#codicefiscaleModal"))
 			{
 				err = esitoOperazione.AggiungiEsitoSoggetto(condominio.CodiceFiscaleCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Non trovato campo in cui inserire codice fiscale del rappresentante legale", pForzaInserimento: true);
@@ -410,7 +410,7 @@ namespace SolteDex.Classi
 			await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(script);
 			// The button label is matched exactly, including the four non-breaking spaces on each
 			// side of "Ok".
-			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-outline-primary[data-bs-target='#modalAggiungiIncaricato']", "textContent", "\u00A0\u00A0\u00A0\u00A0Ok\u00A0\u00A0\u00A0\u00A0", pFerma: true);
+			await browserHost.GestoreBrowser.querySelectorAllWithText("button.btn.btn-outline-primary[data-bs-target='#modalAggiungiIncaricato']", "textContent", "\u00A0\u00A0\u00A0\u00A0Ok\u00A0\u00A0\u00A0\u00A0", pEffettuaClick: true);
 			if (!await browserHost.GestoreBrowser.WaitForVisibilityAlternativeValues(".alert.alert-danger", ".alert.alert-success"))
 			{
 				err = esitoOperazione.AggiungiEsitoSoggetto(condominio.CodiceFiscaleCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Errore dopo l'inserimento del codice fiscale del legale rappresentante: non è possibile raggiungere la pagina in cui si specifica l'incaricato", pForzaInserimento: true);

@@ -1,4 +1,3 @@
-using SolteDex.Forms;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -9,10 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using SolteDex.Properties;
-using static CodicePerDLL.BrowserHost;
 using static System.Collections.Specialized.BitVector32;
-using static SolteDex.CDatiRegioni;
 using CodicePerDLL;
 
 

@@ -1,8 +1,6 @@
 using CodicePerDLL;
-using CodicePerDLL.BrowserGestione;
 using CodicePerDLL.Classi;
 using CodicePerDLL.Classi.Dati.ImportDati.TracciatiFiles;
-using SolteDex.Classi.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -14,13 +14,11 @@ using System.Text.RegularExpressions;
 using System.Text.Unicode;
 using System.Threading;
 using System.Threading.Tasks;
-using ObridexScraper;
 using SolteDex.Classi.Dati;
 using SolteDex.Classi.Varie;
 using CodicePerDLL.Classi.Dati;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
-using static CodicePerDLL.CEnum;
 using static SolteDex.CEnum;
 
 namespace SolteDex.Classi

@@ -53,7 +53,7 @@ namespace SolteDex.Classi
             {
 				if (pMostraBrowser)
 				{
-					this.browserHost.MostraFinestraBrowser(pInPrimoPianoOLoOscuraDirettamente: false, pMinimizzato: false);
+					this.browserHost.MostraFinestraBrowser(false, false);
 				}
 
                 // Licence checks are turned off only when both licence user and password are

@@ -11,7 +11,6 @@ using System.Security.Policy;
 using System.Threading;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using SolteDex.Helpers;
 
 namespace SolteDex.Classi {
     /// <summary>

@@ -1,6 +1,5 @@
 using CodicePerDLL.Classi.Dati.ImportDati;
 using CodicePerDLL.Classi.Dati.ImportDati.TracciatiFiles.CsvPerObridex;
-using CodicePerDLL.Classi.Dati.ImportDati.TracciatiFiles.CenumYardi;
 using System;
 using System.Collections.Generic;
 using System.IO;

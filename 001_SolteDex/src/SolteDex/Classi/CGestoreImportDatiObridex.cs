@@ -81,7 +81,7 @@ namespace SolteDex.Classi {
 				esitoOperazione= await StartOperazioneAnnullabile(EseguiImportazione);
 
 			} catch(Exception e) {
-				esitoOperazione.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("ImportazioneDatiDaAltroGestionale"), e), TipoErroreEnum.nonDefinito, ""));
+				esitoOperazione.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("ImportazioneDatiDaAltroGestionale"), e)));
 			}
 			return esitoOperazione;
 		}
@@ -117,7 +117,7 @@ namespace SolteDex.Classi {
 				esitoOperazione.fileProdotto = GetCartellaExportCSV(); ;
 				esitoOperazione.AggiungiEsitoSoggetto("Migrazione dati", esitoOperazione.esito, TipoErroreEnum.nonDefinito, "File csv per migrazione dati generati con successo", false, esitoOperazione.fileProdotto, OperazioneSuFileEnum.Apri);
 			} catch(Exception e) {
-				esitoOperazione.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EseguiImportazione"), e), TipoErroreEnum.nonDefinito, ""));
+				esitoOperazione.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("EseguiImportazione"), e)));
 			}
 			return esitoOperazione;
 		}
@@ -147,7 +147,7 @@ namespace SolteDex.Classi {
 					retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, "Impossibile determinare quale tipo di importazione avviare."));
 				}
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("AvviaImportazioneSpecifica"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("AvviaImportazioneSpecifica"), e)));
 			}
 			return retVal;
 		}
@@ -202,7 +202,7 @@ namespace SolteDex.Classi {
 
 			} catch(Exception e) {
 				System.Diagnostics.Debugger.Break();
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("OrdinaFiles"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("OrdinaFiles"), e)));
 			}
 			return retVal;
 		}
@@ -277,7 +277,7 @@ namespace SolteDex.Classi {
 
 			} catch(Exception e) {
 				Debugger.Break();
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("CompletaCoordinateBancarieCondominio"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("CompletaCoordinateBancarieCondominio"), e)));
 			}
 			return retVal;
 		}
@@ -342,7 +342,7 @@ namespace SolteDex.Classi {
 					// The unit Id hashes condominium code, building, staircase and progressive to
 					// 18 characters. Rows sharing these values are holders of the same unit.
 					string codice = condominio.codice + ana.Edificio + ana.Scala + ana.Progressivo;
-					codice = CodicePerDLL.CUtility.GeneraHashID(codice, 18);
+					codice = CUtility.GeneraHashID(codice, 18);
 					CUnitaImmobiliareCSV UI = new CUnitaImmobiliareCSV { Id = codice, id_condominio = condominio.codice, cod_edificio = ana.Edificio, nome_edificio = ana.Edificio, cod_scala = ana.Scala, nome_scala = ana.Scala, piano = ana.Piano, interno = ana.Interno, Progressivo = ana.Progressivo, tipo_cat = "F", tipo_ui = DaneaTipoUIToObridex(ana.TipoUi), ruolo = ana.Ruolo, nome = ana.Nome, cognome = ana.Cognome, ragione_sociale = ana.RagioneSociale, codice_fiscale = ana.CodiceFiscale, partita_iva = ana.PartitaIva, sub = ana.Subalterno };
 					if(String.IsNullOrEmpty(UI.interno)) {
 						//in mancanza di interno ne creo uno
@@ -382,7 +382,7 @@ namespace SolteDex.Classi {
 
 				ImportazioneTabelleMillesimaliDanea(condominio);
 			} catch(Exception e) {
-				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EseguiImportAnagraficaDanea1"), e)));
+				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CUtility.GetFunzioneChiamante("EseguiImportAnagraficaDanea1"), e)));
 			}
 			return esitoImportDatiAnagrafica;
 		}
@@ -398,7 +398,7 @@ namespace SolteDex.Classi {
 				foreach(CTabellaMillesimale tab in condTab.TabelleMillesimali) {
 					// Table Ids are hashed from condominium, exercise, code and name, so tables
 					// with the same name in different exercises stay distinct.
-					tab.id = CodicePerDLL.CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
+					tab.id = CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
 					foreach(CMillesimiDettaglio item in tab.Dettagli) {
 						var CodEdificio = condTab.CodEdificio;
 						var CodScala = item.CodScala;
@@ -454,8 +454,8 @@ namespace SolteDex.Classi {
 				pdc.CodCond = pCondominio.codice;
 				// Chapter and subchapter codes are hashed with condominium and exercise so they
 				// cannot collide across exercises.
-				pdc.id_capitolo = CodicePerDLL.CUtility.GeneraHashNumerico(pdc.CodCond + pdc.id_bilancio + pdc.id_capitolo, 13).ToString();
-				pdc.id_sottocapitolo = CodicePerDLL.CUtility.GeneraHashNumerico(pdc.CodCond + pdc.id_bilancio + pdc.id_sottocapitolo, 13).ToString();
+				pdc.id_capitolo = CUtility.GeneraHashNumerico(pdc.CodCond + pdc.id_bilancio + pdc.id_capitolo, 13).ToString();
+				pdc.id_sottocapitolo = CUtility.GeneraHashNumerico(pdc.CodCond + pdc.id_bilancio + pdc.id_sottocapitolo, 13).ToString();
 				// The account's table reference holds a table name on input and is replaced by the
 				// table Id. Accounts whose table is not found are not exported.
 				var tab= _listaCondominiTabelleMillesimi.SelectMany(t => t.TabelleMillesimali).Where(x => x.NomeTab.Equals(pdc.id_tabella, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
@@ -478,7 +478,7 @@ namespace SolteDex.Classi {
 				condTab.id_bilancio = esercizio.id;
 				condTab.CodCond = pCondominio.codice;
 				foreach(CTabellaMillesimale tab in condTab.TabelleMillesimali) {
-					tab.id = CodicePerDLL.CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
+					tab.id = CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
 					foreach(var item in tab.Dettagli) {
 						// Millesimo shares are matched to units by interno only, and the first
 						// unit with that interno is used.
@@ -523,7 +523,7 @@ namespace SolteDex.Classi {
 				condominio.nome_fondo1 = "Fondo Accantonamento";
 				foreach(CNominativoCSV ana in _request.AnagraficheUlteriori) {
 					string codice = condominio.codice + ana.Edificio + ana.foglio + ana.particella + ana.Subalterno + ana.Piano + ana.Interno + ana.codice_unita;
-					codice = CodicePerDLL.CUtility.GeneraHashID(codice, 18);
+					codice = CUtility.GeneraHashID(codice, 18);
 					CUnitaImmobiliareCSV UI = new CUnitaImmobiliareCSV { Id = codice, id_condominio = condominio.codice, cod_edificio = ana.Edificio, nome_edificio = ana.Edificio, cod_scala = ana.Scala, nome_scala = ana.Scala, piano = ana.Piano, interno = ana.Interno, Progressivo = ana.Progressivo, codice_unita = ana.codice_unita, tipo_cat = "F", tipo_ui = "APP", ruolo = ana.Ruolo, nome = ana.Nome, cognome = ana.Cognome, ragione_sociale = ana.RagioneSociale, codice_fiscale = ana.CodiceFiscale, partita_iva = ana.PartitaIva, sub = ana.Subalterno, foglio = ana.foglio, particella = ana.particella };
 					if(String.IsNullOrEmpty(UI.interno)) {
 						//in mancanza di interno ne creo uno
@@ -555,7 +555,7 @@ namespace SolteDex.Classi {
 
 				ImportazioneTabelleMillesimaliBrainware(condominio);
 			} catch(Exception e) {
-				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EseguiImportAnagraficaBrainware"), e)));
+				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CUtility.GetFunzioneChiamante("EseguiImportAnagraficaBrainware"), e)));
 			}
 			return esitoImportDatiAnagrafica;
 		}
@@ -569,7 +569,7 @@ namespace SolteDex.Classi {
 				condTab.id_bilancio = esercizio.id;
 				condTab.CodCond = pCondominio.codice;
 				foreach(CTabellaMillesimale tab in condTab.TabelleMillesimali) {
-					tab.id = CodicePerDLL.CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
+					tab.id = CUtility.GeneraHashNumerico(condTab.CodCond + condTab.id_bilancio + tab.CodTab + tab.NomeTab, 13).ToString();
 					foreach(var item in tab.Dettagli) {
 						var CodiceUI = item.CodiceUI;
 						var Foglio = item.Foglio;
@@ -626,7 +626,7 @@ namespace SolteDex.Classi {
 
 			string AssegnaCodiceNominativo(CNominativoCSV pNominativo) {
 				string chiave = pNominativo.CodiceFiscale + pNominativo.PartitaIva + pNominativo.RagioneSociale + pNominativo.Indirizzo;
-				string codice = CodicePerDLL.CUtility.GeneraHashNumerico(chiave, 9).ToString();
+				string codice = CUtility.GeneraHashNumerico(chiave, 9).ToString();
 				pNominativo.Id = "N" + codice;
 				pNominativo.Id = pNominativo.Id.ToUpper();
 				return pNominativo.Id;
@@ -648,7 +648,7 @@ namespace SolteDex.Classi {
 					// The Millesimo unit Id also includes the unit type, so the same interno with
 					// two types gives two units.
 					string codice = condominio.codice + ana.Interno + ana.Subalterno + ana.Piano + ana.Edificio + ana.Scala + ana.TipoUi;
-					codice = CodicePerDLL.CUtility.GeneraHashID(codice, 18);
+					codice = CUtility.GeneraHashID(codice, 18);
 					CUnitaImmobiliareCSV UI = new CUnitaImmobiliareCSV { Id = codice, id_condominio = condominio.codice, cod_edificio = ana.Edificio, nome_edificio = ana.Edificio, cod_scala = ana.Scala, nome_scala = ana.Scala, piano = ana.Piano, interno = ana.Interno, tipo_cat = "F", tipo_ui = MillesimoTipoUIToObridex(ana.TipoUi), ruolo = ana.Ruolo, nome = ana.Nome, cognome = ana.Cognome, ragione_sociale = ana.RagioneSociale, codice_fiscale = ana.CodiceFiscale, partita_iva = ana.PartitaIva, sub = ana.Subalterno };
 					UI.tipo_abit = TraduciAbitativaNonAbitativa(UI.tipo_ui);
 					var esistenteNominativo = _listaNominativi.FirstOrDefault(n => n.ChiaveUnivoca == ana.ChiaveUnivoca);
@@ -681,7 +681,7 @@ namespace SolteDex.Classi {
 				ImportazioneTabelleMillesimaliMillesimo(condominio);
 				ImportazionePianoDeiContiMillesimo(condominio);
 			} catch(Exception e) {
-				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EseguiImportAnagraficaMillesimo"), e)));
+				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CUtility.GetFunzioneChiamante("EseguiImportAnagraficaMillesimo"), e)));
 			}
 			return esitoImportDatiAnagrafica;
 		}
@@ -705,7 +705,7 @@ namespace SolteDex.Classi {
 				this._listaNominativi = _request.AnagraficheUlteriori;
 				this._listaCondominiTabelleMillesimi = _request.TabelleMillesimali;
 			} catch(Exception e) {
-				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EseguiImportGesCond"), e)));
+				esitoImportDatiAnagrafica.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}': '{1}'", CUtility.GetFunzioneChiamante("EseguiImportGesCond"), e)));
 			}
 			return esitoImportDatiAnagrafica;
 		}
@@ -944,7 +944,7 @@ namespace SolteDex.Classi {
 		private string GetIdUIDaCoordinateCatastali(CCoordinateCatasto pCoordinate) {
 			string idUI = string.Empty;
 			string coordinateString = pCoordinate.sezione + pCoordinate.foglio + pCoordinate.particella + pCoordinate.est_particella + pCoordinate.sub ;
-			string hashCoordinate = CodicePerDLL.CUtility.GeneraHashNumerico(coordinateString, 18).ToString();
+			string hashCoordinate = CUtility.GeneraHashNumerico(coordinateString, 18).ToString();
 			string id = hashCoordinate;
 			id = id == null ? "" : id.ToUpper();
 			idUI = id;
@@ -959,7 +959,7 @@ namespace SolteDex.Classi {
 		private string GetIdUIDaCoordinateCatastaliVuote(string pCFCondominio) {
 			string idUI = string.Empty;
 			string coordinateString = string.Format("FITTIZIO_{0}_{1}", pCFCondominio, _contatoreIdFittizi);
-			string hashCoordinate = CodicePerDLL.CUtility.GeneraHashNumerico(coordinateString, 18).ToString();
+			string hashCoordinate = CUtility.GeneraHashNumerico(coordinateString, 18).ToString();
 			string id = hashCoordinate;
 			id = id == null ? "" : id.ToUpper();
 			idUI = id;
@@ -1069,7 +1069,7 @@ namespace SolteDex.Classi {
 				File.Delete(Path.Combine(folder, _nomeFileMillesimi));
 				File.Delete(Path.Combine(folder, _nomeFilePianoDeiConti));
 			} catch(Exception e) {
-				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EliminaFiles"), e)));
+				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("EliminaFiles"), e)));
 			}
 			return esito;
 		}
@@ -1153,7 +1153,7 @@ namespace SolteDex.Classi {
 					}
 				}
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("GeneraCsvMillesimiPerObridex"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("GeneraCsvMillesimiPerObridex"), e)));
 			}
 			return retVal;
 		}
@@ -1177,7 +1177,7 @@ namespace SolteDex.Classi {
 					esito = AssegnaEsitoErrore(TipoErroreEnum.erroreparametriLogin, "Errore nella generazione dei file csv", "");
 				}
 			} catch(Exception e) {
-				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("EsportaFilesCSV"), e)));
+				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("EsportaFilesCSV"), e)));
 			}
 			return esito;
 		}
@@ -1193,7 +1193,7 @@ namespace SolteDex.Classi {
 			string chiave = pNominativo.CodiceFiscale + pNominativo.PartitaIva + pNominativo.RagioneSociale + pNominativo.Indirizzo;
 			// The Id is "N" plus a 9-digit hash of tax code, VAT number, company name and address.
 			// Two contacts with identical values for these fields get the same Id.
-			string codice = CodicePerDLL.CUtility.GeneraHashNumerico(chiave, 9).ToString();
+			string codice = CUtility.GeneraHashNumerico(chiave, 9).ToString();
 			pNominativo.Id = "N" + codice;
 			pNominativo.Id = pNominativo.Id.ToUpper();
 			return pNominativo.Id;
@@ -1203,7 +1203,7 @@ namespace SolteDex.Classi {
 			// The exercise Id hashes condominium code, names and dates. Running the import again
 			// with the same year gives the same Id.
 			string chiave = pEsercizio.id_condominio + pEsercizio.NomeBreve + pEsercizio.NomeEsteso + pEsercizio.DataInizio + pEsercizio.DataFine;
-			string codice = CodicePerDLL.CUtility.GeneraHashNumerico(chiave, 18).ToString();
+			string codice = CUtility.GeneraHashNumerico(chiave, 18).ToString();
 			pEsercizio.id = "E" + codice;
 			pEsercizio.id = pEsercizio.id.ToUpper();
 		}
@@ -1253,7 +1253,7 @@ namespace SolteDex.Classi {
 					}
 				}
 			} catch(Exception e) {
-				esitoGeneraCondomini.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'",CodicePerDLL.CUtility.GetFunzioneChiamante("GetListaCondominiInCLPC"), e)));
+				esitoGeneraCondomini.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'",CUtility.GetFunzioneChiamante("GetListaCondominiInCLPC"), e)));
 				AggiungiSottoEsitoErrore("Lettura file CLPC", TipoErroreEnum.erroreImprevisto, e.Message);
 			}
 			esitoGeneraCondomini.datoAggiuntivo = lista;
@@ -1418,7 +1418,7 @@ namespace SolteDex.Classi {
 					ImportazionePianoDeiContiMillesimo(condominio);
 				}
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("LeggiFileCLPC"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("LeggiFileCLPC"), e)));
 			}
 			return retVal;
 		}
@@ -1701,7 +1701,7 @@ namespace SolteDex.Classi {
 				}
 				#endregion Completo nominativi non collegati a nessuna UI come normali nominativi
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("CompletaAnagraficheDaAltreSorgenti"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("CompletaAnagraficheDaAltreSorgenti"), e)));
 			}
 			return retVal;
 		}
@@ -1871,7 +1871,7 @@ namespace SolteDex.Classi {
 					}
 				}
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("CalcolaPercentualiProprietaUI"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("CalcolaPercentualiProprietaUI"), e)));
 			}
 			return retVal;
 
@@ -1922,7 +1922,7 @@ namespace SolteDex.Classi {
 
 				_listaEsercizi.Add(esercizio);
 			} catch(Exception e) {
-				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'",CodicePerDLL.CUtility.GetFunzioneChiamante("CreaEsercizio"), e)));
+				retVal.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'",CUtility.GetFunzioneChiamante("CreaEsercizio"), e)));
 			}
 			return retVal;
 		}
@@ -1959,7 +1959,7 @@ namespace SolteDex.Classi {
 				}
 				return CEsitoOperazione<CNominativoCSV>.CreaEsitoOK(nominativo);
 			} catch(Exception e) {
-				return CEsitoOperazione<CNominativoCSV>.CreaEsitoErrore(string.Format("Errore imprevisto in {0} - '{1}'",CodicePerDLL.CUtility.GetFunzioneChiamante("CreaNominativoDaUI"), e));
+				return CEsitoOperazione<CNominativoCSV>.CreaEsitoErrore(string.Format("Errore imprevisto in {0} - '{1}'",CUtility.GetFunzioneChiamante("CreaNominativoDaUI"), e));
 			}
 		}
 
@@ -2111,7 +2111,7 @@ namespace SolteDex.Classi {
 				}
 				esito.AggiungiSottoEsito(esitoVerificaCatasto);
 			} catch(Exception e) {
-				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CodicePerDLL.CUtility.GetFunzioneChiamante("CompletaUnitaImmobiliariTramiteCatastoAdE"), e)));
+				esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, string.Format("Errore imprevisto in '{0}' - '{1}'", CUtility.GetFunzioneChiamante("CompletaUnitaImmobiliariTramiteCatastoAdE"), e)));
 			}
 			return esito;
 		}

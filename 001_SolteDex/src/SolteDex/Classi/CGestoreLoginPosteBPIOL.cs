@@ -1,8 +1,6 @@
 using CodicePerDLL;
 using CodicePerDLL.Classi;
 using CodicePerDLL.Classi.Gestori;
-using SolteDex.SolteDexCore.Classi;
-using SolteDex.SolteDexCore.Utility;
 using Microsoft.Web.WebView2.WinForms;
 using System;
 using System.Diagnostics;
@@ -24,7 +22,7 @@ namespace SolteDex.Classi
 		{
 		}
 
-		protected override void InizializzaDatiLogin(string pUser, string pPassword, string pPin, string pCodiceSegreto)
+		protected override void InizializzaDatiLogin(string pUser, string pPassword, string pPin, string pCodiceSegreto = "")
 		{
 			this.loginData = new CLoginDataPosteBPIOL(pUser, pPassword, pPin);
 		}

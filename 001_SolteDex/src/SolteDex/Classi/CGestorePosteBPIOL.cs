@@ -1,5 +1,4 @@
 using CodicePerDLL;
-using SolteDex.Classi.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-using static CodicePerDLL.CFunzioneVariche;
 using CodicePerDLL;
 using System.IO;
 using System;
@@ -7,7 +6,6 @@ using SolteDex.Classi.Dati;
 using System.Threading.Tasks;
 using CodicePerDLL.Classi.Dati;
 using SolteDex.Classi;
-using SolteDex.Classi.Archiviazione_Locale;
 
 namespace SolteDex.Classi
 {

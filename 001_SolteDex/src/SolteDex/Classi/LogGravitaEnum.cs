@@ -1,12 +1,14 @@
  namespace SolteDex.Classi
 {
     /// <summary>
-    /// The order sets the underlying values 0, 1, 2.
+    /// The order sets the underlying values 0 to 4.
     /// </summary>
     public enum LogGravitaEnum
     {
-        testo,
-        avviso,
+        dettagliato,
+        per_utente,
+        successo,
+        warning,
         errore
     }
 }

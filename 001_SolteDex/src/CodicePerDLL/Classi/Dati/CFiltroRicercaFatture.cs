@@ -1,7 +1,5 @@
 using CodicePerDLL.Classi.Dati;
 using SolteDex.Classi;
-using SolteDex.Classi.DAL.Tabelle;
-using SolteDex.Extensions;
 using System;
 using System.Data.SQLite;
 

@@ -1,6 +1,4 @@
 using SolteDex.Classi;
-using SolteDex.Classi.DAL.Tabelle;
-using SolteDex.Extensions;
 using System;
 
 namespace CodicePerDLL.Classi.Dati

@@ -1,4 +1,3 @@
-using DalriNixCommon;
 
 
 namespace VelreVio.MessaggiTrayObridex.Postalizzazione

@@ -1,5 +1,5 @@
 using MessaggiTrayObridex;
-using DalriNixCommon;
+using SolteDex.Classi;
 
 namespace VelreVio.MessaggiTrayObridex.Postalizzazione
 {

@@ -1,5 +1,4 @@
 using CodicePerDLL.Classi.Dati.ImportDati.TracciatiFiles;
-using SolteDex.Automation;
 using SolteDex.Classi;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,11 @@
+namespace SolteDex.Classi
+{
+    /// <summary>
+    /// Modalità di accesso al sito: ogni valore diverso da conCredenziali comporta l'autenticazione con SPID.
+    /// </summary>
+    public enum TipoLoginEnum
+    {
+        conCredenziali,
+        conSPID
+    }
+}
