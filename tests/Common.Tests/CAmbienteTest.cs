@@ -1,3 +1,4 @@
+using System.Globalization;
 using Common.Istanza;
 
 // Globale.App is process-wide: test classes must not run side by side.
@@ -14,8 +15,14 @@ public static class CAmbienteTest
     {
         Globale.App.Inizializza();
         Globale.App.InizializzaErrori();
+        // CApp sets it-IT only on the thread that builds it: every test thread gets it as well.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture;
         return true;
     });
 
-    public static void Inizializza() => _ = _inizializzato.Value;
+    public static void Inizializza()
+    {
+        _ = _inizializzato.Value;
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture!;
+    }
 }

@@ -206,10 +206,11 @@ namespace Common.ADE {
                             nTipo = nCampo[i];
                             int nCar = -1;
                             if (nTipo == 0) {
-                                // A digit gives 0–9 directly; IndexOf never returns more than 9
-                                // here, so a letter in a mixed position yields -1 and is rejected.
+                                // A digit gives 0–9 directly. Mended: an omocodia letter (L M N P Q
+                                // R S T U V in place of a digit) counts with its own letter value,
+                                // as the check character is computed; any other letter stays -1.
                                 nCar = "0123456789".IndexOf(chCar);
-                                if (nCar > 9) {
+                                if (nCar == -1 && "LMNPQRSTUV".Contains(chCar)) {
                                     nCar = cCaratteri.IndexOf(chCar);
                                 }
                             } else if (nTipo == 1) {

@@ -36,12 +36,17 @@ public class CAnnotazioneSostituisci : Attribute
 
     public virtual dynamic? ValoreDaAssegnare() => null;
 
-    public virtual void DoParse(dynamic? pValore)
+    /// <summary>
+    /// Mended: returns the value to store (the replacement, or the input when it is not to be
+    /// replaced); it assigned the by-value parameter, so nothing reached the caller.
+    /// </summary>
+    public virtual dynamic? DoParse(dynamic? pValore)
     {
         if (IsValoreDaSostituire(pValore))
         {
-            pValore = ValoreDaAssegnare();
+            return ValoreDaAssegnare();
         }
+        return pValore;
     }
 
     public virtual dynamic? ValoreDaMostrare() => null;

@@ -87,14 +87,17 @@ public static class CIBAN
         CIBAN_Scorporato ret = new();
 
         // The fields are filled only when the IBAN passes validation. Otherwise an empty object is
-        // returned and CodicePaese is never set.
+        // returned. Mended: the parts are sliced from the cleaned IBAN that was validated (not from
+        // the raw input), and CodicePaese is set.
         if (IsValido(pIBAN).IsOK)
         {
-            ret.CheckIBAN = pIBAN!.Substring(2, 2);
-            ret.CIN = pIBAN.Substring(4, 1);
-            ret.ABI = pIBAN.Substring(5, 5);
-            ret.CAB = pIBAN.Substring(10, 5);
-            ret.NumeroCC = pIBAN.Substring(15, 12);
+            string ibanPulito = GetPulito(pIBAN);
+            ret.CodicePaese = ibanPulito.Substring(0, 2);
+            ret.CheckIBAN = ibanPulito.Substring(2, 2);
+            ret.CIN = ibanPulito.Substring(4, 1);
+            ret.ABI = ibanPulito.Substring(5, 5);
+            ret.CAB = ibanPulito.Substring(10, 5);
+            ret.NumeroCC = ibanPulito.Substring(15, 12);
         }
 
         return ret;

@@ -616,6 +616,8 @@ namespace Common.Entità
             {
                 var vEsitoConflitto = new CEsitoBase(EsitoOperazione.Errore, "");
                 vEsitoConflitto.Descrizione = "Scartato: \"Vero\"";
+                // Mended: the outcome is added (it was built and dropped).
+                vEsito.AggiungiEsito(vEsitoConflitto);
             }
 
             return vEsito;

@@ -80,8 +80,9 @@ namespace Common.Estensioni {
             }
             return ret;
         }
+        // Mended: this overload wins over the 3-argument default, so it passes the same ", " (it glued "" before).
         public static string Concatena(this string pStringaAttuale, string pStringaDaAggiungere) {
-            return Concatena(pStringaAttuale, pStringaDaAggiungere, "");
+            return Concatena(pStringaAttuale, pStringaDaAggiungere, ", ");
         }
 
 
@@ -406,8 +407,9 @@ namespace Common.Estensioni {
                 if (pCacheEntità.TipoEntità != pTipoAttuale) {
                     pCacheEntità = Istanza.Globale.App.GestoreCache.GetCacheEntità(pTipoAttuale);
                 }
-                var pPropertyTrovata = pCacheEntità.GetCacheCampo(progressiviDaRisolvere[i]).Proprietà;
-                // Any unresolved segment makes the whole path resolve to null.
+                var pPropertyTrovata = pCacheEntità.GetCacheCampo(progressiviDaRisolvere[i])?.Proprietà;
+                // Any unresolved segment makes the whole path resolve to null (mended: the unknown
+                // name no longer throws on the null cache entry).
                 if (pPropertyTrovata == null) return null;
                 if (i == (progressiviDaRisolvere.Length - 1)) { //'Se è l'ultima property, to return
                     return pPropertyTrovata;

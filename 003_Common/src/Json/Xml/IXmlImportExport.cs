@@ -310,8 +310,8 @@ public interface IXmlImportExport
             int lNodiMappabili = 0;
             int lNodiMappati = 0;
 
-            // Note that the object filled is this instance, not pTarget.
-            PopolaOggettoDaXElement(this, lDocument, ref lNodiMappabili, ref lNodiMappati);
+            // Mended: the object filled is pTarget (it was this instance).
+            PopolaOggettoDaXElement(pTarget, lDocument, ref lNodiMappabili, ref lNodiMappati);
 
             // An XML with nothing mappable gives a ratio of 0, which fails any positive threshold;
             // e.g. 3 mapped out of 4 gives 0.75 and passes the default.

@@ -52,9 +52,10 @@ public abstract class CTracciato : CBase
       CEsitoBase vEsito = new CEsitoBase(GestioneErrori.EsitoOperazione.OK, "") { Titolo = "Lettura da file", RiferimentoValoreElaborato = pPercorso };
 
       CEsitoBase<string> vCarica = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso);
-      // If reading fails, vCarica is not added, so the returned outcome stays OK and the read text
-      // is never parsed.
-      if (!vCarica.IsErrore) vEsito.AggiungiEsito(Leggi(vCarica.Dato));
+      // Mended: a failed read is added to the outcome (it was dropped and the outcome stayed OK);
+      // the text is parsed only when it was read.
+      if (vCarica.IsErrore) vEsito.AggiungiEsito(vCarica);
+      else vEsito.AggiungiEsito(Leggi(vCarica.Dato));
 
       return vEsito;
    }

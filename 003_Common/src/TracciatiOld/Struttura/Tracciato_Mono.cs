@@ -49,28 +49,33 @@ public abstract class CTracciatoConRecord<T> : CTracciatoConRecord where T : CRe
       /*
        * Legge il testo
        */
-      try
+      string vRiga;
+      int vNumeroRiga = 0;
+      using StringReader vLettore = new StringReader(pTestoTracciato);
+      while ((vRiga = vLettore.ReadLine()) != null)
       {
-         string vRiga;
-         int vNumeroRiga = 0;
-         using StringReader vLettore = new StringReader(pTestoTracciato);
-         while ((vRiga = vLettore.ReadLine()) != null)
-         {
-            // Line numbers start at 1 and also count the lines that are skipped.
-            vNumeroRiga++;
+         // Line numbers start at 1 and also count the lines that are skipped.
+         vNumeroRiga++;
 
-            // Esclude le righe inserite nelle intestazioni
-            if (IsRigaDaEscludere(vRiga, vNumeroRiga)) continue;
+         // Esclude le righe inserite nelle intestazioni
+         if (IsRigaDaEscludere(vRiga, vNumeroRiga)) continue;
+         CRecordOld vRecord = null;
+         try
+         {
             string vTipoRecord = GetTipoRecord(vRiga);
-            var vRecord = IstanziaEdInizializzaRecord(vTipoRecord);
+            vRecord = IstanziaEdInizializzaRecord(vTipoRecord);
             vRecord?.Leggi(vRiga);
          }
-      }
-      catch (Exception vEx)
-      {
-         // Any exception stops the reading; records already read stay in the list, and the error
-         // goes into the outcome.
-         vEsito.AggiungiEsito(new CEsitoBase(vEx));
+         catch (Exception vEx)
+         {
+            // Mended: an exception ends only its own line (it stopped the whole reading and left
+            // the half-filled record in the list): the record is dropped, the error names the
+            // line, and reading goes on.
+            if (vRecord is T vRecordLetto) Record.Remove(vRecordLetto);
+            var vErrore = new CEsitoBase(vEx);
+            vErrore.Descrizione = "Riga " + vNumeroRiga + ": " + vErrore.Descrizione;
+            vEsito.AggiungiEsito(vErrore);
+         }
       }
 
       return vEsito;

@@ -1,0 +1,61 @@
+using Common.Annotazioni;
+using Common.Estensioni;
+
+namespace Common.Tests;
+
+public class EstensioniTests
+{
+    public EstensioniTests() => CAmbienteTest.Inizializza();
+
+    [Fact]
+    public void Concatena_DueArgomenti_SeparaConVirgola()
+    {
+        // Slip 1: the two-argument overload uses the ", " default.
+        Assert.Equal("a, b", "a".Concatena("b"));
+        Assert.Equal("a", "a".Concatena(" "));
+    }
+
+    public class CNodo
+    {
+        public string Nome { get; set; } = "";
+        public CNodo? Figlio { get; set; }
+    }
+
+    [Fact]
+    public void ProprietàPerPercorso_ConPunti()
+    {
+        var nodo = new CNodo { Nome = "padre", Figlio = new CNodo { Nome = "figlio" } };
+
+        Assert.Equal("figlio", nodo.GetPropertyValue("Figlio.Nome"));
+        nodo.SetPropertyValue("figlio.nome", "nuovo");
+        Assert.Equal("nuovo", nodo.Figlio.Nome);
+        Assert.Equal(typeof(string), typeof(CNodo).GetPropertyEx("Figlio.Nome").PropertyType);
+    }
+
+    [Fact]
+    public void ProprietàPerPercorso_NomeSconosciuto_Null()
+    {
+        // Slip 5: an unknown name gives null instead of throwing.
+        var nodo = new CNodo { Figlio = new CNodo() };
+
+        Assert.Null(typeof(CNodo).GetPropertyEx("NonEsiste"));
+        Assert.Null(nodo.GetPropertyValue("NonEsiste"));
+        Assert.Null(nodo.GetPropertyValue("Figlio.NonEsiste"));
+    }
+
+    public class CSostituisciX : CAnnotazioneSostituisci
+    {
+        public override dynamic? ValoreDaSostituire() => "X";
+        public override dynamic? ValoreDaAssegnare() => "Y";
+    }
+
+    [Fact]
+    public void CAnnotazioneSostituisci_DoParse_RestituisceIlValoreDaSalvare()
+    {
+        // Slip 7: the replacement reaches the caller.
+        var annotazione = new CSostituisciX();
+
+        Assert.Equal("Y", annotazione.DoParse("X"));
+        Assert.Equal("Z", annotazione.DoParse("Z"));
+    }
+}

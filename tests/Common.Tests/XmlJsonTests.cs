@@ -1,0 +1,87 @@
+using Common.Entità;
+using Common.Json;
+using Common.Json.Xml;
+using Common.Tracciati;
+
+namespace Common.Tests;
+
+public class XmlJsonTests
+{
+    public XmlJsonTests() => CAmbienteTest.Inizializza();
+
+    public class CVoce
+    {
+        public string Codice { get; set; } = "";
+        public int Quantità { get; set; }
+    }
+
+    public class CDocumento
+    {
+        public string Numero { get; set; } = "";
+        public decimal Totale { get; set; }
+        public DateOnly Data { get; set; }
+        public CVoce Principale { get; set; } = new();
+        // The items go straight under the root; a list written in its own wrapper element does not read back.
+        [CXmlHideEnumerable] public List<CVoce> Voci { get; set; } = new();
+    }
+
+    public class CTracciatoDocumento : CTracciatoXml
+    {
+        public CDocumento Documento { get; set; } = new();
+        protected override object OggettoEsportazione => Documento;
+    }
+
+    [Fact]
+    public void TracciatoXml_EsportaEReimporta()
+    {
+        // Slip 4: the import fills the export object (pTarget), not the layout itself.
+        var tracciato = new CTracciatoDocumento();
+        tracciato.Documento = new CDocumento
+        {
+            Numero = "A/1", Totale = 12.5m, Data = new DateOnly(2024, 3, 15),
+            Principale = new CVoce { Codice = "P", Quantità = 1 },
+            Voci = { new CVoce { Codice = "X", Quantità = 2 }, new CVoce { Codice = "Y", Quantità = 3 } }
+        };
+        string xml = tracciato.TrasformaInTesto();
+        Assert.Contains("<CTracciatoDocumento>", xml);
+        Assert.Contains("<Totale>12.5</Totale>", xml);
+        Assert.Contains("<Data>2024-03-15</Data>", xml);
+
+        var letto = new CTracciatoDocumento();
+        var esito = letto.Importa(xml);
+
+        Assert.True(esito.IsOK, esito.GetTesto("; "));
+        Assert.Equivalent(tracciato.Documento, letto.Documento, strict: true);
+    }
+
+    [Fact]
+    public void TracciatoXml_XmlNonValidoOIncoerente_Errore()
+    {
+        var tracciato = new CTracciatoDocumento();
+
+        Assert.True(tracciato.Importa("<a>").IsErrore);
+        Assert.Contains("Coerenza XML insufficiente", tracciato.Importa("<R><Altro>1</Altro><Numero>1</Numero></R>").GetTesto("; "));
+    }
+
+    public abstract class CAnimale : CBase
+    {
+        public string Nome { get; set; } = "";
+    }
+
+    public class CGatto : CAnimale
+    {
+        public int Vite { get; set; }
+    }
+
+    [Fact]
+    public void JsonManager_PolimorfismoConDiscriminatore()
+    {
+        CAnimale gatto = new CGatto { Nome = "Tom", Vite = 7 };
+
+        string json = JsonManager.ToJson(gatto);
+        Assert.StartsWith("{\n  \"$tipo\": ", json.ReplaceLineEndings("\n"));
+
+        var letto = Assert.IsType<CGatto>(JsonManager.FromJson<CAnimale>(json));
+        Assert.Equal(("Tom", 7), (letto.Nome, letto.Vite));
+    }
+}
