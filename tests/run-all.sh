@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 
 dotnet build Program.sln -c Debug
-for p in tests/Common.Tests; do
+for p in tests/Common.Tests tests/Fiscali.Tests; do
   [ -d "$p" ] && dotnet test "$p" --no-build -c Debug
 done
 bash tests/SolteDex.Tests/run.sh

@@ -1,6 +1,5 @@
 using Common.Estensioni;
 using Common.GestioneErrori;
-using Common.Istanza.Globale;
 using Common.Validatori;
 
 namespace Fiscali
@@ -46,7 +45,7 @@ namespace Fiscali
         /// <returns><see cref="CEsitoBase{CTracciatoADE}"/> dell'operazione</returns>
         public static CEsitoBase<CTracciatoADE> CreaTracciatoADE(int pAnnoFiscale, TipoFornituraADE pTipoFornitura)
         {
-            CEsitoBase<CTracciatoADE> ret = new CEsitoBase<CTracciatoADE>(EsitoOperazione.Indefinito, "")
+            CEsitoBase<CTracciatoADE> ret = new CEsitoBase<CTracciatoADE>(EsitoOperazione.ND, "")
             {
                 Titolo = "Creazione Tracciato ADE"
             };
@@ -56,17 +55,17 @@ namespace Fiscali
                 if (pAnnoFiscale.Equals(2026))
                 {
                     ret.Dato = Istanzia_2026(pTipoFornitura);
-                    ret.Risultato = EsitoOperazione.Ok;
+                    ret.Risultato = EsitoOperazione.OK;
                 }
                 else
                 {
-                    ret.Risultato = EsitoOperazione.Errori;
+                    ret.Risultato = EsitoOperazione.Errore;
                     ret.Descrizione = $"Anno fiscale {pAnnoFiscale} non supportato.";
                 }
             }
             catch (Exception ex)
             {
-                ret.Risultato = EsitoOperazione.Errori;
+                ret.Risultato = EsitoOperazione.Errore;
                 ret.Descrizione = "Errore durante la creazione del tracciato ADE: " + ex.Message;
             }
             return ret;
@@ -79,18 +78,17 @@ namespace Fiscali
         /// <returns><see cref="CEsitoBase{CTracciatoADE}"/> dell'operazione</returns>
         public static CEsitoBase<CTracciatoADE> CreaTracciatoADE(string pTesto)
         {
-            CEsitoBase<CTracciatoADE> ret = new CEsitoBase<CTracciatoADE>(EsitoOperazione.Indefinito, "")
+            CEsitoBase<CTracciatoADE> ret = new CEsitoBase<CTracciatoADE>(EsitoOperazione.ND, "")
             {
                 Titolo = "Creazione Tracciato ADE"
             };
 
-            // Tries every handled year against every enum value, so a type not handled for a year
-            // stops the whole search instead of being skipped.
+            // Tries every handled year against the supply types handled for that year.
             foreach (int lAnnoFiscale in ModelliGestiti.Values.SelectMany(v => v).Distinct())
             {
-                // Order follows the enum declaration. The first layout whose code matches wins, so
+                // Order follows ModelliGestiti. The first layout whose code matches wins, so
                 // two layouts with the same supply code would hide each other.
-                foreach (TipoFornituraADE lTipoFornitura in Enum.GetValues<TipoFornituraADE>())
+                foreach (TipoFornituraADE lTipoFornitura in ModelliGestiti.Where(m => m.Value.Contains(lAnnoFiscale)).Select(m => m.Key))
                 {
                     CEsitoBase<CTracciatoADE> esito = CreaTracciatoADE(lAnnoFiscale, lTipoFornitura);
                     // Stops at the first layout that cannot be created and returns that failure,
@@ -104,16 +102,17 @@ namespace Fiscali
                     CTracciatoADE tracciato = esito.Dato!;
                     if (tracciato.CorrispondeAlTracciato(pTesto))
                     {
-                        // The text is imported only into the layout that matched. A failure inside
-                        // Importa is not caught here and reaches the caller.
-                        tracciato.Importa(pTesto);
-                        ret.Risultato = EsitoOperazione.Ok;
+                        // The text is imported only into the layout that matched; a failed
+                        // import makes the result an error.
+                        ret.Risultato = EsitoOperazione.OK;
+                        CEsitoBase esitoImporta = tracciato.Importa(pTesto);
+                        ret.AggiungiEsito(esitoImporta);
                         ret.Dato = tracciato;
                         return ret;
                     }
                 }
             }
-            ret.Risultato = EsitoOperazione.Errori;
+            ret.Risultato = EsitoOperazione.Errore;
             ret.Descrizione = "Nessun tracciato ADE corrispondente trovato.";
             return ret;
         }

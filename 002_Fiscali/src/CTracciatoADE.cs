@@ -3,7 +3,6 @@ using Common.Tracciati.Record;
 using Common.Validatori;
 using Common.GestioneErrori;
 using Common.Estensioni;
-using Common.Istanza.Globale;
 using Fiscali.Forniture;
 
 namespace Fiscali
@@ -107,13 +106,13 @@ namespace Fiscali
         public CEsitoBase<List<CCondominioFiscali>> GetCondomini()
         {
 
-            CEsitoBase<List<CCondominioFiscali>> ret = new CEsitoBase<List<CCondominioFiscali>>(EsitoOperazione.Indefinito, "")
+            CEsitoBase<List<CCondominioFiscali>> ret = new CEsitoBase<List<CCondominioFiscali>>(EsitoOperazione.ND, "")
             {
                 Titolo = "GetCondomini"
             };
             if (Record == null || Record.Count == 0)
             {
-                ret.Risultato = EsitoOperazione.AvvertimentiGenerici;
+                ret.Risultato = EsitoOperazione.Warning;
                 ret.DescrizioneAggiuntiva = "Fornitura non caricata.";
                 return ret;
             }
@@ -122,13 +121,13 @@ namespace Fiscali
                 List<CCondominioFiscali> elencoCondomini = DoGetCondomini();
                 if (elencoCondomini.Count > 0)
                 {
-                    ret.Risultato = EsitoOperazione.Ok;
+                    ret.Risultato = EsitoOperazione.OK;
                     ret.Dato = elencoCondomini;
                 }
             }
             catch (Exception ex)
             {
-                ret = new CEsitoBase<List<CCondominioFiscali>>(EsitoOperazione.Errori, ex.ToString());
+                ret = new CEsitoBase<List<CCondominioFiscali>>(EsitoOperazione.Errore, ex.ToString());
             }
             return ret;
         }

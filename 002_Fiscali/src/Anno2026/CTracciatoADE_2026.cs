@@ -1,6 +1,5 @@
 using Common.Estensioni;
 using Common.Istanza.Cache;
-using Common.Istanza.Globale;
 using Common.Tracciati;
 using Common.Tracciati.Record;
 using System.Reflection;
@@ -29,6 +28,8 @@ namespace Fiscali.Anno2026
         {
             // Text written to the layout is converted to uppercase.
             TuttoMaiuscolo = true;
+            // LunghezzaRecord 1900 = 1898 characters plus CRLF, on every OS.
+            SeparatoreRighe = "\r\n";
         }
 
         #region Override per gestione campi non posizionali
@@ -86,11 +87,11 @@ namespace Fiscali.Anno2026
             }
             string testoId = (pOggettoConCampi as COggettoNonPosizionaleADE)!.Sigla + pIndiceElemento.ToString().PadLeft(3, '0') + campoAttribute!.Ordine.ToString().PadLeft(3, '0');
             char carattereRiempimento = campoAttribute.CarattereRiempimento.IsNull() ? ' ' : campoAttribute.CarattereRiempimento;
-            Allineamento campoAllineamento = campoAttribute.Allineamento != Allineamento.Indefinito ? campoAttribute.Allineamento : GetAllineamentoCampoNonPosizionale(tipoCampo);
+            Allineamento campoAllineamento = campoAttribute.Allineamento != Allineamento.Default ? campoAttribute.Allineamento : GetAllineamentoCampoNonPosizionale(tipoCampo);
 
             // Converts using the layout's own padding character, while CreaCampiNonPosizionali
             // below uses the field's own one.
-            string? testoDelValore = ConvertiInValoreTracciato(valore, tipoCampo, valoreFormato: campoAttribute.Formato, pAllineamento: campoAllineamento, pCarattereRiempimento: CarattereRiempimento);
+            string? testoDelValore = ConvertiInValoreTracciato(valore, tipoCampo, 0, campoAttribute.Formato, campoAllineamento, CarattereRiempimento);
             List<string> campiDaAggiungere = CreaCampiNonPosizionali(testoDelValore, campoAllineamento, carattereRiempimento);
             foreach (string testoCampo in campiDaAggiungere)
             {

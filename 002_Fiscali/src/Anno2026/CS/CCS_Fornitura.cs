@@ -52,9 +52,9 @@ public class CCS_Fornitura : CTracciatoADE_2026
     /// </summary>
     public string GetCodificaSesso(Sesso pSesso) => pSesso switch
     {
-        Sesso.F => "F",
-        Sesso.M => "M",
-        _ => throw App.Errori.RaiseError(pSesso, CEsiti.ErroreImpreviso)
+        Sesso.Femmina => "F",
+        Sesso.Maschio => "M",
+        _ => throw App.Errori.RaiseError(pSesso, Common.GestioneErrori.EsitoOperazione.Errore)
     };
 
     #endregion

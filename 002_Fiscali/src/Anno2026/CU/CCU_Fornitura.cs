@@ -21,7 +21,7 @@ namespace Fiscali.Anno2026.CU
             {
                 case Sesso.Maschio: return "M";
                 case Sesso.Femmina: return "F";
-                default: throw App.Errori.RaiseError(pSesso, EsitoOperazione.NonImplementato);
+                default: throw App.Errori.RaiseError(pSesso, EsitoOperazione.Errore);
             }
         }
 

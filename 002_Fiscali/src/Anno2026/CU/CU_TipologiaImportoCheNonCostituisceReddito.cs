@@ -8,9 +8,9 @@ namespace Fiscali.Anno2026.CU
     public enum CU_TipologiaImportoCheNonCostituisceReddito
     {
         /// <summary>
-        /// The text sits in the code slot and the description is null.
+        /// Code 2 of point 6 (self-employment section of the CU instructions); the enum value is not the code.
         /// </summary>
-        [EnumMetadata("Erogazione di redditi esenti ovvero di somme che non costituiscono reddito", null)]
+        [EnumMetadata("2", "Erogazione di redditi esenti ovvero di somme che non costituiscono reddito")]
         RedditiEsenti = 1,
     }
 }

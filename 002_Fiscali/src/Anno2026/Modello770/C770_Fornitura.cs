@@ -1,11 +1,8 @@
 using Common.ADE;
 using Common.Entità;
-using Common.Entità.FileLetti;
 using Common.Estensioni;
 using Common.GestioneErrori;
 using Common.Istanza;
-using Common.Linguaggio.Italiano;
-using Common.Tracciati.Posizionale;
 using Common.Tracciati.Record;
 using Common.Utility;
 using Common.Validatori;
@@ -75,14 +72,14 @@ namespace Fiscali.Anno2026.Modello770
 			string r;
 			switch (pSesso)
 			{
-				case Sesso.Maschile:
+				case Sesso.Maschio:
 					r = "M";
 					break;
-				case Sesso.Femminile:
+				case Sesso.Femmina:
 					r = "F";
 					break;
 				default:
-					throw Globale.App.Errori.RaiseError(pSesso, EsitoOperazione.ManutenzioneCodice);
+					throw Globale.App.Errori.RaiseError(pSesso, EsitoOperazione.Errore);
 			}
 			return r;
 		}

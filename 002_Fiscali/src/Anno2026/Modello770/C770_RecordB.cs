@@ -113,11 +113,7 @@ public class C770_RecordB : CRecord
     public string? CodiceFiscaleRappresentante { get; set; }
     [Posizionale(37, 813, 2)]
     public int CodiceCaricaRappresentante { get; set; }
-    /// <summary>
-    /// No Formato is given here, unlike the other birth and commitment dates, so the layout of this
-    /// date depends on the default date format of the base record.
-    /// </summary>
-    [Posizionale(38, 815, 8)]
+    [Posizionale(38, 815, 8, Formato = "ddMMyyyy")]
     public DateOnly DataCaricaRappresentante { get; set; }
     [Posizionale(39, 823, 11)] // Filler
     public string? Filler8 { get; set; }
@@ -145,10 +141,7 @@ public class C770_RecordB : CRecord
     public string? IndirizzoEstero { get; set; }
     [Posizionale(51, 1075, 12)]
     public string? TelefonoCellulareRappresentante { get; set; }
-    /// <summary>
-    /// Also has no explicit Formato; it falls back to the same default as the date at 815.
-    /// </summary>
-    [Posizionale(52, 1087, 8)]
+    [Posizionale(52, 1087, 8, Formato = "ddMMyyyy")]
     public DateOnly DataAperturaFallimento { get; set; }
     /// <summary>
     /// Same eleven-column, zero-padded partita IVA layout as the field at 507.
@@ -313,12 +306,12 @@ public class C770_RecordB : CRecord
     public string? Filler24 { get; set; }
     /// <summary>
     /// Stored as char, not bool, so the exact character written is chosen by the caller rather than
-    /// produced from a true/false value.
+    /// produced from a true/false value. Blank when not set (no intermediary).
     /// </summary>
     [Posizionale(125, 1713, 1)]
-    public char InvioAvvisoTelematicoAllIntermediario { get; set; }
+    public char InvioAvvisoTelematicoAllIntermediario { get; set; } = ' ';
     [Posizionale(126, 1714, 1)]
-    public char RicezioneAvvisoTelematico { get; set; }
+    public char RicezioneAvvisoTelematico { get; set; } = ' ';
     [Posizionale(127, 1715, 16), CodiceFiscale]
     public string? CodiceFiscaleDellIncaricato { get; set; }
     [Posizionale(128, 1731, 5)] // Filler

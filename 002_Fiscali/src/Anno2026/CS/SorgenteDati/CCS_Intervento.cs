@@ -4,7 +4,6 @@ namespace Fiscali.Anno2026.CS.SorgenteDati
     using System.ComponentModel.DataAnnotations;
     using System.Linq;
     using Common.Entità;
-    using Common.Istanza.Globale;
 
     /// <summary>
     /// Classe Intervento.

@@ -65,7 +65,7 @@ namespace Fiscali.Anno2026.CU.SorgenteDati {
     public override string ToString() {
       // Name and first name are joined with a space; for example "Rossi" and "Mario" give "Rossi
       // Mario (C.F. ...)". The code does not guard against a null surname.
-      return CognomeRagioneSociale.Concatena(Nome,CEstensioniString.STR_SPAZIO)+" (C.F. "+CodiceFiscale+")";
+      return CognomeRagioneSociale.Concatena(Nome," ")+" (C.F. "+CodiceFiscale+")";
     }
   }
 }

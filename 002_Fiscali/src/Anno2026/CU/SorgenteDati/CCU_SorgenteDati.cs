@@ -4,7 +4,6 @@ namespace Fiscali.Anno2026.CU.SorgenteDati {
   using Common.Entità;
   using Common.Entità.Attributi;
   using Common.Entità.Attributi.TipiCampi.Fiscali;
-  using Common.Istanza.Globale;
 
   /// <summary>
   /// This is the root of the data source, holding software and intermediary details and the list of

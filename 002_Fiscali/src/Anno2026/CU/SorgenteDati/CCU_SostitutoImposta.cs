@@ -57,7 +57,7 @@ namespace Fiscali.Anno2026.CU.SorgenteDati {
       if (!string.IsNullOrWhiteSpace(RagioneSociale)) {
         cognomeNome = RagioneSociale;
       } else {
-        cognomeNome = (Cognome+CEstensioniString.STR_SPAZIO + Nome).Trim();
+        cognomeNome = (Cognome+" " + Nome).Trim();
       }
       return cognomeNome+" (C.F. "+CodiceFiscale+")";
     }
