@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Concurrent;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using SolteDex.Classi;
+using Xunit;
+
+namespace SolteDex.Tests
+{
+    /// <summary>
+    /// Runs a job on a form's thread and waits for it by pumping that thread. Under Mono every
+    /// WindowsFormsSynchronizationContext posts to the first thread of the process that created a
+    /// control, so while the job runs the thread has a context of its own whose queue is run here.
+    /// </summary>
+    internal static class Pompa
+    {
+        private sealed class ContestoThread : SynchronizationContext
+        {
+            public readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> Coda = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+            public override void Post(SendOrPostCallback d, object state) { Coda.Enqueue(Tuple.Create(d, state)); }
+        }
+
+        public static T SuForm<T>(Func<FrmEdge, Task<T>> pLavoro)
+        {
+            T risultato = default(T);
+            Sta.Esegui(() =>
+            {
+                SynchronizationContext precedente = SynchronizationContext.Current;
+                try
+                {
+                    using (var form = new FrmEdge())
+                    {
+                        var contesto = new ContestoThread();
+                        SynchronizationContext.SetSynchronizationContext(contesto);
+                        Task<T> task = pLavoro(form);
+                        while (!task.IsCompleted)
+                        {
+                            Application.DoEvents();
+                            while (contesto.Coda.TryDequeue(out var voce)) voce.Item1(voce.Item2);
+                            Thread.Sleep(1);
+                        }
+                        risultato = task.Result;
+                    }
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(precedente);
+                }
+            });
+            return risultato;
+        }
+
+        public static string CartellaTemporanea()
+        {
+            string cartella = Path.Combine(Path.GetTempPath(), "soltedex_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(cartella);
+            return cartella;
+        }
+    }
+
+    public class ImportazioneGCTests
+    {
+        /// <summary>
+        /// A database of the management program with the tables and columns its queries read:
+        /// one condominium with a tax code (one without is left out), one owner, one supplier,
+        /// one unit, one open ordinary year, one share table and one account with a sub-account.
+        /// </summary>
+        internal static string CreaDatabaseGC(string pCartella)
+        {
+            string percorso = Path.Combine(pCartella, "gc.sqlite");
+            using (var conn = new SQLiteConnection("Data Source=" + percorso))
+            {
+                conn.Open();
+                string sql = @"
+CREATE TABLE Amministratori(Id INTEGER, Nominativo TEXT, CodiceFiscale TEXT);
+CREATE TABLE Condomini(Id INTEGER, AmministratoreId INTEGER, CodiceFiscale TEXT, ConversionId TEXT, Tipologia INTEGER, Denominazione TEXT, CatastoCodice TEXT, CatastoFoglio TEXT);
+CREATE TABLE Indirizzi(TipoRiferimento INTEGER, RiferimentoId INTEGER, Via TEXT, Cap TEXT, Comune TEXT, Provincia TEXT);
+CREATE TABLE ContiCorrenti(RiferimentoId INTEGER, TipoRiferimento INTEGER, CodiceIban TEXT, CodiceSia TEXT, CodiceCuc TEXT, CodiceSwift TEXT);
+CREATE TABLE Soggetti(Id INTEGER, ConversionId TEXT, Titolo TEXT, Nome TEXT, CodiceFiscale TEXT, PartitaIva TEXT);
+CREATE TABLE Contatti(TipoRiferimento INTEGER, RiferimentoId INTEGER, TipoContatto INTEGER, Valore TEXT);
+CREATE TABLE SettoriFornitori(Id INTEGER, Descrizione TEXT);
+CREATE TABLE Fornitori(Id INTEGER, SettoreId INTEGER, ConversionId TEXT, Cognome TEXT, Nome TEXT, RagioneSociale TEXT, CodiceFiscale TEXT, PartitaIva TEXT, RegimeMinimo INTEGER, Tributo TEXT, Ritenuta TEXT, Iva TEXT, CassaPrevidenziale TEXT, CassaPrevidenzialeApplicaRitenute TEXT);
+CREATE TABLE ""Scale""(Id INTEGER, CondominioId INTEGER, Codice TEXT, Descrizione TEXT);
+CREATE TABLE Ui(Id INTEGER, ScalaId INTEGER, ConversionId TEXT, Codice TEXT, Classificazione TEXT, Piano TEXT, CatastoParticella TEXT, CatastoSubalterno TEXT);
+CREATE TABLE UiComposizione(UiId INTEGER, SoggettoId INTEGER, Tipologia INTEGER, Percentuale TEXT, Principale INTEGER, DataInizio TEXT, DataFine TEXT);
+CREATE TABLE Gestioni(Id INTEGER, CondominioId INTEGER, Descrizione TEXT, stato INTEGER, Inizio TEXT, Fine TEXT, ConversionId TEXT);
+CREATE TABLE Millesimi(Id INTEGER, CondominioId INTEGER, Codice TEXT, ConversionId TEXT, Descrizione TEXT);
+CREATE TABLE MillesimiUi(MillesimiId INTEGER, UiId INTEGER, Valore TEXT);
+CREATE TABLE Conti(Id INTEGER, GestioneId INTEGER, CondominioId INTEGER, Descrizione TEXT, MillesimoId INTEGER, ConversionId TEXT);
+CREATE TABLE Sottoconti(Id INTEGER, ContoId INTEGER, Descrizione TEXT, ConversionId TEXT);
+INSERT INTO Amministratori VALUES(1, 'Studio Bianchi', 'BNCLRA70A41H501X');
+INSERT INTO Condomini VALUES(1, 1, '80012345678', '7', 2, 'Condominio Via Roma 1', 'H501', '10');
+INSERT INTO Condomini VALUES(2, 1, '', '8', 1, 'Senza codice fiscale', '', '');
+INSERT INTO Indirizzi VALUES(2, 1, 'Via Roma 1', '00100', 'Roma', 'RM');
+INSERT INTO Indirizzi VALUES(4, 1, 'Via Verdi 2', '00199', 'Roma', 'RM');
+INSERT INTO ContiCorrenti VALUES(1, 2, 'IT60X0542811101000000123456', 'SIA01', 'CUC01', 'BPMOIT22');
+INSERT INTO Soggetti VALUES(1, '11', 'SIG.', 'Rossi Mario', 'RSSMRA80A01H501U', '');
+INSERT INTO Contatti VALUES(4, 1, 2, 'mario.rossi@example.it');
+INSERT INTO SettoriFornitori VALUES(1, 'Ascensorista');
+INSERT INTO Fornitori VALUES(1, 1, '15', '', '', 'Ascensori Verdi SRL', '01234567890', '01234567890', 0, '1040', '4', '22', '0', '0');
+INSERT INTO ""Scale"" VALUES(1, 1, 'A', 'Scala A');
+INSERT INTO Ui VALUES(1, 1, '3', '101', 'box auto', '2', '100', '5');
+INSERT INTO UiComposizione VALUES(1, 1, 1, '100', 1, '2020-01-01 00:00:00', '0001-01-01 00:00:00');
+INSERT INTO Gestioni VALUES(1, 1, 'Gestione ORDINARIA 2024', 0, '2024-01-01', '2024-12-31', '31');
+INSERT INTO Millesimi VALUES(1, 1, 'A', '41', 'Proprietà generale');
+INSERT INTO MillesimiUi VALUES(1, 1, '1000');
+INSERT INTO Conti VALUES(1, 1, 1, 'Spese generali', 1, '51');
+INSERT INTO Sottoconti VALUES(1, 1, 'Pulizie scale', '61');";
+                using (var cmd = new SQLiteCommand(sql, conn)) { cmd.ExecuteNonQuery(); }
+            }
+            SQLiteConnection.ClearAllPools();
+            return percorso;
+        }
+
+        private static CEsitoOperazione Importa(string pDatabase, string pCartella)
+        {
+            CEsitoOperazione esito = Pompa.SuForm(form => form.ImportazioneDatiGCAsync(pDatabase, pCartella, "", "", false, new CancellationTokenSource()));
+            SQLiteConnection.ClearAllPools();
+            return esito;
+        }
+
+        private static string[] Righe(string pCartella, string pFile)
+        {
+            return File.ReadAllLines(Path.Combine(pCartella, pFile));
+        }
+
+        [Fact]
+        public void ImportazioneDatiGCAsync_DalDatabaseAiSeiCsv()
+        {
+            string cartella = Pompa.CartellaTemporanea();
+            string uscita = Path.Combine(cartella, "out");
+            Directory.CreateDirectory(uscita);
+            File.WriteAllText(Path.Combine(uscita, "ui.csv"), "vecchio");
+
+            CEsitoOperazione esito = Importa(CreaDatabaseGC(cartella), uscita);
+
+            Assert.True(esito.esito == EsitoOperazioneEnum.ok, esito.descrizione + string.Join(" | ", esito.listaEsitiSoggetti.Select(x => x.descrizione)));
+            Assert.Contains("generati con successo", esito.descrizione);
+
+            var condomini = Righe(uscita, "condomini.csv");
+            Assert.Equal(2, condomini.Length);
+            Assert.StartsWith("CODICE;AMMINISTRATORE;TIPO;NOME;C_FISC;INDIRIZZO;CIVICO;CAP;COMUNE;PROVINCIA;IBAN1;SIA1;CUC1;Swift1", condomini[0]);
+            Assert.StartsWith("7;Studio Bianchi;Supercondominio;Condominio Via Roma 1;80012345678;Via Roma 1;;00100;Roma;RM;IT60X0542811101000000123456;SIA01;CUC01;BPMOIT22", condomini[1]);
+
+            var nominativi = Righe(uscita, "nominativi.csv");
+            Assert.Equal(3, nominativi.Length);
+            Assert.StartsWith("11;Egregio Signore;;;Rossi Mario;RSSMRA80A01H501U;;;Via Verdi 2;;00199;Roma;", nominativi[1]);
+            Assert.Contains("mario.rossi@example.it", nominativi[1]);
+            Assert.StartsWith("F15;;;;Ascensori Verdi SRL;01234567890;01234567890;", nominativi[2]);
+            Assert.Contains(";RF01;Ascensorista;1040;4;22;0;0;", nominativi[2]);
+
+            var esercizi = Righe(uscita, "esercizi.csv");
+            Assert.Equal(new[] { "Id;Id_Condominio;Tipo ES.;Nome breve;Nome esteso;Data inizio;Data fine", "31;7;INI;INI;Iniziale;2024-01-01;2024-12-31" }, esercizi);
+
+            var tabelle = Righe(uscita, "tabelle_millesimali.csv");
+            Assert.Equal("41;31;7;INI;A;Proprietà generale;3;A;A;101;100;0;;;1000", tabelle[1]);
+
+            var ui = Righe(uscita, "ui.csv");
+            Assert.Equal(2, ui.Length);
+            Assert.Contains("Rossi Mario", ui[1]);
+            Assert.Contains(";BO;", ui[1]);
+            Assert.Contains(";PR;100;100;100;", ui[1]);
+
+            var pianoDeiConti = Righe(uscita, "piano_dei_conti.csv");
+            Assert.Equal(2, pianoDeiConti.Length);
+            Assert.Equal("31;7;INI;GEN;51;Spese generali;41;A;61;Pulizie scale;0;1;1", pianoDeiConti[1]);
+        }
+
+        [Fact]
+        public void ImportazioneDatiGCAsync_RifiutaIngressiMancanti()
+        {
+            string cartella = Pompa.CartellaTemporanea();
+            string database = CreaDatabaseGC(cartella);
+
+            Assert.Contains("Non è stato indicato il file sqlLite da importare.", Importa("", cartella).descrizione);
+            Assert.Contains("Non è stata indicata la cartella in cui esportare i dati.", Importa(database, "").descrizione);
+            CEsitoOperazione esito = Importa(Path.Combine(cartella, "manca.sqlite"), cartella);
+            Assert.Equal(EsitoOperazioneEnum.errore, esito.esito);
+            Assert.Contains("non esiste", esito.descrizione);
+            Assert.Contains("non esiste", Importa(database, Path.Combine(cartella, "manca")).descrizione);
+            Assert.False(File.Exists(Path.Combine(cartella, "condomini.csv")));
+        }
+
+        [Fact]
+        public void ImportazioneDatiGCAsync_TabellaMancanteFermaLImportazione()
+        {
+            string cartella = Pompa.CartellaTemporanea();
+            string database = CreaDatabaseGC(cartella);
+            using (var conn = new SQLiteConnection("Data Source=" + database))
+            {
+                conn.Open();
+                using (var cmd = new SQLiteCommand("DROP TABLE Fornitori", conn)) { cmd.ExecuteNonQuery(); }
+            }
+            SQLiteConnection.ClearAllPools();
+
+            CEsitoOperazione esito = Importa(database, cartella);
+
+            Assert.Equal(EsitoOperazioneEnum.errore, esito.esito);
+            Assert.Contains("Errore nell'importazione dei fornitori", esito.descrizione);
+            Assert.False(File.Exists(Path.Combine(cartella, "condomini.csv")));
+        }
+    }
+}
