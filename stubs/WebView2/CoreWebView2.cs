@@ -8,7 +8,9 @@
 // browser does for a host it cannot reach: Source still becomes the requested URL and the URL
 // enters the history. No document is built, so DOMContentLoaded, WebMessageReceived,
 // NewWindowRequested, DownloadStarting and WebResourceRequested are never raised, and a script
-// gives what a browser gives for a script with no result: "null".
+// gives what a browser gives for a script with no result: "null". Only location.href has a value
+// on any page: about:blank before the first navigation, then the URL of the browser's own error
+// page, as a browser shows one for a page it could not load.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -21,6 +23,7 @@ namespace Microsoft.Web.WebView2.Core
         private readonly List<string> _storia = new List<string>();
         private int _posizione = -1;
         private int _ultimoIdScript;
+        private string _urlDocumento = "about:blank";
 
         internal CoreWebView2(CoreWebView2Environment environment)
         {
@@ -96,20 +99,27 @@ namespace Microsoft.Web.WebView2.Core
                         SourceChanged?.Invoke(this, new CoreWebView2SourceChangedEventArgs());
                     }
                 },
-                () => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.CannotConnect)) });
+                () =>
+                {
+                    _urlDocumento = "chrome-error://chromewebdata/";
+                    NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.CannotConnect));
+                } });
         }
 
         /// <summary>
-        /// Posts the steps one after the other, each as its own message.
+        /// Posts the steps one after the other, each as its own message. As in a browser, the
+        /// navigation goes on when a handler of one of its events throws.
         /// </summary>
         private static void Posta(SynchronizationContext pContesto, Action[] pPassi, int pIndice = 0)
         {
             if (pIndice < pPassi.Length)
-                pContesto.Post(_ => { pPassi[pIndice](); Posta(pContesto, pPassi, pIndice + 1); }, null);
+                pContesto.Post(_ => { try { pPassi[pIndice](); } finally { Posta(pContesto, pPassi, pIndice + 1); } }, null);
         }
 
         public Task<string> ExecuteScriptAsync(string javaScript)
         {
+            if (javaScript.Trim() == "location.href")
+                return Risposta("\"" + _urlDocumento + "\"");
             return Risposta("null");
         }
 
@@ -134,11 +144,14 @@ namespace Microsoft.Web.WebView2.Core
 
         /// <summary>
         /// The answer comes back asynchronously, posted to the caller's SynchronizationContext,
-        /// as the browser's does: a caller polling in a loop still lets the message loop run.
+        /// after a round trip of about a millisecond, as the browser's does: a caller polling in a
+        /// loop still lets the message loop run, and does not flood it (under Mono each posted
+        /// message writes a byte to a wake-up socket that DoEvents never drains; when it is full
+        /// the UI thread spins forever).
         /// </summary>
         internal static async Task<T> Risposta<T>(T pValore)
         {
-            await Task.Yield();
+            await Task.Delay(1);
             return pValore;
         }
     }
