@@ -1,3 +1,4 @@
+using Common.Tests;
 using Common.Validatori;
 using Fiscali.Anno2026.Modello770;
 using Fiscali.Forniture;

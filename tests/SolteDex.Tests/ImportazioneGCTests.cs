@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -12,45 +11,17 @@ using Xunit;
 namespace SolteDex.Tests
 {
     /// <summary>
-    /// Runs a job on a form's thread and waits for it by pumping that thread. Under Mono every
-    /// WindowsFormsSynchronizationContext posts to the first thread of the process that created a
-    /// control, so while the job runs the thread has a context of its own whose queue is run here.
+    /// Local jobs run on a FrmEdge like the browser jobs, and write into temporary folders.
     /// </summary>
     internal static class Pompa
     {
-        private sealed class ContestoThread : SynchronizationContext
-        {
-            public readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> Coda = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
-            public override void Post(SendOrPostCallback d, object state) { Coda.Enqueue(Tuple.Create(d, state)); }
-        }
-
+        /// <summary>
+        /// Runs a job on a FrmEdge as the browser jobs do (JobBrowser) and returns its outcome.
+        /// </summary>
         public static T SuForm<T>(Func<FrmEdge, Task<T>> pLavoro)
         {
             T risultato = default(T);
-            Sta.Esegui(() =>
-            {
-                SynchronizationContext precedente = SynchronizationContext.Current;
-                try
-                {
-                    using (var form = new FrmEdge())
-                    {
-                        var contesto = new ContestoThread();
-                        SynchronizationContext.SetSynchronizationContext(contesto);
-                        Task<T> task = pLavoro(form);
-                        while (!task.IsCompleted)
-                        {
-                            Application.DoEvents();
-                            while (contesto.Coda.TryDequeue(out var voce)) voce.Item1(voce.Item2);
-                            Thread.Sleep(1);
-                        }
-                        risultato = task.Result;
-                    }
-                }
-                finally
-                {
-                    SynchronizationContext.SetSynchronizationContext(precedente);
-                }
-            });
+            JobBrowser.ConForm(form => risultato = JobBrowser.Attendi(pLavoro(form)));
             return risultato;
         }
 
