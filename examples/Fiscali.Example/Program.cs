@@ -30,6 +30,11 @@ return 2;
 
 static int Leggi(string pFile)
 {
+    if (!File.Exists(pFile))
+    {
+        Console.Error.WriteLine($"File {pFile} non trovato");
+        return 1;
+    }
     // Le forniture ADE sono in Windows-1252.
     string testo = File.ReadAllText(pFile, Encoding.GetEncoding(1252));
     CEsitoBase<CTracciatoADE> esito = CFiscali.CreaTracciatoADE(testo);
