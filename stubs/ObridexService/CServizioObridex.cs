@@ -89,7 +89,6 @@ namespace ObridexService
         private Thread _thread;
 
         public string CartellaDati { get; }
-        public int Porta { get; private set; }
 
         public CServizioObridex(string pCartellaDati)
         {
@@ -99,7 +98,6 @@ namespace ObridexService
 
         public void Start(int pPorta)
         {
-            Porta = pPorta;
             _listener = new HttpListener();
             _listener.Prefixes.Add($"http://127.0.0.1:{pPorta}/");
             _listener.Start();
@@ -128,19 +126,10 @@ namespace ObridexService
                 catch (Exception) { break; }   // Stop()
                 try
                 {
-                    string risposta;
-                    if (contesto.Request.HttpMethod != "POST" || contesto.Request.Url.AbsolutePath.TrimEnd('/') != "/Messaggio")
-                    {
-                        contesto.Response.StatusCode = 404;
-                        risposta = JsonConvert.SerializeObject(Errore($"Risorsa non trovata: {contesto.Request.HttpMethod} {contesto.Request.Url.AbsolutePath}"));
-                    }
-                    else
-                    {
-                        string corpo;
-                        using (var lettore = new StreamReader(contesto.Request.InputStream, Encoding.UTF8))
-                            corpo = lettore.ReadToEnd();
-                        risposta = ElaboraMessaggio(corpo);
-                    }
+                    string corpo;
+                    using (var lettore = new StreamReader(contesto.Request.InputStream, Encoding.UTF8))
+                        corpo = lettore.ReadToEnd();
+                    string risposta = ElaboraMessaggio(corpo);
                     byte[] bytes = new UTF8Encoding(false).GetBytes(risposta);
                     contesto.Response.ContentType = "application/json; charset=utf-8";
                     contesto.Response.ContentLength64 = bytes.Length;
@@ -225,7 +214,7 @@ namespace ObridexService
         private CRisposta UploadTemplate(JObject pMessaggio)
         {
             string sesso = ((string)pMessaggio["sesso"] ?? "").Trim().ToUpperInvariant();
-            if (sesso.Length == 0 || sesso.All(char.IsLetter) == false)
+            if (sesso.Length == 0)
                 return Errore($"sesso non valido: '{sesso}'");
             string cartella = CartellaTemplate(sesso, ListaId(pMessaggio["lista_id_amministratori"]));
             bool elimina = (bool?)pMessaggio["elimina"] ?? false;
@@ -326,14 +315,13 @@ namespace ObridexService
         {
             string cartella = Path.Combine(CartellaDati, NomeCartellaOutbox);
             Directory.CreateDirectory(cartella);
-            bool html = pInvio.testo.IndexOf("<html", StringComparison.OrdinalIgnoreCase) >= 0 || pInvio.testo.IndexOf("<body", StringComparison.OrdinalIgnoreCase) >= 0;
             var sb = new StringBuilder();
             sb.Append("From: obridex-service@localhost\r\n");
             sb.Append($"To: {pInvio.email}\r\n");
             sb.Append($"Subject: Buon compleanno {pInvio.nominativo}\r\n");
             sb.Append($"Date: {DateTime.Now.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture)}\r\n");
             sb.Append("MIME-Version: 1.0\r\n");
-            sb.Append($"Content-Type: {(html ? "text/html" : "text/plain")}; charset=utf-8\r\n");
+            sb.Append("Content-Type: text/html; charset=utf-8\r\n");
             sb.Append("Content-Transfer-Encoding: 8bit\r\n\r\n");
             sb.Append(pInvio.testo);
             string nome = $"{DateTime.Now.ToString("yyyyMMdd_HHmmssfff", CultureInfo.InvariantCulture)}_{pInvio.id}.eml";

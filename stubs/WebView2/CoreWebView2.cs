@@ -9,8 +9,8 @@
 // enters the history. No document is built, so DOMContentLoaded, WebMessageReceived,
 // NewWindowRequested, DownloadStarting and WebResourceRequested are never raised, and a script
 // gives what a browser gives for a script with no result: "null". Only location.href has a value
-// on any page: about:blank before the first navigation, then the URL of the browser's own error
-// page, as a browser shows one for a page it could not load.
+// on any page: about:blank before the first navigation, then about:pagina-non-caricata, the
+// address the stand-in gives the page shown in place of one that could not be loaded.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -47,7 +47,7 @@ namespace Microsoft.Web.WebView2.Core
         public void Navigate(string uri)
         {
             if (!Uri.TryCreate(uri, UriKind.Absolute, out _))
-                throw new ArgumentException("Value does not fall within the expected range.", nameof(uri));
+                throw new ArgumentException("URI non assoluto", nameof(uri));
             AvviaNavigazione(uri, -1);
         }
 
@@ -101,7 +101,7 @@ namespace Microsoft.Web.WebView2.Core
                 },
                 () =>
                 {
-                    _urlDocumento = "chrome-error://chromewebdata/";
+                    _urlDocumento = "about:pagina-non-caricata";
                     NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.CannotConnect));
                 } });
         }

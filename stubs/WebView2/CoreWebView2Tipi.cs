@@ -145,12 +145,7 @@ namespace Microsoft.Web.WebView2.Core
     {
         internal CoreWebView2Deferral() { }
 
-        public void Complete() { }
-
-        public void Dispose()
-        {
-            Complete();
-        }
+        public void Dispose() { }
     }
 
     public class CoreWebView2DownloadOperation
@@ -207,24 +202,22 @@ namespace Microsoft.Web.WebView2.Core
 
     public enum CoreWebView2WebErrorStatus
     {
-        Unknown = 0,
-        CannotConnect = 12,
+        CannotConnect,
     }
 
     public enum CoreWebView2WebResourceContext
     {
-        All = 0,
+        All,
     }
 
     public enum CoreWebView2DownloadState
     {
-        InProgress = 0,
-        Interrupted = 1,
-        Completed = 2,
+        InProgress,
+        Interrupted,
+        Completed,
     }
 
     public enum CoreWebView2DownloadInterruptReason
     {
-        None = 0,
     }
 }

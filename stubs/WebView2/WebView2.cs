@@ -45,7 +45,7 @@ namespace Microsoft.Web.WebView2.WinForms
                 if (value == null)
                     throw new ArgumentNullException(nameof(Source));
                 if (!value.IsAbsoluteUri)
-                    throw new ArgumentException("Only absolute URI is allowed", nameof(Source));
+                    throw new ArgumentException("Source: URI non assoluto", nameof(Source));
                 if (CoreWebView2 != null && (_source == null || _source.AbsoluteUri != value.AbsoluteUri))
                     CoreWebView2.Navigate(value.AbsoluteUri);
                 _source = value;
@@ -97,7 +97,7 @@ namespace Microsoft.Web.WebView2.WinForms
         private CoreWebView2 CoreInizializzato()
         {
             if (CoreWebView2 == null)
-                throw new InvalidOperationException("The instance of CoreWebView2 is uninitialized and unable to complete this operation. See EnsureCoreWebView2Async.");
+                throw new InvalidOperationException("CoreWebView2 non inizializzato");
             return CoreWebView2;
         }
     }

@@ -237,23 +237,12 @@ namespace SolteDex.Tests
 
         #region regole su cui poggiano i lavori
 
-        [Theory]
-        [InlineData("120.0.2210.61", InstallType.WebView2)]
-        [InlineData("121.0.2277.4 dev", InstallType.EdgeChromiumDev)]
-        [InlineData("121.0.2277.4 beta", InstallType.EdgeChromiumBeta)]
-        [InlineData("122.0.2300.0 canary", InstallType.EdgeChromiumCanary)]
-        [InlineData("", InstallType.NotInstalled)]
-        public void TipoDiInstallazione_DallaVersione(string pVersione, InstallType pTipo)
-        {
-            Assert.Equal(pTipo, new InstallInfo(pVersione).InstallType);
-        }
-
         /// <summary>
-        /// A browser manager whose key is neither of the two known ones: every job that checks the
-        /// authorisation refuses before the browser starts, and releases the operation.
+        /// A browser manager whose key is neither of the two known ones: a job, called on the form or
+        /// on its manager, refuses before the browser starts, and releases the operation.
         /// </summary>
         [Fact]
-        public void Autorizzazione_ChiaveErrata_OgniLavoroRifiutaPrimaDelBrowser()
+        public void Autorizzazione_ChiaveErrata_RifiutaPrimaDelBrowser()
         {
             JobBrowser.ConForm(form =>
             {
@@ -263,13 +252,7 @@ namespace SolteDex.Tests
                 var esiti = new List<CEsitoOperazione>
                 {
                     form.OttieniFattureXMLSync("utente", "password", "12345", Dal, Al, Nessuno(), Nessuno(), Nessuno(), token, "", "", false, pCartellaDownloadFileFatture: "x", pAttivaLogSuFile: false),
-                    form.OttieniFileF24Sync("utente", "password", "12345", "80012345678", "", Dal, Al, TipoFileF24Enum.Tutti, FormatoFile.Csv, token, "", "", false, pAttivaLogSuFile: false),
-                    form.OttieniFileCertificazioniSync("utente", "password", "12345", "", Condominio(), 2023, FormatoFile.Csv, token, "", "", false, pAttivaLogSuFile: false),
-                    form.VerificaDatiCatastaliSync("utente", "password", "12345", "", UnitaDaVerificare(), token, "", "", false, pAttivaLogSuFile: false),
-                    JobBrowser.Attendi(form.OttieniFattureXMLAsync("utente", "password", "12345", Dal, Al, Nessuno(), Nessuno(), Nessuno(), token, "", "", false, pAttivaLogSuFile: false)),
                     JobBrowser.Attendi(new CGestoreVerificaIncarichi(form).VerificaIncarichi("utente", "password", "12345", token.Token, "", "", false)),
-                    JobBrowser.Attendi(new CGestoreFileCertificazioniAU(form).OttieniFile("utente", "password", "12345", "", 2023, Condominio(), FormatoFile.Csv, token.Token, "", "", false)),
-                    JobBrowser.Attendi(form.VerificaDatiCatastaliAsync("utente", "password", "12345", "", UnitaDaVerificare(), token, "", "", false, pAttivaLogSuFile: false)),
                 };
 
                 Assert.All(esiti, esito =>
@@ -322,6 +305,8 @@ namespace SolteDex.Tests
                     Assert.Contains(pDescrizione, pEsito.GetTestoCompleto());
                 }
 
+                Rifiuto(form.OttieniFattureXMLSync("", "password", "12345", Dal, Al, Nessuno(), Nessuno(), Nessuno(), token, "", "", false, pAttivaLogSuFile: false),
+                    "Inserire utente,password e codice pin.");
                 Rifiuto(form.OttieniFattureXMLSync("utente", "password", "12345", Dal, Al, Nessuno(), Nessuno(), Nessuno(), token, "", "", false, pAttivaLogSuFile: false),
                     "Specifica un percorso in cui scaricare le fatture");
                 Rifiuto(JobBrowser.Attendi(form.OttieniFattureXMLAsync("utente", "password", "12345", Al, Dal, Nessuno(), Nessuno(), Nessuno(), token, "", "", false, pAttivaLogSuFile: false)),

@@ -46,6 +46,15 @@ namespace SolteDex.Tests
             using (var conn = new SQLiteConnection("Data Source=" + percorso))
             {
                 conn.Open();
+                void Inserisci(string pTabella, params object[] pValori)
+                {
+                    using (var cmd = new SQLiteCommand($"INSERT INTO {pTabella} VALUES({string.Join(", ", pValori.Select((v, i) => "@p" + i))})", conn))
+                    {
+                        for (int i = 0; i < pValori.Length; i++)
+                            cmd.Parameters.AddWithValue("@p" + i, pValori[i]);
+                        cmd.ExecuteNonQuery();
+                    }
+                }
                 string sql = @"
 CREATE TABLE Amministratori(Id INTEGER, Nominativo TEXT, CodiceFiscale TEXT);
 CREATE TABLE Condomini(Id INTEGER, AmministratoreId INTEGER, CodiceFiscale TEXT, ConversionId TEXT, Tipologia INTEGER, Denominazione TEXT, CatastoCodice TEXT, CatastoFoglio TEXT);
@@ -62,26 +71,26 @@ CREATE TABLE Gestioni(Id INTEGER, CondominioId INTEGER, Descrizione TEXT, stato 
 CREATE TABLE Millesimi(Id INTEGER, CondominioId INTEGER, Codice TEXT, ConversionId TEXT, Descrizione TEXT);
 CREATE TABLE MillesimiUi(MillesimiId INTEGER, UiId INTEGER, Valore TEXT);
 CREATE TABLE Conti(Id INTEGER, GestioneId INTEGER, CondominioId INTEGER, Descrizione TEXT, MillesimoId INTEGER, ConversionId TEXT);
-CREATE TABLE Sottoconti(Id INTEGER, ContoId INTEGER, Descrizione TEXT, ConversionId TEXT);
-INSERT INTO Amministratori VALUES(1, 'Studio Bianchi', 'BNCLRA70A41H501X');
-INSERT INTO Condomini VALUES(1, 1, '80012345678', '7', 2, 'Condominio Via Roma 1', 'H501', '10');
-INSERT INTO Condomini VALUES(2, 1, '', '8', 1, 'Senza codice fiscale', '', '');
-INSERT INTO Indirizzi VALUES(2, 1, 'Via Roma 1', '00100', 'Roma', 'RM');
-INSERT INTO Indirizzi VALUES(4, 1, 'Via Verdi 2', '00199', 'Roma', 'RM');
-INSERT INTO ContiCorrenti VALUES(1, 2, 'IT60X0542811101000000123456', 'SIA01', 'CUC01', 'BPMOIT22');
-INSERT INTO Soggetti VALUES(1, '11', 'SIG.', 'Rossi Mario', 'RSSMRA80A01H501U', '');
-INSERT INTO Contatti VALUES(4, 1, 2, 'mario.rossi@example.it');
-INSERT INTO SettoriFornitori VALUES(1, 'Ascensorista');
-INSERT INTO Fornitori VALUES(1, 1, '15', '', '', 'Ascensori Verdi SRL', '01234567890', '01234567890', 0, '1040', '4', '22', '0', '0');
-INSERT INTO ""Scale"" VALUES(1, 1, 'A', 'Scala A');
-INSERT INTO Ui VALUES(1, 1, '3', '101', 'box auto', '2', '100', '5');
-INSERT INTO UiComposizione VALUES(1, 1, 1, '100', 1, '2020-01-01 00:00:00', '0001-01-01 00:00:00');
-INSERT INTO Gestioni VALUES(1, 1, 'Gestione ORDINARIA 2024', 0, '2024-01-01', '2024-12-31', '31');
-INSERT INTO Millesimi VALUES(1, 1, 'A', '41', 'Proprietà generale');
-INSERT INTO MillesimiUi VALUES(1, 1, '1000');
-INSERT INTO Conti VALUES(1, 1, 1, 'Spese generali', 1, '51');
-INSERT INTO Sottoconti VALUES(1, 1, 'Pulizie scale', '61');";
+CREATE TABLE Sottoconti(Id INTEGER, ContoId INTEGER, Descrizione TEXT, ConversionId TEXT);";
                 using (var cmd = new SQLiteCommand(sql, conn)) { cmd.ExecuteNonQuery(); }
+                Inserisci("Amministratori", 1, "Studio Bianchi", "BNCLRA70A41H501X");
+                Inserisci("Condomini", 1, 1, "80012345678", "7", 2, "Condominio Via Roma 1", "H501", "10");
+                Inserisci("Condomini", 2, 1, "", "8", 1, "Senza codice fiscale", "", "");
+                Inserisci("Indirizzi", 2, 1, "Via Roma 1", "00100", "Roma", "RM");
+                Inserisci("Indirizzi", 4, 1, "Via Verdi 2", "00199", "Roma", "RM");
+                Inserisci("ContiCorrenti", 1, 2, "IT60X0542811101000000123456", "SIA01", "CUC01", "BPMOIT22");
+                Inserisci("Soggetti", 1, "11", "SIG.", "Rossi Mario", "RSSMRA80A01H501U", "");
+                Inserisci("Contatti", 4, 1, 2, "mario.rossi@example.it");
+                Inserisci("SettoriFornitori", 1, "Ascensorista");
+                Inserisci("Fornitori", 1, 1, "15", "", "", "Ascensori Verdi SRL", "01234567890", "01234567890", 0, "1040", "4", "22", "0", "0");
+                Inserisci("\"Scale\"", 1, 1, "A", "Scala A");
+                Inserisci("Ui", 1, 1, "3", "101", "box auto", "2", "100", "5");
+                Inserisci("UiComposizione", 1, 1, 1, "100", 1, "2020-01-01 00:00:00", "0001-01-01 00:00:00");
+                Inserisci("Gestioni", 1, 1, "Gestione ORDINARIA 2024", 0, "2024-01-01", "2024-12-31", "31");
+                Inserisci("Millesimi", 1, 1, "A", "41", "Proprietà generale");
+                Inserisci("MillesimiUi", 1, 1, "1000");
+                Inserisci("Conti", 1, 1, 1, "Spese generali", 1, "51");
+                Inserisci("Sottoconti", 1, 1, "Pulizie scale", "61");
             }
             SQLiteConnection.ClearAllPools();
             return percorso;

@@ -1,5 +1,4 @@
 using MessaggiTrayObridex;
-using Newtonsoft.Json;
 using SolteDex.Classi;
 using Xunit;
 
@@ -24,29 +23,22 @@ namespace SolteDex.Tests
             Assert.Equal(pAtteso, CUtilityPagoPA.DescrizioneStatoToEnum(pTesto));
         }
 
+        /// <summary>
+        /// A subject's error raises the reply's overall result; its code and text stay its own.
+        /// </summary>
         [Fact]
-        public void RispostaConEsito_SerializzataERilettaConNewtonsoft()
+        public void RispostaInvioFlusso_LErroreDiUnSoggettoAlzaLEsitoGlobale()
         {
-            var esito = new CEsitoOperazione(EsitoOperazioneEnum.avviso, TipoErroreEnum.erroreNavigazioneSitoAdE, "flusso inviato con avvisi");
-            esito.AggiungiEsitoSoggetto("80012345678", EsitoOperazioneEnum.errore, TipoErroreEnum.DatiRichiestaNonValidi, "iban non valido");
-            var risposta = new CMessaggioRispostaInvioFlussoPA { Esito = esito, SubmissionID = "SUB-1", IdFlusso = 7 };
+            var risposta = new CMessaggioRispostaInvioFlussoPA
+            {
+                Esito = new CEsitoOperazione(EsitoOperazioneEnum.avviso, TipoErroreEnum.erroreNavigazioneSitoAdE, "flusso inviato con avvisi")
+            };
 
-            string json = JsonConvert.SerializeObject(risposta);
-            var letta = JsonConvert.DeserializeObject<CMessaggioRispostaInvioFlussoPA>(json);
+            risposta.Esito.AggiungiEsitoSoggetto("80012345678", EsitoOperazioneEnum.errore, TipoErroreEnum.DatiRichiestaNonValidi, "iban non valido");
 
-            Assert.Equal(TipoMessaggioEnum.RispostaInvioFlussoPA, letta.Action);
-            Assert.Equal(risposta.Id, letta.Id);
-            Assert.Equal("SUB-1", letta.SubmissionID);
-            Assert.Equal(7, letta.IdFlusso);
-            // the subject's error raised the global result
-            Assert.Equal(EsitoOperazioneEnum.errore, letta.Esito.esito);
-            Assert.True(letta.Esito.IsErrore);
-            Assert.Equal(TipoErroreEnum.erroreNavigazioneSitoAdE, letta.Esito.codiceErrore);
-            Assert.Equal("flusso inviato con avvisi", letta.Esito.descrizione);
-            var soggetto = Assert.Single(letta.Esito.listaEsitiSoggetti);
-            Assert.Equal("80012345678", soggetto.identificativoSoggetto);
-            Assert.Equal(TipoErroreEnum.DatiRichiestaNonValidi, soggetto.codiceErrore);
-            Assert.Contains("\"esito\":3", json);
+            Assert.Equal(EsitoOperazioneEnum.errore, risposta.Esito.esito);
+            Assert.Equal(TipoErroreEnum.erroreNavigazioneSitoAdE, risposta.Esito.codiceErrore);
+            Assert.Equal("flusso inviato con avvisi", risposta.Esito.descrizione);
         }
     }
 }

@@ -206,8 +206,8 @@ namespace Common.ADE {
                             nTipo = nCampo[i];
                             int nCar = -1;
                             if (nTipo == 0) {
-                                // A digit gives 0–9 directly. Mended: an omocodia letter (L M N P Q
-                                // R S T U V in place of a digit) counts with its own letter value,
+                                // A digit gives 0–9 directly. An omocodia letter (L M N P Q R S
+                                // T U V in place of a digit) counts with its own letter value,
                                 // as the check character is computed; any other letter stays -1.
                                 nCar = "0123456789".IndexOf(chCar);
                                 if (nCar == -1 && "LMNPQRSTUV".Contains(chCar)) {

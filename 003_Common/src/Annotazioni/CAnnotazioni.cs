@@ -37,8 +37,8 @@ public class CAnnotazioneSostituisci : Attribute
     public virtual dynamic? ValoreDaAssegnare() => null;
 
     /// <summary>
-    /// Mended: returns the value to store (the replacement, or the input when it is not to be
-    /// replaced); it assigned the by-value parameter, so nothing reached the caller.
+    /// Returns the value to store: the replacement, or the input when it is not to be
+    /// replaced.
     /// </summary>
     public virtual dynamic? DoParse(dynamic? pValore)
     {

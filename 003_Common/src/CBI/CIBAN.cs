@@ -87,8 +87,8 @@ public static class CIBAN
         CIBAN_Scorporato ret = new();
 
         // The fields are filled only when the IBAN passes validation. Otherwise an empty object is
-        // returned. Mended: the parts are sliced from the cleaned IBAN that was validated (not from
-        // the raw input), and CodicePaese is set.
+        // returned. All the parts, CodicePaese included, are sliced from the cleaned IBAN that was
+        // validated.
         if (IsValido(pIBAN).IsOK)
         {
             string ibanPulito = GetPulito(pIBAN);

@@ -616,7 +616,7 @@ namespace Common.Entità
             {
                 var vEsitoConflitto = new CEsitoBase(EsitoOperazione.Errore, "");
                 vEsitoConflitto.Descrizione = "Scartato: \"Vero\"";
-                // Mended: the outcome is added (it was built and dropped).
+                // The discard is added to the outcome as an error.
                 vEsito.AggiungiEsito(vEsitoConflitto);
             }
 

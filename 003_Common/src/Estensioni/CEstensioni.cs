@@ -80,7 +80,7 @@ namespace Common.Estensioni {
             }
             return ret;
         }
-        // Mended: this overload wins over the 3-argument default, so it passes the same ", " (it glued "" before).
+        // This overload wins over the 3-argument one's default, so it passes the same ", ".
         public static string Concatena(this string pStringaAttuale, string pStringaDaAggiungere) {
             return Concatena(pStringaAttuale, pStringaDaAggiungere, ", ");
         }
@@ -408,8 +408,8 @@ namespace Common.Estensioni {
                     pCacheEntità = Istanza.Globale.App.GestoreCache.GetCacheEntità(pTipoAttuale);
                 }
                 var pPropertyTrovata = pCacheEntità.GetCacheCampo(progressiviDaRisolvere[i])?.Proprietà;
-                // Any unresolved segment makes the whole path resolve to null (mended: the unknown
-                // name no longer throws on the null cache entry).
+                // Any unresolved segment, an unknown name included, makes the whole path resolve
+                // to null.
                 if (pPropertyTrovata == null) return null;
                 if (i == (progressiviDaRisolvere.Length - 1)) { //'Se è l'ultima property, to return
                     return pPropertyTrovata;

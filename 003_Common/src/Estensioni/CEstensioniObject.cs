@@ -90,7 +90,7 @@ namespace Common.Estensioni {
                 string nomeProprieta = lstGerarchia[i];
                 proprietà = oggettoCache.GetCacheCampo(nomeProprieta)?.Proprietà;
                 //se non esiste la proprietà allora restituisco NULL (rimane il primo oggetto)
-                // Mended: an unknown name has no cache entry, so "?." gives null instead of throwing.
+                // An unknown name has no cache entry, so "?." gives null for it too.
                 if(proprietà == null) {
                     // A missing segment returns null, and the out value is the object reached so
                     // far.

@@ -38,8 +38,17 @@ public class CFontResolver : IFontResolver {
 	/// </summary>
 	public byte[] GetFont(string faceName) {
 		// Carica i dati della font
-		// Without the Windows folder (Linux), the metric-compatible LiberationSans faces of fonts-liberation stand in for Arial.
-		if (!Directory.Exists(DefaultFontPath)) return File.ReadAllBytes("/usr/share/fonts/truetype/liberation/LiberationSans-" + faceName switch { "arialbd.ttf" => "Bold", "ariali.ttf" => "Italic", "arialbi.ttf" => "BoldItalic", _ => "Regular" } + ".ttf");
+		// Without the Windows folder (Linux), the metric-compatible LiberationSans faces of
+		// fonts-liberation stand in for Arial.
+		if (!Directory.Exists(DefaultFontPath)) {
+			string stile = faceName switch {
+				"arialbd.ttf" => "Bold",
+				"ariali.ttf" => "Italic",
+				"arialbi.ttf" => "BoldItalic",
+				_ => "Regular"
+			};
+			return File.ReadAllBytes("/usr/share/fonts/truetype/liberation/LiberationSans-" + stile + ".ttf");
+		}
 		return File.ReadAllBytes(DefaultFontPath + faceName);
 	}
 }

@@ -1,28 +1,18 @@
-using System;
-using System.Collections.Generic;
-
 namespace SolteDex.Classi
 {
     /// <summary>
-    /// Restituisce il codice provincia come elencato nella combo 'provincia' del sito del catasto.
-    /// Di norma è la sigla della provincia; fanno eccezione i comuni il cui ufficio catastale è in
-    /// un'altra provincia, elencati in ProvinceDiverse (chiave: codice catastale del comune).
+    /// Restituisce il codice provincia come elencato nella combo 'provincia' del sito del catasto:
+    /// la sigla della provincia.
     /// </summary>
     public class CMappingProvinceVsCatasto
     {
-        public Dictionary<string, string> ProvinceDiverse { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
-        public CEsitoOperazione<string> GetProvinciaCatasto(string tipoUnita, string siglaProvincia, string codiceCatastaleComune)
+        public CEsitoOperazione<string> GetProvinciaCatasto(string pTipoUnita, string pSiglaProvincia, string pCodiceCatastaleComune)
         {
-            if (!string.IsNullOrEmpty(codiceCatastaleComune) && ProvinceDiverse.TryGetValue(codiceCatastaleComune.Trim(), out string provincia))
+            if (string.IsNullOrWhiteSpace(pSiglaProvincia))
             {
-                return CEsitoOperazione<string>.CreaEsitoOK(provincia);
+                return CEsitoOperazione<string>.CreaEsitoErrore("Provincia non indicata per il comune '" + pCodiceCatastaleComune + "'");
             }
-            if (string.IsNullOrWhiteSpace(siglaProvincia))
-            {
-                return CEsitoOperazione<string>.CreaEsitoErrore("Provincia non indicata per il comune '" + codiceCatastaleComune + "'");
-            }
-            return CEsitoOperazione<string>.CreaEsitoOK(siglaProvincia.Trim().ToUpper());
+            return CEsitoOperazione<string>.CreaEsitoOK(pSiglaProvincia.Trim().ToUpper());
         }
     }
 }

@@ -1,10 +1,12 @@
  namespace SolteDex.Classi
 {
     /// <summary>
-    /// The order sets the underlying values 0 to 4.
+    /// The order sets the underlying values 0 to 6.
     /// </summary>
     public enum LogGravitaEnum
     {
+        testo,
+        avviso,
         dettagliato,
         per_utente,
         successo,

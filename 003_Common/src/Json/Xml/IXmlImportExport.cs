@@ -310,7 +310,7 @@ public interface IXmlImportExport
             int lNodiMappabili = 0;
             int lNodiMappati = 0;
 
-            // Mended: the object filled is pTarget (it was this instance).
+            // The object filled is pTarget.
             PopolaOggettoDaXElement(pTarget, lDocument, ref lNodiMappabili, ref lNodiMappati);
 
             // An XML with nothing mappable gives a ratio of 0, which fails any positive threshold;

@@ -52,8 +52,7 @@ public abstract class CTracciato : CBase
       CEsitoBase vEsito = new CEsitoBase(GestioneErrori.EsitoOperazione.OK, "") { Titolo = "Lettura da file", RiferimentoValoreElaborato = pPercorso };
 
       CEsitoBase<string> vCarica = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso);
-      // Mended: a failed read is added to the outcome (it was dropped and the outcome stayed OK);
-      // the text is parsed only when it was read.
+      // A failed read is added to the outcome; the text is parsed only when it was read.
       if (vCarica.IsErrore) vEsito.AggiungiEsito(vCarica);
       else vEsito.AggiungiEsito(Leggi(vCarica.Dato));
 

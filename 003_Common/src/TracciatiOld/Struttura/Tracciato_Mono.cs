@@ -68,9 +68,8 @@ public abstract class CTracciatoConRecord<T> : CTracciatoConRecord where T : CRe
          }
          catch (Exception vEx)
          {
-            // Mended: an exception ends only its own line (it stopped the whole reading and left
-            // the half-filled record in the list): the record is dropped, the error names the
-            // line, and reading goes on.
+            // An exception ends only its own line: its half-filled record is dropped, the error
+            // names the line, and reading goes on.
             if (vRecord is T vRecordLetto) Record.Remove(vRecordLetto);
             var vErrore = new CEsitoBase(vEx);
             vErrore.Descrizione = "Riga " + vNumeroRiga + ": " + vErrore.Descrizione;
