@@ -48,7 +48,7 @@ namespace SolteDex.Host
                             PercorsoFileClpcMrDoc = args[1],
                             TipoFile = TipoFileCLPC_MRDOC.FileCLPLC,
                             PercorsoFileComuni = args[2],
-                            Condomini = elenco.datoAggiuntivo,
+                            Condomini = elenco.datoAggiuntivo.GetRange(0, 1),
                             EffettuaVerificheCatastoAdE = false,
                         };
                         return Stampa(Attendi(new CGestoreImportDatiObridex(frm).ImportazioneDatiDaAltroGestionale(richiesta)));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,6 +53,48 @@ namespace SolteDex.Tests
                 Record(10, 1, "Z"),
             }) + "\r\n");
             return percorso;
+        }
+
+        /// <summary>
+        /// A CLPC file with two condominiums, each B record followed by its C records: 80012340015
+        /// (Rome), whose unit sub 1 has two owners (600 and 400) and a tenant (100) and whose sub 2
+        /// has one owner (900); and 90023450026 (Milan), with one unit and one owner (500).
+        /// </summary>
+        private static string CreaFileDueCondomini(string pCartella, out string pFileComuni)
+        {
+            pFileComuni = Path.Combine(pCartella, "comuni.csv");
+            File.WriteAllLines(pFileComuni, new[] { "F205;MILANO;MI", "H501;ROMA;RM" });
+            string percorso = Path.Combine(pCartella, "due.clpc");
+            File.WriteAllText(percorso, string.Join("\r\n", new[]
+            {
+                Record(270, 1, "B", 26, "2023", 47, "ROSSI MARIO", 71, "RAG.", 245, "80012340015", 259, "H501"),
+                UnitaCLPC("10", "100", "1", "RSSMRA80A01H501U", "0", "000000600"),
+                UnitaCLPC("10", "100", "1", "VRDLGU75B02H501Z", "0", "000000400"),
+                UnitaCLPC("10", "100", "1", "NRENNA90A41H501Q", "1", "000000100"),
+                UnitaCLPC("10", "100", "2", "BNCNNA60C43H501K", "0", "000000900"),
+                Record(270, 1, "B", 26, "2024", 47, "BIANCHI LUCA", 71, "DOTT.", 245, "90023450026", 259, "F205"),
+                UnitaCLPC("20", "200", "1", "VRDGPP70A01F205X", "0", "000000500"),
+            }) + "\r\n");
+            return percorso;
+        }
+
+        /// <summary>
+        /// Lists the condominiums of the file and imports the one at pIndice, as the caller that
+        /// chooses it does.
+        /// </summary>
+        private static CEsitoOperazione ImportaCondominioDelFile(string pCartella, int pIndice)
+        {
+            var richiesta = Richiesta(pCartella);
+            richiesta.PercorsoFileClpcMrDoc = CreaFileDueCondomini(pCartella, out string comuni);
+            richiesta.PercorsoFileComuni = comuni;
+            richiesta.TipoFile = TipoFileCLPC_MRDOC.FileCLPLC;
+            CComuneObridex.PercorsoFileComuni = comuni;
+            var elenco = Pompa.SuForm(form => Task.FromResult(new CGestoreImportDatiObridex(form).GetListaCondominiInCLPC(richiesta.PercorsoFileClpcMrDoc)));
+            Assert.Equal(2, elenco.datoAggiuntivo.Count);
+            richiesta.Condomini = new List<CCondominioCSV> { elenco.datoAggiuntivo[pIndice] };
+            CEsitoOperazione esito = Importa(richiesta);
+            Assert.True(esito.esito != EsitoOperazioneEnum.errore, Dettaglio(esito));
+            return esito;
         }
 
         private static CReqImportDatiPerObridex Richiesta(string pCartella)
@@ -131,6 +174,57 @@ namespace SolteDex.Tests
             Assert.EndsWith(";C80012345678;INI;INIZIALE;INIZIALE;01/01/2023;31/12/2023", esercizi[1]);
             Assert.True(File.Exists(Path.Combine(esito.fileProdotto, "tabelle_millesimali.csv")));
             Assert.True(File.Exists(Path.Combine(esito.fileProdotto, "piano_dei_conti.csv")));
+        }
+
+        /// <summary>
+        /// Choosing the second condominium of the file imports its B record and only the C records
+        /// after it.
+        /// </summary>
+        [Fact]
+        public void ImportazioneDatiDaAltroGestionale_SecondoCondominioDelFileCLPC()
+        {
+            CEsitoOperazione esito = ImportaCondominioDelFile(Pompa.CartellaTemporanea(), 1);
+
+            Assert.StartsWith("C90023450026;DOTT. BIANCHI LUCA;;;90023450026;;;;MILANO;MI;", Righe(esito, "condomini.csv")[1]);
+            var ui = Righe(esito, "ui.csv");
+            Assert.Equal(2, ui.Length);
+            Assert.Contains(";C90023450026;", ui[1]);
+            Assert.Contains(";1000,00000;;20;200;;1;", ui[1]);
+        }
+
+        /// <summary>
+        /// A unit's thousandths are its expense over all its rows, tenant's included, written on its
+        /// first row; the ownership percentages are per role.
+        /// </summary>
+        [Fact]
+        public void ImportazioneDatiDaAltroGestionale_MillesimiDellUnitaSuTutteLeRighe()
+        {
+            CEsitoOperazione esito = ImportaCondominioDelFile(Pompa.CartellaTemporanea(), 0);
+
+            var ui = Righe(esito, "ui.csv").Skip(1).ToList();
+            Assert.Equal(new[] { "550,00000", "", "", "450,00000" }, ui.Select(x => x.Split(';')[13]));
+            Assert.Equal(new[] { "PR;60,00000", "PR;40,00000", "IN;100,00000", "PR;100,00000" }, ui.Select(x => string.Join(";", x.Split(';').Skip(24).Take(2))));
+        }
+
+        /// <summary>
+        /// The host example imports the first condominium of the file, as its comment says.
+        /// </summary>
+        [Fact]
+        public void HostDiEsempio_ClpcImportaIlPrimoCondominioDelFile()
+        {
+            string cartella = Pompa.CartellaTemporanea(), export = Path.Combine(cartella, "export");
+            string file = CreaFileDueCondomini(cartella, out string comuni);
+            string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolteDex.Host.exe");
+            using (var processo = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" clpc \"{file}\" \"{comuni}\" \"{export}\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string uscita = processo.StandardOutput.ReadToEnd();
+                Assert.True(processo.WaitForExit(60000));
+                Assert.True(processo.ExitCode == 0, uscita);
+            }
+
+            var condomini = File.ReadAllLines(Path.Combine(Assert.Single(Directory.GetDirectories(export)), "condomini.csv"));
+            Assert.Equal(2, condomini.Length);
+            Assert.StartsWith("C80012340015;", condomini[1]);
         }
 
         [Fact]

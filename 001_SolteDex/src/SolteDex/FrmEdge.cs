@@ -858,11 +858,11 @@ namespace SolteDex
         {
             CEsitoOperazione risultato = new CEsitoOperazione();
 
+            CEsitoOperazione esitoStart = GestoreBrowser.StartOperazioneSync("Verifica credenziali");
+            if (!esitoStart.IsOk) return esitoStart;
+
             try
             {
-                CEsitoOperazione esitoStart = GestoreBrowser.StartOperazioneSync("Verifica credenziali");
-                if (!esitoStart.IsOk) return esitoStart;
-
                 SetCancellationToken(pCancellationToken);
                 logWriter.AttivaLogSuFile = pAttivaLogSuFile;
                 GestoreBrowser.AutenticazioneConSPID = pTipoLogin != TipoLoginEnum.conCredenziali;
@@ -1178,13 +1178,13 @@ namespace SolteDex
         {
             CEsitoOperazione risultato = new CEsitoOperazione();
 
+            // As in VerificaAutenticazioneAsync, the start check is before the try, so a refused
+            // start leaves the running operation's lock in place.
+            CEsitoOperazione esitoStart = GestoreBrowser.StartOperazioneSync("Cambio password");
+            if (!esitoStart.IsOk) return esitoStart;
+
             try
             {
-                // As in VerificaAutenticazioneAsync, the start check is inside the try, so a
-                // refused start also runs ResetOperazioneInCorso.
-                CEsitoOperazione esitoStart = GestoreBrowser.StartOperazioneSync("Cambio password");
-                if (!esitoStart.IsOk) return esitoStart;
-
                 SetCancellationToken(pCancellationToken);
                 logWriter.AttivaLogSuFile = pAttivaLogSuFile;
                 if (pTipoLogin != TipoLoginEnum.conCredenziali)

@@ -61,13 +61,14 @@ namespace SolteDex.Classi
             string pUtenteLicenza, string pPasswordLicenza, bool pAttivaGestioneLicenze,            
             bool pMostraBrowser = false, IProgress<CProgressoElaborazione> pProgress = null, string pTipologiaUtente = "")
         {
+            // Refuses to start while another operation holds the browser, and returns that
+            // outcome unchanged. The try/finally begins only after a successful start, so a
+            // refused start leaves the other operation's lock in place.
+            CEsitoOperazione lEsito = browserHost.GestoreBrowser.StartOperazioneSync("Visualizza indirizzo telematico");
+            if (!lEsito.IsOk) { return lEsito; }
+
             try
             {
-                // Refuses to start while another operation holds the browser, and returns that
-                // outcome unchanged.
-                CEsitoOperazione lEsito = browserHost.GestoreBrowser.StartOperazioneSync("Visualizza indirizzo telematico");
-                if (!lEsito.IsOk) { return lEsito; }
-
                 if (pMostraBrowser) { browserHost.MostraFinestraBrowser(false, false); }
                 InizializzaDatiGenerali(pUtenteLicenza, pPasswordLicenza, pAttivaGestioneLicenze, pMostraBrowser, pCancellationToken, pProgress);
 
@@ -125,11 +126,11 @@ namespace SolteDex.Classi
             string pUtenteLicenza, string pPasswordLicenza, bool pAttivaGestioneLicenze,
             bool pMostraBrowser = false, IProgress<CProgressoElaborazione> pProgress = null, string pTipologiaUtente = "")
         {
+            CEsitoOperazione lEsito = browserHost.GestoreBrowser.StartOperazioneSync("Assegna indirizzo telematico");
+            if (!lEsito.IsOk) { return lEsito; }
+
             try
             {
-                CEsitoOperazione lEsito = browserHost.GestoreBrowser.StartOperazioneSync("Assegna indirizzo telematico");
-                if (!lEsito.IsOk) { return lEsito; }
-
                 if (pMostraBrowser) { browserHost.MostraFinestraBrowser(false, false); }
                 InizializzaDatiGenerali(pUtenteLicenza, pPasswordLicenza, pAttivaGestioneLicenze, pMostraBrowser, pCancellationToken, pProgress);
 

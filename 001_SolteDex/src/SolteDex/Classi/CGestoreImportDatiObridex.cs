@@ -1283,10 +1283,18 @@ namespace SolteDex.Classi {
 				//suddivido in righe
 				string[] righeCLPC = pTestoFileCLPC.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 				int riga = 0;
+				bool bloccoCondominio = false;
 				foreach(var rigaCLPC in righeCLPC) {
 					riga++;
-					// Only lines starting with "B" and "C" are used. Every other record type is
-					// skipped.
+					// Only the "B" record whose tax code (position 245, length 11) is the
+					// condominium's and the "C" records after it, up to the next "B", are used.
+					// Every other record is skipped.
+					if(rigaCLPC.StartsWith("B")) {
+						bloccoCondominio = ValoreCampo(rigaCLPC, 245, 11) == condominio.c_fisc;
+					}
+					if(!bloccoCondominio) {
+						continue;
+					}
 					if(rigaCLPC.StartsWith("B")) {   //Intestazione
 						string nominativoAmministratore = ValoreCampo(rigaCLPC, 47, 24);
 						string titoloAmministratore = ValoreCampo(rigaCLPC, 71, 20);
@@ -1832,11 +1840,11 @@ namespace SolteDex.Classi {
 							x.sub.Equals(uicat.sub) &&
 							x.ruolo.Equals(uicat.ruolo)).ToList();
 
-						// Thousandths are the unit's share of the total expense over all units. A
-						// spend of 250 out of a total of 10000 gives 25 thousandths. They are
-						// written only on the first row with these coordinates, through
-						// RiportaMillesimiUI.
-						decimal millesimiUI = (uicat.totale_spesa_ui / sommaDella) * 1000;
+						// Thousandths are the unit's expense over all its rows, whatever the role,
+						// as a share of the total expense over all units. A spend of 250 out of a
+						// total of 10000 gives 25 thousandths. They are written only on the first
+						// row with these coordinates, through RiportaMillesimiUI.
+						decimal millesimiUI = (_listaUnitaImmobiliari.Where(x => x.sezione == uicat.sezione && x.foglio == uicat.foglio && x.particella == uicat.particella && x.est_particella == uicat.est_particella && x.sub == uicat.sub).Sum(x => x.importo_spesa) / sommaDella) * 1000;
 						RiportaMillesimiUI(uicat.sezione, uicat.foglio, uicat.particella, uicat.est_particella, uicat.sub, millesimiUI);
 						decimal percentualiTotali = 0;
 						foreach(var unita in dettagliUnita) {
