@@ -32,6 +32,17 @@ public class CodiceFiscaleTests
         Assert.Equal("Milano", esito.Dato.LuogoNascita!.Denominazione);
     }
 
+    [Theory]
+    [InlineData(" bncgli92l63l219k ")]
+    [InlineData("BNCGLI92L63L2MVK")]
+    public void ScorporaCF_Personale_CodiceNormalizzatoEOmocodice(string pCF)
+    {
+        var esito = CADE_CF.ScorporaCF_Personale(pCF);
+
+        Assert.True(esito.IsOK, esito.GetTesto("; ", " "));
+        Assert.Equal(("Torino", new DateOnly(1992, 7, 23), Sesso.Femmina), (esito.Dato.LuogoNascita!.Denominazione, esito.Dato.DataNascita, esito.Dato.Sesso));
+    }
+
     [Fact]
     public void CalcolaCF_Personale_DaiDatiAnagrafici()
     {

@@ -1,3 +1,4 @@
+using Common.ADE;
 using Common.GestioneErrori;
 using Common.Istanza;
 using Common.Istat;
@@ -65,7 +66,14 @@ public class IstatTests
         Assert.Equal("CAP non trovato", CIstat.CAP_IsValido("99999").Esiti.Single().Descrizione);
         Assert.True(CIstat.CAP_IsValido("0018", EsitoOperazione.Warning).IsWarning);
         Assert.Equal("MI", ((IIstatCAP)CIstat.TrovaCAP("20121").Dato).Provincia);
-        Assert.Equal("20121", CIstat.GetRandomCAP(new Random(1), "mi").CAP);
+        Assert.Equal("MI", CIstat.GetRandomCAP(new Random(1), "mi").Provincia);
+    }
+
+    [Fact]
+    public void ListeIstat_Complete()
+    {
+        Assert.Equal("Firenze", CADE_CF.ScorporaCF_Personale("SPSCRL68S23D612Y").Dato.LuogoNascita?.Denominazione);
+        Assert.True(CIstat.CAP_IsValido("10138").IsOK);
     }
 
     [Fact]

@@ -34,14 +34,14 @@ public class TracciatiTests : IDisposable
         public override string EstensioneFile => "txt";
     }
 
-    private static CRecordFisso RecordFisso => new() { Nome = "Rossi", Importo = 123.45m, Data = new DateOnly(2024, 12, 31), Attivo = true, Numero = 7 };
+    private static CRecordFisso RecordFisso => new() { Nome = "Niccolò", Importo = 123.45m, Data = new DateOnly(2024, 12, 31), Attivo = true, Numero = 7 };
 
     [Fact]
     public void TracciatoRecord_Fisso_SalvaERilegge()
     {
         var tracciato = new CTracciatoFisso { SeparatoreRighe = "\r\n" };
         tracciato.Record.Add(RecordFisso);
-        Assert.Equal("ARossi     0001234531122024S007\r\n", tracciato.TrasformaInTesto());
+        Assert.Equal("ANiccolò   0001234531122024S007\r\n", tracciato.TrasformaInTesto());
 
         string percorso = Path.Combine(_cartella, "fisso.txt");
         Assert.True(tracciato.SalvaFile(percorso).IsOK);

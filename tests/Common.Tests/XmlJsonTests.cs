@@ -1,5 +1,6 @@
 using Common.Entità;
 using Common.Json;
+using Common.Json.DaSpostare;
 using Common.Json.Xml;
 using Common.Tracciati;
 
@@ -15,14 +16,21 @@ public class XmlJsonTests
         public int Quantità { get; set; }
     }
 
+    public class CRiga
+    {
+        public string Descrizione { get; set; } = "";
+    }
+
     public class CDocumento
     {
         public string Numero { get; set; } = "";
         public decimal Totale { get; set; }
+        public double Sconto { get; set; }
         public DateOnly Data { get; set; }
         public CVoce Principale { get; set; } = new();
-        // The items go straight under the root; a list written in its own wrapper element does not read back.
+        // Voci go straight under the root, Righe inside their own wrapper element.
         [CXmlHideEnumerable] public List<CVoce> Voci { get; set; } = new();
+        public List<CRiga> Righe { get; set; } = new();
     }
 
     public class CTracciatoDocumento : CTracciatoXml
@@ -38,9 +46,10 @@ public class XmlJsonTests
         var tracciato = new CTracciatoDocumento();
         tracciato.Documento = new CDocumento
         {
-            Numero = "A/1", Totale = 12.5m, Data = new DateOnly(2024, 3, 15),
+            Numero = "A/1", Totale = 12.5m, Sconto = 2.5, Data = new DateOnly(2024, 3, 15),
             Principale = new CVoce { Codice = "P", Quantità = 1 },
-            Voci = { new CVoce { Codice = "X", Quantità = 2 }, new CVoce { Codice = "Y", Quantità = 3 } }
+            Voci = { new CVoce { Codice = "X", Quantità = 2 }, new CVoce { Codice = "Y", Quantità = 3 } },
+            Righe = { new CRiga { Descrizione = "R1" }, new CRiga { Descrizione = "R2" } }
         };
         string xml = tracciato.TrasformaInTesto();
         Assert.Contains("<CTracciatoDocumento>", xml);
@@ -61,6 +70,12 @@ public class XmlJsonTests
 
         Assert.True(tracciato.Importa("<a>").IsErrore);
         Assert.Contains("Coerenza XML insufficiente", tracciato.Importa("<R><Altro>1</Altro><Numero>1</Numero></R>").GetTesto("; "));
+    }
+
+    [Fact]
+    public void CJSonOpzioni_EsportaJson()
+    {
+        Assert.Contains("\"Codice\": \"X\"", new CJSonOpzioni().EsportaJson(new CVoce { Codice = "X" }));
     }
 
     public abstract class CAnimale : CBase

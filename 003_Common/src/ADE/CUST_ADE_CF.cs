@@ -520,17 +520,20 @@ namespace Common.ADE {
             var ecBase = IsValido_Testuale(pCF, EsitoOperazione.Errore);
             oEC.AggiungiEsito(ecBase);
             if (oEC.IsOK) {
-                oCF.CF = pCF;
+                oCF.CF = pCF.Trim().ToUpper();
+                // The parts are cut from the code with the omocodia letters (L = 0 ... V = 9) at the
+                // digit positions 7, 8, 10, 11, 13, 14, 15 turned back into digits.
+                string stCF = string.Concat(oCF.CF.Select((c, i) => i is 6 or 7 or 9 or 10 or 12 or 13 or 14 && !char.IsDigit(c) ? (char)('0' + "LMNPQRSTUV".IndexOf(c)) : c));
                 // Characters 12–15 are the birthplace code. A lookup failure stops the split.
-                var ecLuogo = Globale.App.Istat.TrovaLuogo(oCF.CF.Substring(11, 4));
+                var ecLuogo = Globale.App.Istat.TrovaLuogo(stCF.Substring(11, 4));
                 oEC.AggiungiEsito(ecLuogo);
                 if (oEC.IsOK) {
                     oCF.LuogoNascita = ecLuogo.Dato as CIstat_Luogo;
-                    string stAnno = oCF.CF.Substring(6, 2);
+                    string stAnno = stCF.Substring(6, 2);
                     // The month letter's index plus 1 gives the month number, for example "H"
                     // gives 6.
-                    string stMeseCarattere = ("ABCDEHLMPRST".IndexOf(oCF.CF[8]) + 1).ToString();
-                    int nGiorno = Convert.ToInt32(oCF.CF.Substring(9, 2));
+                    string stMeseCarattere = ("ABCDEHLMPRST".IndexOf(stCF[8]) + 1).ToString();
+                    int nGiorno = Convert.ToInt32(stCF.Substring(9, 2));
                     if (nGiorno >= 41) {
                         oCF.Sesso = Sesso.Femmina;
                         nGiorno -= 40;

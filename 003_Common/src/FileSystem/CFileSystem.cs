@@ -8,11 +8,11 @@ namespace Common.FileSystem {
     /// </summary>
     public class CFileSystem {
         /// <summary>
-        /// Legge tutto il testo del file (codifica rilevata come File.ReadAllText); in caso di errore l'esito è Errore con il messaggio dell'eccezione.
+        /// Legge tutto il testo del file (codifica null = UTF-8; un BOM la sostituisce, come in File.ReadAllText); in caso di errore l'esito è Errore con il messaggio dell'eccezione.
         /// </summary>
-        public CEsitoBase<string> ReadAllText(string pPercorso) {
+        public CEsitoBase<string> ReadAllText(string pPercorso, Encoding? pEncoding = null) {
             try {
-                return new CEsitoBase<string>(EsitoOperazione.OK) { Dato = File.ReadAllText(pPercorso) };
+                return new CEsitoBase<string>(EsitoOperazione.OK) { Dato = File.ReadAllText(pPercorso, pEncoding ?? Encoding.UTF8) };
             }
             catch (Exception ex) {
                 return new CEsitoBase<string>(EsitoOperazione.Errore, ex.Message);

@@ -67,7 +67,7 @@ namespace Common.Tracciati
                 OutputLetturaFile.Titolo = "Lettura da file";
                 OutputLetturaFile.RiferimentoValoreElaborato = pPercorso;
 
-                var Esito1 = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso);
+                var Esito1 = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso, Encoding);
                 OutputLetturaFile.AggiungiEsito(Esito1);
                 // The import runs only if the file could be read.
                 if (OutputLetturaFile.IsErrore == false)

@@ -28,8 +28,6 @@ namespace Common.Json.DaSpostare
         public static JavaScriptEncoder EncodersCaratteriItaliani {get; set;} = 
             JavaScriptEncoder.Create(UnicodeRanges.BasicLatin, UnicodeRanges.Latin1Supplement);
 
-        public static IJsonTypeInfoResolver ResolverPolimorfismo {get; set;} = CRegistrazionePolimorfismo.ClassesHierarchy;
-
         // Assemblies e tipi caricati
 
         private static readonly Lazy<List<Assembly>> _eecutingAssemblies = new(() => GetExecutingAssemblies());
@@ -37,6 +35,8 @@ namespace Common.Json.DaSpostare
 
         private static readonly Lazy<List<Type>> _loadedTypes = new(() => GetLoadedTypes());
         public static List<Type> LoadedTypes => _loadedTypes.Value;
+
+        public static IJsonTypeInfoResolver ResolverPolimorfismo {get; set;} = CRegistrazionePolimorfismo.ClassesHierarchy;
 
         private static List<Assembly> GetExecutingAssemblies()
         {

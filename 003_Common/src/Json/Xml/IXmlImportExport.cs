@@ -76,7 +76,7 @@ public interface IXmlImportExport
         }
         else if (pTipo.IsPrimitive)
         {
-            return Convert.ChangeType(pValue, pTipo);
+            return Convert.ChangeType(pValue, pTipo, System.Globalization.CultureInfo.InvariantCulture);
         }
         else if (pTipo == typeof(DateOnly))
         {
@@ -419,9 +419,9 @@ public interface IXmlImportExport
                     ? lElementAttr.ElementName 
                     : lElementType.Name;
 
-                // Items match either the property name or the item name, so both
-                // wrapped-as-property and flattened forms are accepted.
-                var lXmlItems = pXmlElement.Elements().Where(e => e.Name.LocalName == prop.Name || e.Name.LocalName == itemElementName).ToList();
+                // Items are the elements named as the item (flattened form) or the children of the
+                // element named as the property (wrapped form).
+                var lXmlItems = pXmlElement.Elements().SelectMany(e => e.Name.LocalName == itemElementName ? [e] : e.Name.LocalName == prop.Name ? e.Elements() : []).ToList();
 
                 if (lXmlItems.Count > 0)
                 {
