@@ -44,6 +44,8 @@ namespace Common.ADE {
     public static class CADE_CF {
 
         public const string SIGLA_NATO_ESTERO = "EE";
+        // Omocodia letters: in a digit position, L stands for 0, M for 1 ... V for 9.
+        private const string LettereOmocodia = "LMNPQRSTUV";
 
         //-------------------------------------------------------------------------
         public static List<CADE_CF_Errato> CFErrati { get; set; } = new List<CADE_CF_Errato>();
@@ -210,7 +212,7 @@ namespace Common.ADE {
                                 // T U V in place of a digit) counts with its own letter value,
                                 // as the check character is computed; any other letter stays -1.
                                 nCar = "0123456789".IndexOf(chCar);
-                                if (nCar == -1 && "LMNPQRSTUV".Contains(chCar)) {
+                                if (nCar == -1 && LettereOmocodia.Contains(chCar)) {
                                     nCar = cCaratteri.IndexOf(chCar);
                                 }
                             } else if (nTipo == 1) {
@@ -523,7 +525,7 @@ namespace Common.ADE {
                 oCF.CF = pCF.Trim().ToUpper();
                 // The parts are cut from the code with the omocodia letters (L = 0 ... V = 9) at the
                 // digit positions 7, 8, 10, 11, 13, 14, 15 turned back into digits.
-                string stCF = string.Concat(oCF.CF.Select((c, i) => i is 6 or 7 or 9 or 10 or 12 or 13 or 14 && !char.IsDigit(c) ? (char)('0' + "LMNPQRSTUV".IndexOf(c)) : c));
+                string stCF = string.Concat(oCF.CF.Select((c, i) => i is 6 or 7 or 9 or 10 or 12 or 13 or 14 && !char.IsDigit(c) ? (char)('0' + LettereOmocodia.IndexOf(c)) : c));
                 // Characters 12–15 are the birthplace code. A lookup failure stops the split.
                 var ecLuogo = Globale.App.Istat.TrovaLuogo(stCF.Substring(11, 4));
                 oEC.AggiungiEsito(ecLuogo);

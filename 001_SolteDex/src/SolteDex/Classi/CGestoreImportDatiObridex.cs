@@ -1826,6 +1826,8 @@ namespace SolteDex.Classi {
 						ruolo = gruppo.Key.ruolo,
 						totale_spesa_ui = gruppo.Sum(unita => unita.importo_spesa)
 					}).ToList();
+				// Each unit's expense over all its rows, whatever the role, for its thousandths.
+				var spesePerUI = _listaUnitaImmobiliari.ToLookup(x => (x.sezione, x.foglio, x.particella, x.est_particella, x.sub), x => x.importo_spesa);
 				foreach(var uicat in result) {
 					string unitaImmobiliareCatastale = uicat.sezione + "/" + uicat.foglio + "/" + uicat.particella + "/" + uicat.est_particella + "/" + uicat.sub;
 					if(CIstanzaScraping.modalitaDebug) {
@@ -1844,7 +1846,7 @@ namespace SolteDex.Classi {
 						// as a share of the total expense over all units. A spend of 250 out of a
 						// total of 10000 gives 25 thousandths. They are written only on the first
 						// row with these coordinates, through RiportaMillesimiUI.
-						decimal millesimiUI = (_listaUnitaImmobiliari.Where(x => x.sezione == uicat.sezione && x.foglio == uicat.foglio && x.particella == uicat.particella && x.est_particella == uicat.est_particella && x.sub == uicat.sub).Sum(x => x.importo_spesa) / sommaDella) * 1000;
+						decimal millesimiUI = (spesePerUI[(uicat.sezione, uicat.foglio, uicat.particella, uicat.est_particella, uicat.sub)].Sum() / sommaDella) * 1000;
 						RiportaMillesimiUI(uicat.sezione, uicat.foglio, uicat.particella, uicat.est_particella, uicat.sub, millesimiUI);
 						decimal percentualiTotali = 0;
 						foreach(var unita in dettagliUnita) {
