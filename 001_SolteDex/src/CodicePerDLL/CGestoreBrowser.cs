@@ -344,8 +344,9 @@ namespace CodicePerDLL
             {
 
                 // Re-initialization is skipped when a core already exists, unless the options
-                // force it. Forcing it attaches the event handlers and the document-created script
-                // a second time.
+                // force it. Forcing it keeps a single subscription per event handler and adds the
+                // document-created script only once per core.
+                bool coreGiaPresente = _webBrowser.CoreWebView2 != null;
                 if (_webBrowser.CoreWebView2 != null && !(Opzioni.AncheSeGiaIstanziato))
                 {
                     esito.AssegnaEsito(EsitoOperazioneEnum.avviso, "Browser già inizializzato");
@@ -371,15 +372,21 @@ namespace CodicePerDLL
 
 
                 // Aggiornamento automatico Address Bar
+                _webBrowser.CoreWebView2.WebMessageReceived -= UpdateAddressBar;
                 _webBrowser.CoreWebView2.WebMessageReceived += UpdateAddressBar;
+                _webBrowser.NavigationStarting -= WebBrowser_NavigationStarting;
                 _webBrowser.NavigationStarting += WebBrowser_NavigationStarting;
 
                 // eventuale gestione reload pagina automatica
+                _webBrowser.SourceChanged -= _webBrowser_SourceChanged;
                 _webBrowser.SourceChanged += _webBrowser_SourceChanged;
 
                 // Runs JavaScript on every page load to send the current URL back to the host and post it along with an object.
-                await _webBrowser.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(
-                    "window.chrome.webview.postMessage(window.document.URL);"); ;
+                if (!coreGiaPresente)
+                {
+                    await _webBrowser.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(
+                        "window.chrome.webview.postMessage(window.document.URL);"); ;
+                }
 
                 _webBrowser.CoreWebView2.Settings.IsStatusBarEnabled = true;
                 _webBrowser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = true;
@@ -731,7 +738,7 @@ namespace CodicePerDLL
                 CoreWebView2DownloadOperation downloadOp = args.DownloadOperation;
                 // StateChanged is attached per download. Both Completed and Interrupted set
                 // downloadCompletato, so the wait loop ends either way. An interrupted download
-                // still leaves esito as ok.
+                // sets esito to error.
                 downloadOp.StateChanged += async (sender2, args2) =>
                 {
                     this._logWriter?.LogWrite($"StateChanged...", LogGravitaEnum.dettagliato);
@@ -756,6 +763,8 @@ namespace CodicePerDLL
 
                         case CoreWebView2DownloadState.Interrupted:
                             this._logWriter?.LogWrite($"Download StateChanged: Interrupted, reason: " + downloadOp.InterruptReason, LogGravitaEnum.errore);
+                            esito.esito = EsitoOperazioneEnum.errore;
+                            esito.descrizione = "Download interrotto: " + downloadOp.InterruptReason;
                             downloadCompletato = true;                            
                             this._logWriter?.LogWrite($"download interrotto!", LogGravitaEnum.dettagliato);
                             _webBrowser.CoreWebView2.DownloadStarting -= eventHandlerDownload;
