@@ -47,9 +47,9 @@ namespace CodicePerDLL.Classi.Dati.ImportDati.TracciatiFiles
             righeTracciato.Add(new CRigaTracciatoRecord(3, 16, 20, 5, "Codice identificativo della fornitura", "AN", "", ""));
             righeTracciato.Add(new CRigaTracciatoRecord(4, 21, 22, 2, "Tipo fornitore", "NU", "", ""));
             righeTracciato.Add(new CRigaTracciatoRecord(5, 23, 38, 16, "Codice fiscale fornitore", "AN", "", ""));
-            // Positions 39-53 are 15 characters while the length says 16; the next field starts at
+            // Positions 39-54 are 16 characters, matching the length; the next field starts at
             // 55.
-            righeTracciato.Add(new CRigaTracciatoRecord(6, 39, 53, 16, "Codice fiscale soggetto obbligato", "CF", "", ""));
+            righeTracciato.Add(new CRigaTracciatoRecord(6, 39, 54, 16, "Codice fiscale soggetto obbligato", "CF", "", ""));
             righeTracciato.Add(new CRigaTracciatoRecord(7, 55, 151, 97, "Filler", "AN", "", ""));
             righeTracciato.Add(new CRigaTracciatoRecord(8, 152, 167, 16, "Codice fiscale dell'intermediario che effettua la trasmissione", "CF", "", ""));
             righeTracciato.Add(new CRigaTracciatoRecord(9, 168, 168, 1, "Impegno a trasmettere in via telematica la fornitura", "NU", "", ""));
