@@ -42,7 +42,8 @@ namespace CodicePerDLL.Classi.Varie
             // the parse.
             if (annoRif == 0)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 throw new Exception(string.Format("Anno riferimento non trovato.({0}-{1})", this.Riga, this.Posizione));
             }
             a.AnnoRiferimento = annoRif;
