@@ -133,7 +133,7 @@ namespace SolteDex.Classi
 			// ExecuteScriptAsync returns JSON, so the text is deserialized first. An empty second
 			// .formrisp block, or one holding only the subject's own tax code, means no earlier
 			// PIN request was found.
-			if ((text != "null" && text.Trim().Length == 0) || text.Trim() == condominio.CodiceFiscaleCondominio)
+			if (text == null || text.Trim().Length == 0 || text.Trim() == condominio.CodiceFiscaleCondominio)
 			{
 				return false;
 			}
@@ -143,7 +143,7 @@ namespace SolteDex.Classi
 		/// <summary>
 		/// Runs the portal's PIN request flow for one subject. It first checks for an earlier
 		/// request, then for an existing registration. If neither is found, it submits the request
-		/// and saves the receipt as a PDF in CartellaPdfRichiestaPin. Every exit that adds an
+		/// and saves the receipt as a PDF in CartellaPdfRichiestaPin, when one is given. Every exit that adds an
 		/// outcome uses pForzaInserimento.
 		/// </summary>
 		private async Task<bool> NavigazioneCaso2(CRichiestaAttivazioneCondominio condominio)
@@ -253,6 +253,10 @@ namespace SolteDex.Classi
 					text = text.Trim();
 					Logga("Registrato soggetto fiscale " + condominio.CodiceFiscaleCondominio + " per il rappresentante legale " + loginData.CodiceFiscale + " La prima parte del PIN è stata ottenuta", LogGravitaEnum.successo);
 					string cartellaPdfRichiestaPin = CartellaPdfRichiestaPin;
+					if (string.IsNullOrEmpty(cartellaPdfRichiestaPin))
+					{
+						return result;
+					}
 					if (!Directory.Exists(cartellaPdfRichiestaPin))
 					{
 						Directory.CreateDirectory(cartellaPdfRichiestaPin);
