@@ -497,6 +497,7 @@ namespace SolteDex.Classi
                 {
                     return true;
                 }
+                AggiungiSottoEsitoErrore(pCondominio.cf_piva, TipoErroreEnum.erroreNavigazioneSitoAdE, "Errore nella fase di associazione canale SDI: " + resultVerificaAssociazioneOK, false, "");
                 return false;
             }
 
@@ -504,6 +505,7 @@ namespace SolteDex.Classi
             {
                 string mex = await browserHost.GestoreBrowser.getTextContent("p.alert-content");
                 AggiungiSottoEsitoErrore(pCondominio.cf_piva, TipoErroreEnum.erroreNavigazioneSitoAdE, "Errore nella fase di associazione canale SDI: " + mex, false, "");
+                return false;
             }
             return true;
         }
@@ -549,9 +551,11 @@ namespace SolteDex.Classi
             {
                 // il soggetto non ha alcun canale SDI associato => posso procedere con l'asssociazione
                 bool result = await AssociaSDI(pCondominio);
-                // This OK sub-outcome is added whatever AssociaSDI returned. The return value is
-                // the only indication of failure.
-                CEsitoSoggetto esito1 = AggiungiSottoEsitoOK(pCondominio.cf_piva, "Soggetto fiscale " + pCondominio.cf_piva + " associato a canale SDI '" + _parametriLancio.CodiceSDIDaAssociare + "'.", true, "");
+                // This OK sub-outcome is added only when AssociaSDI succeeded.
+                if (result)
+                {
+                    CEsitoSoggetto esito1 = AggiungiSottoEsitoOK(pCondominio.cf_piva, "Soggetto fiscale " + pCondominio.cf_piva + " associato a canale SDI '" + _parametriLancio.CodiceSDIDaAssociare + "'.", true, "");
+                }
                 return result;
             }
 
@@ -569,7 +573,10 @@ namespace SolteDex.Classi
             if (await EliminaAssociazioneSDI(pCondominio))
             {
                 bool result = await AssociaSDI(pCondominio);
-                CEsitoSoggetto esito1 = AggiungiSottoEsitoOK(pCondominio.cf_piva, "Soggetto fiscale " + pCondominio.cf_piva + " associato a canale SDI '" + _parametriLancio.CodiceSDIDaAssociare + "'.", true, "");
+                if (result)
+                {
+                    CEsitoSoggetto esito1 = AggiungiSottoEsitoOK(pCondominio.cf_piva, "Soggetto fiscale " + pCondominio.cf_piva + " associato a canale SDI '" + _parametriLancio.CodiceSDIDaAssociare + "'.", true, "");
+                }
                 return result;
             }
 
