@@ -686,9 +686,15 @@ namespace SolteDex.Classi
 				return true;
 			}
 
-			// Enrolment runs only when the link is present and no "Hai aderito" banner is shown.
+			// Enrolment runs only when the link is present, no "Hai aderito" banner is shown and
+			// aderisciAutomaticamenteServizio is set.
 			if (presenzaAdesione && ! presenzaAdesioneEffettuata )
 			{
+				if (!aderisciAutomaticamenteServizio)
+				{
+					AggiungiSottoEsitoErrore(cfCondominio, TipoErroreEnum.adesioneFattureNonEffettuata, "Non è stata effettuata l'adesione al servizio di consultazione e acquisizione delle fatture elettroniche");
+					return false;
+				}
 				// adesione al servizio
 				Logga("l'elaborazione del soggetto fiscale '" + cfCondominio + "' richiede adesione al servizio", LogGravitaEnum.per_utente);
 				strInput = "document.querySelectorAll(\"[href='#/home/adesione'].ng-scope\")[0].click();";
@@ -939,9 +945,9 @@ namespace SolteDex.Classi
 					progress.Report(new CProgressoElaborazione()
 					{
 						NumeroElemento = this._counter,
-						PercentualeAvanzamento = (this._counter * 100) / listaCondomini.Count,
-						TotaleElementi = listaCondomini.Count,
-						MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {cfCondominio} " + string.Format(@"({0} di {1}) Fattura {2} di {3}", _counter, listaCondomini.Count, indiceFattura + 1, righeApi.Count)
+						PercentualeAvanzamento = (this._counter * 100) / _parametriLancio.ListaSoggettiFiscali.Count,
+						TotaleElementi = _parametriLancio.ListaSoggettiFiscali.Count,
+						MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {cfCondominio} " + string.Format(@"({0} di {1}) Fattura {2} di {3}", _counter, _parametriLancio.ListaSoggettiFiscali.Count, indiceFattura + 1, righeApi.Count)
 
 					});
 				}
@@ -1252,10 +1258,10 @@ namespace SolteDex.Classi
 				TipoDocumento = pRiga.TipoDocumento,
 				NumeroFattura = pRiga.NumeroFattura,
 				DataEmissione = CUtility.ConvertiStringInDateTime(pRiga.DataEmissione) ?? DateTime.MinValue,
-				IdCessionarioCommittente = _parametriLancio.fattureAcquisto ? null : pRiga.IdentificativoFornitore,
-				RagSocCessionarioCommittente = _parametriLancio.fattureAcquisto ? null : pRiga.NomeFornitore,
-				IdCedentePrestatore = _parametriLancio.fattureAcquisto ? pRiga.IdentificativoFornitore : null,
-				RagSocCedentePrestatore = _parametriLancio.fattureAcquisto ? pRiga.NomeFornitore : null,
+				IdCessionarioCommittente = _parametriLancio.fattureAcquisto ? pRiga.IdentificativoFornitore : null,
+				RagSocCessionarioCommittente = _parametriLancio.fattureAcquisto ? pRiga.NomeFornitore : null,
+				IdCedentePrestatore = _parametriLancio.fattureAcquisto ? null : pRiga.IdentificativoFornitore,
+				RagSocCedentePrestatore = _parametriLancio.fattureAcquisto ? null : pRiga.NomeFornitore,
 				Imponibile = CUtility.ConvertiStringInDecimal(pRiga.Imponibile) ?? 0,
 				Imposta = CUtility.ConvertiStringInDecimal(pRiga.Imposta) ?? 0,
 				FattureConsegnate = pRiga.FattureConsegnate,
@@ -1900,9 +1906,9 @@ namespace SolteDex.Classi
 									progress.Report(new CProgressoElaborazione()
 									{
 										NumeroElemento = this._counter,
-										PercentualeAvanzamento = (this._counter * 100) / listaCondomini.Count,
-										TotaleElementi = listaCondomini.Count,
-										MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {pCFCondominio} " + string.Format("({0} di {1}) ", _counter, listaCondomini.Count) + String.Format("Fattura {0} di {1}", quanteFattureEffettive, quanteFattureTotali)
+										PercentualeAvanzamento = (this._counter * 100) / _parametriLancio.ListaSoggettiFiscali.Count,
+										TotaleElementi = _parametriLancio.ListaSoggettiFiscali.Count,
+										MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {pCFCondominio} " + string.Format("({0} di {1}) ", _counter, _parametriLancio.ListaSoggettiFiscali.Count) + String.Format("Fattura {0} di {1}", quanteFattureEffettive, quanteFattureTotali)
 
 									});
 								}
@@ -2376,14 +2382,14 @@ namespace SolteDex.Classi
 				prefisso = "#/fatture/dettaglio/";
 			}
 			idFattura = riga.Link.Replace(prefisso, "");
-			if (posA > idFattura.Length)
+			if (posDa + posA > idFattura.Length)
 			{
-				posA = idFattura.Length;
+				posA = idFattura.Length - posDa;
 			}
 			// The second argument of Substring is a length, so this takes posA characters starting
 			// at index posDa. The Commercialisti caller passes (1, 14) and skips the leading
 			// character; the Amministratori caller passes (0, 14) and keeps it. The check above
-			// caps posA at the length of the id.
+			// caps posA so the window ends within the id.
 			idFattura = idFattura.Substring(posDa, posA);
 
 			return string.Format(urlDownloadFileFattura + "{0}?tipoFile={1}&download=1&v={2}",
