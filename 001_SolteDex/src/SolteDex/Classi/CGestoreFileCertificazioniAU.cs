@@ -218,6 +218,7 @@ namespace SolteDex.Classi
             }
 
             Logga("inizio procedura CertificazioniAU", LogGravitaEnum.dettagliato);
+            List<CCertificazioneAU_RigaExcel> elencoRigheExcelTotale = new List<CCertificazioneAU_RigaExcel>();
             foreach (CSoggettoFiscale soggettoFiscale in this.listaSoggettiFiscali)
             {
                 string piva_cf = soggettoFiscale.getPivaCFInBaseATipo();
@@ -424,9 +425,9 @@ namespace SolteDex.Classi
 
 
 					// Resume rule: an item is skipped when a row restored from the temporary file
-					// has the same protocol number and the same withholding agent code. Only new
-					// items count toward the batch save below.
-					if (!elenco_cu_temp.Where(x => x.numero_protocollo == cu_item.numero_protocollo && x.codice_fiscale_soggetto == cu_item.sostituto_imposta).Any())
+					// has the same protocol number (with or without the "(*) " prefix) and the same
+					// withholding agent code. Only new items count toward the batch save below.
+					if (!elenco_cu_temp.Where(x => (x.numero_protocollo == cu_item.numero_protocollo || x.numero_protocollo == "(*) " + cu_item.numero_protocollo) && x.codice_fiscale_soggetto == cu_item.sostituto_imposta).Any())
 					{
 						// The counter counts only new items, and the save runs before the current
 						// item is processed. With batchLength 20, the save fires on the 20th new
@@ -547,9 +548,10 @@ namespace SolteDex.Classi
 
 				
 
-				// Each subject overwrites this value, so after the loop it holds only the last
-				// subject's rows.
-				this.esitoOperazione.datoAggiuntivo = elencoRigheExcel;
+				// Each subject's rows are added to the total, so after the loop it holds the rows
+				// of all processed subjects.
+				elencoRigheExcelTotale.AddRange(elencoRigheExcel);
+				this.esitoOperazione.datoAggiuntivo = elencoRigheExcelTotale;
 				EliminaTemporaneo(piva_cf, Anno);
 			}
 
