@@ -251,7 +251,7 @@ namespace SolteDex.Classi {
                     browserHost.SegnalaAnomalia(vEsito.descrizione);
                     return vEsito;
                 }
-                if (string.IsNullOrEmpty(pPIVA)) {
+                if (pChiamataDaObridex && string.IsNullOrEmpty(pPIVA)) {
                     vEsito.AssegnaEsito(EsitoOperazioneEnum.errore, TipoErroreEnum.erroreparametriLogin,
                                                 "Parametro mancante: Codice Fiscale/P.IVA");
                     browserHost.SegnalaAnomalia(vEsito.descrizione);
