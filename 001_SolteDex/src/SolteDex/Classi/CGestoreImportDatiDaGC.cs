@@ -568,6 +568,7 @@ namespace SolteDex.Classi
             {
                 //resetta l'esito operazione se proviene da un lancio multiplo
                 esitoOperazione = new CEsitoOperazione(EsitoOperazioneEnum.ok, TipoErroreEnum.nonDefinito, "");
+                SvuotaListe();
 
                 SegnalaAvanzamento(0, $"Inizio importazione dati da {_nomeSoftwareGc}");
                 // This must run before the supplier import, which maps sectors against these
