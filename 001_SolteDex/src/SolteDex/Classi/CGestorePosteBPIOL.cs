@@ -1007,7 +1007,7 @@ namespace SolteDex.Classi
 
                         var trovato = false;
                         for (const option of select.options) {
-                            if (option.textContent.startsWith(ibanIdPrefix)) {
+                            if (option.textContent.startsWith(ibanIdPrefix) && !/[0-9]/.test(option.textContent.charAt(ibanIdPrefix.length))) {
                                 trovato = true;
                                 select.value = option.value;
                                 select.dispatchEvent(new Event('change'));
