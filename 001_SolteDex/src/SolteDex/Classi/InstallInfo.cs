@@ -11,8 +11,10 @@ public class InstallInfo
 
     public string Version { get; }
 
+    private InstallType? _installType;
+
     /// <summary>
-    /// Derived from the version text: the markers dev, beta and canary are checked in that order
+    /// Unless assigned, derived from the version text: the markers dev, beta and canary are checked in that order
     /// and case-sensitively; any other non-empty version is WebView2 and an empty one NotInstalled.
     /// Version must not be null here.
     /// </summary>
@@ -20,6 +22,8 @@ public class InstallInfo
     {
         get
         {
+            if (_installType.HasValue)
+                return _installType.Value;
             if (Version.Contains("dev"))
                 return InstallType.EdgeChromiumDev;
             if (Version.Contains("beta"))
@@ -33,7 +37,7 @@ public class InstallInfo
         }
         set
         {
-            this.InstallType = value;
+            _installType = value;
         }
     }
 }
