@@ -40,9 +40,9 @@ namespace SolteDex.Classi
             esito.esito = EsitoOperazioneEnum.ok;
 
             // Checks run in sequence and each failure overwrites the description, so when both
-            // fail only the last message (empty UI list) is reported. A null cf_condominio throws
-            // here rather than failing validation.
-            if (cf_condominio.Length != 11)
+            // fail only the last message (empty UI list) is reported. A null cf_condominio fails
+            // validation like a wrong length.
+            if ((cf_condominio ?? "").Length != 11)
             {
                 esito.esito = EsitoOperazioneEnum.errore;
                 esito.codiceErrore = TipoErroreEnum.DatiRichiestaNonValidi;
@@ -79,8 +79,8 @@ namespace SolteDex.Classi
         public string foglio
         {
             // The setter already trims and maps null to "", so Trim here only matters if the field
-            // was never set; in that case _foglio is null and the getter throws.
-            get { return this._foglio.Trim(); }
+            // was never set; in that case _foglio is null and the getter returns "".
+            get { return (this._foglio ?? "").Trim(); }
             set
             {
                 this._foglio = (value ?? "").Trim();
@@ -91,7 +91,7 @@ namespace SolteDex.Classi
         private string _particella;
         public string particella
         {
-            get { return _particella.Trim(); }
+            get { return (_particella ?? "").Trim(); }
             set
             {
                 this._particella = (value ?? "").Trim();
@@ -102,7 +102,7 @@ namespace SolteDex.Classi
         private string _sub;
         public string sub
         {
-            get { return _sub.Trim(); }
+            get { return (_sub ?? "").Trim(); }
             set
             {
                 this._sub = (value ?? "").Trim();
@@ -137,7 +137,7 @@ namespace SolteDex.Classi
         private string _codice_catastale_comune;
         public string codice_catastale_comune
         {
-            get { return _codice_catastale_comune.Trim(); }
+            get { return (_codice_catastale_comune ?? "").Trim(); }
             set { _codice_catastale_comune = (value ?? "").Trim(); }
         }
 
@@ -199,7 +199,7 @@ namespace SolteDex.Classi
 
             // 11 characters is a VAT number, 16 a personal tax code; content is not checked, only
             // length.
-            if (this.cf_proprietario.Length != 11 && this.cf_proprietario.Length != 16)
+            if ((this.cf_proprietario ?? "").Length != 11 && (this.cf_proprietario ?? "").Length != 16)
             {
                 esito.esito = EsitoOperazioneEnum.errore;
                 esito.codiceErrore = TipoErroreEnum.DatiRichiestaNonValidi;
