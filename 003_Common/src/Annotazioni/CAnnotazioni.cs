@@ -27,7 +27,7 @@ public class CAnnotazioneSostituisci : Attribute
     /// The value to replace defaults to null, so with the base implementation a non-null value
     /// never matches.
     /// </summary>
-    public virtual bool IsValoreDaSostituire(object pValore) => pValore.Equals(ValoreDaSostituire());
+    public virtual bool IsValoreDaSostituire(object pValore) => pValore is not null && pValore.Equals(ValoreDaSostituire());
 
     /// <summary>
     /// Subclasses override these members to define the value to look for and its replacement.
