@@ -84,7 +84,7 @@ namespace Common.Entità.Attributi
 
             // Value types also fail when they hold their default, for example 0 for an int or
             // Guid.Empty, whatever the two flags allow.
-            var vValoreNonValido = Object.Equals(vValore, Proprietà.PropertyType.GetDefaultValue());
+            var vValoreNonValido = vValore != null && Object.Equals(vValore, Proprietà.PropertyType.GetDefaultValue());
             var vStringaVuota = PermettiStringaVuota == false && vValore?.ToString() == String.Empty;
             if (((vValore == null && PermettiValoreNullo == false) || vStringaVuota) || vValoreNonValido)
             {
