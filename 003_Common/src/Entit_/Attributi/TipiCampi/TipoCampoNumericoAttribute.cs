@@ -25,7 +25,7 @@ namespace Common.Entità.Attributi.TipiCampi
             if (vValore != null && decimal.TryParse(vValore.ToString(), out vValoreDecimal))
             {
                 // Prelevo la quantità di cifre decimali del numero in input
-                int vCifreDecimaliInput = BitConverter.GetBytes(decimal.GetBits(vValoreDecimal)[3])[2];
+                int vCifreDecimaliInput = BitConverter.GetBytes(decimal.GetBits(vValoreDecimal / 1.000000000000000000000000000000000m)[3])[2];
 
                 // Controllo che il numero di cifre decimali sia quello che devo avere
                 if ((NumeroDecimali == 0 && vCifreDecimaliInput > 0)
