@@ -163,10 +163,10 @@ namespace Common.Entità
         /// </summary>
         public T GetPadre<T>() where T : CBase
         {
-            // Throws when the type has no parent property, because the name is read from a null
-            // PropertyInfo; it returns null only when a parent property exists but is empty or not
-            // of type T.
-            return this.GetPropertyValue(GetProprietàPadre().Name) as T;
+            // Returns null when the type has no parent property, or when a parent property exists
+            // but is empty or not of type T.
+            PropertyInfo vProprietàPadre = GetProprietàPadre();
+            return vProprietàPadre == null ? null : this.GetPropertyValue(vProprietàPadre.Name) as T;
         }
 
         public virtual string GetTestoEstesoPerComboListBox
@@ -624,13 +624,12 @@ namespace Common.Entità
         }
 
         /// <summary>
-        /// base.Equals is a reference comparison, so this only returns true for the very same
-        /// instance, and the identifier checks below then always hold. It returns false for null or
-        /// for other instances.
+        /// Two records are equal when they share the temporary identifier or the saved identifier.
+        /// It returns false for null or for objects that are not records with fields.
         /// </summary>
         public override bool Equals(object pOggetto)
         {
-            if (base.Equals(pOggetto))
+            if (pOggetto is CBaseConCampi)
             {
                 CBaseConCampi vOggetto = pOggetto as CBaseConCampi;
                 if (this.FakeGUID != Guid.Empty && vOggetto.FakeGUID != Guid.Empty)
