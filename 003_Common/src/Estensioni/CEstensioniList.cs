@@ -93,8 +93,8 @@ namespace Common.Estensioni {
                 return risultato;
             }
             foreach (var elemento in pElementi) {
-                // A missing property gives null, and ToString on it throws.
-                string valore = elemento.GetPropertyValue(pNomeCampo).ToString();
+                // A missing property or a null value gives an empty string.
+                string valore = elemento.GetPropertyValue(pNomeCampo)?.ToString() ?? string.Empty;
                 risultato.Add(valore);
             }
             return risultato;
