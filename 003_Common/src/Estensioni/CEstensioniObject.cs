@@ -34,11 +34,10 @@ namespace Common.Estensioni {
             var tipoEntita = entita.GetType();
             var tipoValore = typeof(T);
 
-            // The first assignable property whose value is the same reference wins; boxed values
-            // of value types never compare equal under ==.
+            // The first assignable property whose value is equal (by Equals) wins.
             return tipoEntita.GetProperties(bindingFlags)
                              .Where(pi => tipoValore.IsAssignableFrom(pi.PropertyType))
-                             .FirstOrDefault(pi => pi.GetValue(entita) == (object?)valore);
+                             .FirstOrDefault(pi => Equals(pi.GetValue(entita), valore));
         }
 
         public static bool IsCompreso(this Object pThis, Object pMinimo, Object pMassimo) {
@@ -132,6 +131,7 @@ namespace Common.Estensioni {
         public static object? GetPropertyValue(this Object pThis, string pNomeProprieta) {
             PropertyInfo? proprieta = pThis.GetPropertyEx(pNomeProprieta, out object? pOggettoConLaProprietà);
             // A missing path or a null owner object gives null.
+            if (pOggettoConLaProprietà == null && proprieta?.GetMethod?.IsStatic != true) { return null; }
             return proprieta?.GetValue(pOggettoConLaProprietà);
         }
 
