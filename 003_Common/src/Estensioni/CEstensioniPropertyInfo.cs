@@ -152,9 +152,9 @@ namespace Common.Estensioni {
             object? valoreProprietà = pValore;
 
             if (string.IsNullOrEmpty(pFormatString) == false) {
-                // With a format string, the value is passed as text, so numeric format specifiers
-                // have no effect; a null value throws.
-                valoreProprietà = string.Format(pFormatString, valoreProprietà!.ToString());
+                // With a format string, the value is passed as it is, so numeric and date format
+                // specifiers apply; a null value gives empty text.
+                valoreProprietà = string.Format(pFormatString, valoreProprietà);
             }
             return valoreProprietà;
         }
