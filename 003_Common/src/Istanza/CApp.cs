@@ -329,10 +329,10 @@ namespace Common.Istanza
             FormatoData8 = lCulturaInfo.DateTimeFormat.ShortDatePattern.Replace("yyyy", "yy");
             FormatoData10 = lCulturaInfo.DateTimeFormat.ShortDatePattern;
             FormatoDataEstesa = lCulturaInfo.DateTimeFormat.LongDatePattern;
-            // Both date-time formats take the culture's full pattern, which also includes seconds
-            // and the weekday name.
-            FormatoData10OraMinuti = lCulturaInfo.DateTimeFormat.FullDateTimePattern;
-            FormatoData10OraMinutiSecondi = lCulturaInfo.DateTimeFormat.FullDateTimePattern;
+            // Both date-time formats combine the culture's short date pattern with its short or
+            // long time pattern.
+            FormatoData10OraMinuti = lCulturaInfo.DateTimeFormat.ShortDatePattern + " " + lCulturaInfo.DateTimeFormat.ShortTimePattern;
+            FormatoData10OraMinutiSecondi = lCulturaInfo.DateTimeFormat.ShortDatePattern + " " + lCulturaInfo.DateTimeFormat.LongTimePattern;
             FormatoOraMinuti = lCulturaInfo.DateTimeFormat.ShortTimePattern;
             FormatoOraMinutiSecondi = lCulturaInfo.DateTimeFormat.LongTimePattern;
             SeparatoreDecimale = lCulturaInfo.NumberFormat.NumberDecimalSeparator;
