@@ -11,9 +11,10 @@ public static class CCacheDefaultType
     /// <returns></returns>
     public static object? GetDefault(Type type)
     {
-        // The dictionary is not thread-safe, so concurrent first calls for different types can
-        // corrupt it.
-        if (!_cache.TryGetValue(type, out Func<object>? del))
+        // The dictionary is not thread-safe, so access to it is serialised by locking it.
+        Func<object>? del;
+        lock (_cache)
+        if (!_cache.TryGetValue(type, out del))
         {
             MethodInfo? getDefault = typeof(CCacheDefaultType)
                .GetMethod("GetDefaultGeneric", BindingFlags.Static | BindingFlags.NonPublic)
