@@ -21,11 +21,13 @@ public static class CEstensioniType
 			if (pTipi is null) {
 				// DeclaredOnly stops inherited properties from being collected twice while walking
 				// the hierarchy.
-				_Properties.AddRange(_ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+				_Properties.AddRange(_ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.Where(x => { var m = x.GetMethod ?? x.SetMethod; return m is null || m.GetBaseDefinition().DeclaringType == m.DeclaringType; }));
 			} else {
 				// A property matches if its type is assignable to one of pTipi, or it is a List<>
 				// of such an element type.
 				_Properties.AddRange(_ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.Where(x => { var m = x.GetMethod ?? x.SetMethod; return m is null || m.GetBaseDefinition().DeclaringType == m.DeclaringType; })
 					.Where(x => pTipi.Any(t => t.IsAssignableFrom(x.PropertyType) ||
 					                           x.PropertyType.IsGenericType &&
 					                           x.PropertyType.GetGenericTypeDefinition() == typeof(List<>) &&
