@@ -103,56 +103,61 @@ namespace Common.Json.DaSpostare
             }
             
             _visited.Add(value); // Segna l'oggetto come visitato
-
-            // enumeratore
-            if (value is IEnumerable<object>)
+            try
             {
-                ScriviIEnumerable(writer, value as IEnumerable<object>, options);
-                return;
-            }
-            
-            // verifica se il richiedente ha il diritto di visualizzare l'oggetto
-            if (!value.Serializzabile(RichiestoDa))
-                return;
-            
-            // oggetto
-            writer.WriteStartObject();
-
-            // serializza tutte le proprietà
-            foreach (var proprietà in value.GetType().GetProprietà())
-            {
-                // CFormatterInfoProprietà
-                CFormatterInfoProprietà formattatoreProprietà =
-                    RichiestoDa?.GetFormattatoreProprietà<T>(proprietà, false, true);
-                
-                // salva proprietà solo se può scrivere
-                if (CanWrite(proprietà, value, formattatoreProprietà))
+                // enumeratore
+                if (value is IEnumerable<object>)
                 {
-                    // The name is written only after CanWrite passes, so left-out properties leave
-                    // no key behind.
-                    writer.WritePropertyName(proprietà.Name);
+                    ScriviIEnumerable(writer, value as IEnumerable<object>, options);
+                    return;
+                }
                 
-                    // valore
-                    object valoreProprietà = proprietà.GetValue(value);
+                // verifica se il richiedente ha il diritto di visualizzare l'oggetto
+                if (!value.Serializzabile(RichiestoDa))
+                    return;
                 
-                    // serializzazione
-                    if (valoreProprietà is IEnumerable<object>)
-                        ScriviIEnumerable(writer, valoreProprietà as IEnumerable<object>, options);
-                    else
+                // oggetto
+                writer.WriteStartObject();
+
+                // serializza tutte le proprietà
+                foreach (var proprietà in value.GetType().GetProprietà())
+                {
+                    // CFormatterInfoProprietà
+                    CFormatterInfoProprietà formattatoreProprietà =
+                        RichiestoDa?.GetFormattatoreProprietà<T>(proprietà, false, true);
+                    
+                    // salva proprietà solo se può scrivere
+                    if (CanWrite(proprietà, value, formattatoreProprietà))
                     {
-                        // The formatter applies only to single values; lists are written element
-                        // by element without it.
-                        if (formattatoreProprietà != null)
-                            valoreProprietà = formattatoreProprietà.Formatta(valoreProprietà);
-                        System.Text.Json.JsonSerializer.Serialize(writer, valoreProprietà, options);
+                        // The name is written only after CanWrite passes, so left-out properties leave
+                        // no key behind.
+                        writer.WritePropertyName(proprietà.Name);
+                    
+                        // valore
+                        object valoreProprietà = proprietà.GetValue(value);
+                    
+                        // serializzazione
+                        if (valoreProprietà is IEnumerable<object>)
+                            ScriviIEnumerable(writer, valoreProprietà as IEnumerable<object>, options);
+                        else
+                        {
+                            // The formatter applies only to single values; lists are written element
+                            // by element without it.
+                            if (formattatoreProprietà != null)
+                                valoreProprietà = formattatoreProprietà.Formatta(valoreProprietà);
+                            System.Text.Json.JsonSerializer.Serialize(writer, valoreProprietà, options);
+                        }
                     }
                 }
+                writer.WriteEndObject();
             }
-            writer.WriteEndObject();
-            // Removing the object once its braces are closed lets the same instance appear again
-            // at a sibling position and be written in full; only nesting inside itself turns into
-            // null.
-            _visited.Remove(value);
+            finally
+            {
+                // Removing the object once its write ends lets the same instance appear again
+                // at a sibling position and be written in full; only nesting inside itself turns into
+                // null.
+                _visited.Remove(value);
+            }
         }
     }
 }
