@@ -33,32 +33,34 @@ namespace Common.Json.DaSpostare{
 
         public override JsonConverter CreateConverter(Type pTypeToConvert, JsonSerializerOptions pOpzioniJson){
 
-            // The cache is a plain Dictionary with no locking; concurrent first-time calls for new
-            // types from several threads can race on it.
-            if (!_converters.TryGetValue(pTypeToConvert, out var converter))
+            // The cache is a plain Dictionary, so every access to it is made under a lock on it.
+            lock (_converters)
             {
-                 try
+                if (!_converters.TryGetValue(pTypeToConvert, out var converter))
                 {
-                    converter = (JsonConverter)Activator.CreateInstance(typeof(CClasseJsonConverter<>).MakeGenericType(pTypeToConvert));
-                }
-                catch (ArgumentException ex)
-                {
-                    // The exception is only rethrown when the parameterless constructor is
-                    // missing; for any other ArgumentException the converter stays null and null
-                    // is cached and returned.
-                    if (pTypeToConvert.GetConstructor(Type.EmptyTypes) == null)
-                        throw new Exception($"Il tipo {pTypeToConvert} deve avere un costruttore senza parametri.", ex);
-                }
+                     try
+                    {
+                        converter = (JsonConverter)Activator.CreateInstance(typeof(CClasseJsonConverter<>).MakeGenericType(pTypeToConvert));
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        // The exception is only rethrown when the parameterless constructor is
+                        // missing; for any other ArgumentException the converter stays null and null
+                        // is cached and returned.
+                        if (pTypeToConvert.GetConstructor(Type.EmptyTypes) == null)
+                            throw new Exception($"Il tipo {pTypeToConvert} deve avere un costruttore senza parametri.", ex);
+                    }
                 
-                // The dynamic call binds at run time to CompletaConverter<T> with the concrete T,
-                // which a static call could not do because the type is only known as a Type value.
-                if (RichiestoDa != null)
-                    CompletaConverter((dynamic)converter);
+                    // The dynamic call binds at run time to CompletaConverter<T> with the concrete T,
+                    // which a static call could not do because the type is only known as a Type value.
+                    if (RichiestoDa != null)
+                        CompletaConverter((dynamic)converter);
 
-                _converters[pTypeToConvert] = converter;
+                    _converters[pTypeToConvert] = converter;
+                }
+
+                return converter;
             }
-
-            return converter;
         }
 
         private void CompletaConverter<T>(CClasseJsonConverter<T> pConverter) where T : CBaseOld, new()
