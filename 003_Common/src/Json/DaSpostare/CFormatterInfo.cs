@@ -134,7 +134,7 @@ namespace Common.Json.DaSpostare
 
             // Formato is a standard DateOnly format string, e.g. "dd/MM/yyyy" turns 2024-03-05
             // into "05/03/2024".
-            if (retval != null)
+            if (pValore != null)
                 retval = ((DateOnly)retval).ToString(Formato, null);
 
             return retval;
@@ -186,7 +186,7 @@ namespace Common.Json.DaSpostare
         {
             object? retval = base.Formatta(pValore);
 
-            if (retval != null)
+            if (pValore != null)
                 retval = ((bool)retval) ? _valoreVero : _valoreFalso;
 
             return retval;
