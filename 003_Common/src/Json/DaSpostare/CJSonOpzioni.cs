@@ -72,8 +72,8 @@ namespace Common.Json.DaSpostare
             Type checkType = typeof(T);
 
             // Arms are tested in order: abstract types are caught first, and the enumerable check
-            // comes before the CBaseOld and generic class checks, so a collection never falls into
-            // the class arm.
+            // comes before the CBaseOld and generic class checks, so a collection of CBaseOld never
+            // falls into the class arm.
             return checkType switch
             {
                 _ when checkType.IsAbstract => new CFormatterInfoProprietà<T>(),
@@ -81,7 +81,7 @@ namespace Common.Json.DaSpostare
                 _ when checkType == typeof(string) => new CFormatterInfoProprietàStringa(),
                 _ when checkType == typeof(int) => new CFormatterInfoProprietà<int>(),
                 _ when checkType == typeof(bool) => new CFormatterInfoProprietàBool(),
-                _ when checkType.IsGenericEnumerable() => IstanziaFormattatoreProprietàLista((dynamic)GetDefaultValue(checkType)),
+                _ when checkType.IsGenericEnumerable() && typeof(CBaseOld).IsAssignableFrom(checkType.GetGenericArguments()[0]) => IstanziaFormattatoreProprietàLista((dynamic)GetDefaultValue(checkType)),
                 _ when checkType == typeof(CBaseOld) || (checkType.IsSubclassOf(typeof(CBaseOld))) => IstanziaFormattatoreProprietàCBase((dynamic)GetDefaultValue(checkType)),
                 _ when checkType.IsClass => IstanziaFormattatoreProprietàClasse((dynamic)GetDefaultValue(checkType)),
                 _ => null
@@ -145,7 +145,7 @@ namespace Common.Json.DaSpostare
 
                     // The inner loop repeats the same name-only search for each property base
                     // type; the property type does not change the match.
-                    while (retVal == null && currentPropertyType != typeof(object))
+                    while (retVal == null && currentPropertyType != null && currentPropertyType != typeof(object))
                     {
                         retVal = ((CFormatterInfo?)chiave).GetListaFormatters().FirstOrDefault(x => x.NomeProprietà == pProprietà.Name);
                         currentPropertyType = currentPropertyType.BaseType!;
