@@ -160,9 +160,8 @@ namespace Common.Json.DaSpostare
         }
         public CFormatterInfoProprietà<TProprietà>? GetFormattatoreProprietà<TEntità, TProprietà>(string pNomeProprietà = "", bool pCreaSeMancante = true)
         {
-            // The null-forgiving operator assumes creation; with pCreaSeMancante false and no
-            // entity registered this throws NullReferenceException.
-            return GetFormattatoreEntità<TEntità>(pCreaSeMancante)!
+            // With pCreaSeMancante false and no entity registered the result is null.
+            return GetFormattatoreEntità<TEntità>(pCreaSeMancante)?
                 .GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
         }
 

@@ -29,7 +29,7 @@ public interface IJSonFormattazione
 
 	public CFormatterInfoProprietà<TProprietà> GetFormattatoreProprietà<TEntità, TProprietà>(string pNomeProprietà = "", bool pCreaSeMancante = true)
 		{
-		return GetFormattatoreEntità<TEntità>(pCreaSeMancante).GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
+		return GetFormattatoreEntità<TEntità>(pCreaSeMancante)?.GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
 		}
 
 	/// <summary>
