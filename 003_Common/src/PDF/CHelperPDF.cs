@@ -33,10 +33,14 @@ public static class CHelperPDF
 		var imgLarghezza = h;
 		// With the width equal to h, the centring term is zero, so imgX always equals the margin.
 		var imgX = pMargineSinistro + (h - imgLarghezza) / 2;
+		// L'altezza disegnata mantiene le proporzioni dell'immagine; la pagina viene dimensionata di conseguenza.
+		var imgAltezza = imgLarghezza * altezzaPagina.Point / larghezzaPagina.Point;
+		pagina.Width = larghezzaPagina;
+		pagina.Height = new() { Point = pMargineSinistro + imgAltezza };
 
 		using XGraphics gfx = XGraphics.FromPdfPage(pagina);
 		// Disegna l'immagine sulla pagina
-		gfx.DrawImage(immagine, imgX, pMargineSinistro, imgLarghezza, altezzaPagina.Point);
+		gfx.DrawImage(immagine, imgX, pMargineSinistro, imgLarghezza, imgAltezza);
 
 		return pagina;
 	}
