@@ -99,6 +99,7 @@ namespace Common.Tracciati.Record
         public virtual string TrasformaInTesto(CTracciatoRecord pTracciato,int pIndiceElemento = 0)
 		{
             var campi = GetCampi()
+					   .OrderBy(x => x.Attributo.Ordine)
 					   .ToList();
 
             string result = string.Empty;
@@ -106,8 +107,8 @@ namespace Common.Tracciati.Record
 			for(var i = 0;i<campi.Count();i++)
 			{
 				var campo = campi[i];
-				// Each field appends to the text built so far, so output follows the order of
-				// GetCampi.
+				// Each field appends to the text built so far, so output follows the Ordine of
+				// the fields.
 				result = pTracciato.AggiungiValoreARigaTracciato(result,this,(dynamic)campo,pIndiceElemento);
 			}
 
