@@ -174,9 +174,10 @@ namespace Common.Tracciati.Record
         private object ConvertiDaValoreTracciatoNumerico(string pValore, Type pTipoDaRestituire, string pFormatoNelTracciato)
         {
             decimal res = default;
-            // The parse uses the current culture and its result is not checked, so text that
-            // cannot be parsed silently becomes 0.
+            // The parse uses the current culture; a blank field reads as 0, while other text that
+            // cannot be parsed raises a conversion error.
             var numero = decimal.TryParse(pValore, out decimal vn);
+            if (!numero && !string.IsNullOrWhiteSpace(pValore)) { RaiseErroreDiConversione(MethodBase.GetCurrentMethod().Name, pValore, pTipoDaRestituire, pFormatoNelTracciato); }
 
             switch (pFormatoNelTracciato)
             {
