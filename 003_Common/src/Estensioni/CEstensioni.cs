@@ -210,9 +210,10 @@ namespace Common.Estensioni {
             if (pNumeroDecimali > 0) {
                 // Implied decimals are inserted only when no separator is present. Example:
                 // ("12345", 2) gives "123,45" in Italian, i.e. 123.45. Text shorter than
-                // pNumeroDecimali makes Insert throw.
+                // pNumeroDecimali is left-padded with zeros first.
                 if (!pImportoConvertito.Contains(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) {
                     // Non ci sono i decimali sulla stringa, quindi li mette grazie al pNumeroDecimali
+                    pImportoConvertito = pImportoConvertito.PadLeft(pNumeroDecimali + 1, '0');
                     pImportoConvertito = pImportoConvertito.Insert(pImportoConvertito.Length - pNumeroDecimali, System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                 }
             }

@@ -101,9 +101,12 @@ namespace Common.TracciatiOld.Campi
 
             // Without a decimal separator, the last NumeroDecimali digits are taken as decimals.
             // Example: "12345" with 2 decimals becomes 123.45. Text shorter than NumeroDecimali
-            // makes Insert throw.
+            // is left-padded with zeros first.
             if (this.NumeroDecimali > 0 && !vResult.Contains(vSeparatoreDecimaliUtilizzato))
+            {
+                vResult = vResult.PadLeft(this.NumeroDecimali + 1, '0');
                 vResult = vResult.Insert(vResult.Length - this.NumeroDecimali, vSeparatoreDecimaliUtilizzato);
+            }
             try
             {
                 // A value that passes the numeric check but does not fit T, such as a fraction for
