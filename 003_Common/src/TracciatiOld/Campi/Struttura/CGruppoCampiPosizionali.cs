@@ -13,7 +13,7 @@ public abstract class CGruppoCampiPosizionali : CGruppoCampi {
 		return 0;
 	}
 
-	private int GetLunghezzaCampo<T>(CCampo<T> pCampo) where T : class {
+	private int GetLunghezzaCampo<T>(CCampo<T> pCampo) {
 		return pCampo.Lunghezza;
 	}
 
