@@ -36,7 +36,7 @@ namespace Common.TracciatiOld.Struttura
             Posizione = pPosizione;
         }
 
-        private bool CampoContieneValoriSignificativi<T>(CCampo<T> pCampo) where T : class
+        private bool CampoContieneValoriSignificativi<T>(CCampo<T> pCampo)
         {
             return pCampo.IsValoreSignificativo(pCampo.ValoreTracciato);
         }
@@ -51,8 +51,7 @@ namespace Common.TracciatiOld.Struttura
                                        select (item, dynPI))
             {
                 // The dynamic call picks the generic T at run time from each field's actual
-                // CCampo<T> type; a field whose T is a value type fails the class constraint at
-                // run time.
+                // CCampo<T> type, whether T is a reference or a value type.
                 if (CampoContieneValoriSignificativi((dynamic)pi))
                 {
                     return true;
