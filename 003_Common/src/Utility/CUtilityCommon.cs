@@ -184,7 +184,12 @@ namespace Common.Utility
         {
             // The dynamic cast picks the generic overload at run time; an object that is not an
             // IList<T> fails binding there.
-            return ListOfWhat((dynamic)pLista);
+            return ListOfWhatGenerico((dynamic)pLista);
+        }
+
+        private static Type ListOfWhatGenerico<T>(IList<T> pLista)
+        {
+            return ListOfWhat(pLista);
         }
 
         private static Type ListOfWhat<T>(IList<T> pLista)
