@@ -229,11 +229,12 @@ namespace Common.Validatori
 
             foreach (CEsitoBase esito in pEsiti)
             {
+                int countPrima = Esiti.Count;
                 AggiungiEsito(esito, pIgnoraSeOK, currentInsertAt);
                 // Consecutive insertions keep the order of the source list. For example, inserting
-                // three outcomes at index 2 places them at 2, 3 and 4. When appending (-1), the
-                // index is not moved.
-                if (currentInsertAt != -1)
+                // three outcomes at index 2 places them at 2, 3 and 4. When appending (-1), or when
+                // the outcome was not listed, the index is not moved.
+                if (currentInsertAt != -1 && Esiti.Count > countPrima)
                 {
                     currentInsertAt++;
                 }
