@@ -233,10 +233,8 @@ namespace Common.Validatori
                         if (!pRisultato.Contains(_proprietà))
                         {
                             pRisultato.Add(_proprietà);
-                            // The recursive call returns this same list, so this also appends its
-                            // current contents to it again; the resulting list can therefore
-                            // contain repeats.
-                            pRisultato.AddRangeNonNullo(GetProprietàCorrelate(pEntità, _proprietà, pRisultato));
+                            // The recursive call adds its results directly to this same list.
+                            GetProprietàCorrelate(pEntità, _proprietà, pRisultato);
                         }
                     }
                 }
@@ -365,7 +363,7 @@ namespace Common.Validatori
 
             // With neither a main property nor related properties, validators are chosen for all
             // properties collected above.
-            if (pProprietàPrincipale == null && pProprietàCorrelate == null)
+            if (pProprietàPrincipale == null && (pProprietàCorrelate == null || !pProprietàCorrelate.Any()))
             {
                 // Passing _validatori as the exclusion list keeps a validator from being added
                 // twice across the GetValidatori calls.
