@@ -66,7 +66,7 @@ public abstract class CGestoreRecapitiBase
     public string GetPatternTelefonoFisso => @"^(\+39|\(39\)|0039)?0\d{1,3}?[-.\s]?\(?\d{1,3}?\)?[-.\s]?\d{1,4}[-.\s]?\d{1,4}[-.\s]?\d{1,9}$";
 
     // Pattern di tipo "RecapitoInternet_EMail"
-    public string GetPatternEmail => @"^\w+([\.-]?\w+)*@\w+([\.-]?\w+)*(\.\w{2,3})+$";
+    public string GetPatternEmail => @"^\w+([\.-]?\w+)*@\w+([\.-]?\w+)*(\.\w{2,})+$";
 
     // Pattern di tipo "RecapitoInternet_SitoWeb"
     public string GetPatternSitoWeb => @"^((http|https)://)?(www\.)?[a-zA-Z0-9.-]+\.[a-zA-Z]{2,}(/\S*)?$";
