@@ -32,10 +32,10 @@ namespace Common.Varie
             if (CUtilityCommon.IEnumerable_IsEmpty(lista) == false)
             {
                 x = new CPeriodo();
-                // The start comes from the earliest start, but the end is the end of the period
-                // sorted last, not the largest end: {1-1..31-12, 1-2..28-2} gives 1-1..28-2.
+                // The start comes from the earliest start and the end from the largest end:
+                // {1-1..31-12, 1-2..28-2} gives 1-1..31-12.
                 x.dal = lista[0].dal;
-                x.al = lista.Last().al;
+                x.al = lista.Max(p => p.al);
             }
             return x;
         }
@@ -94,7 +94,7 @@ namespace Common.Varie
                     // else branch covers one nested inside it.
                     if (ultimoPeriodoTabella.al < periodoCorrente.al)
                     {
-                        if (ultimoPeriodoTabella.al > periodoCorrente.dal)
+                        if (ultimoPeriodoTabella.al >= periodoCorrente.dal)
                         {
                             if (ultimoPeriodoTabella.al < pListaOrdinata.Max(x => x.al))
                             {
@@ -134,11 +134,12 @@ namespace Common.Varie
                         // A nested period splits the kept one in three: 1..31 with 10..15 gives
                         // 1..9, 10..15, 16..31.
                         T nuovoPeriodoTabella = new T();
-                        nuovoPeriodoTabella.dal = periodoCorrente.al.AddDays(1);
+                        bool dividi = periodoCorrente.al < ultimoPeriodoTabella.al;
+                        if (dividi) nuovoPeriodoTabella.dal = periodoCorrente.al.AddDays(1);
                         nuovoPeriodoTabella.al = ultimoPeriodoTabella.al;
                         ultimoPeriodoTabella.al = periodoCorrente.dal.AddDays(-1);
                         periodi.Add(periodoCorrente);
-                        periodi.Add(nuovoPeriodoTabella);
+                        if (dividi) periodi.Add(nuovoPeriodoTabella);
                     }
                 }
 
@@ -175,7 +176,7 @@ namespace Common.Varie
                     DateOnly d = x1.al.AddDays(1);
                     if (d != elementi[i + 1].dal)
                     {
-                        x1.al = d;
+                        x1.al = elementi[i + 1].dal.AddDays(-1);
                     }
                 }
             }
@@ -192,24 +193,31 @@ namespace Common.Varie
             // A null bound means open-ended, so gaps are looked for from MinValue up to MaxValue.
             DateOnly dalProgressivo = pDal ?? DateOnly.MinValue;
             DateOnly alProgressivo = pAl ?? DateOnly.MaxValue;
+            bool coperto = false;
             foreach (var periodo in periodi)
             {
-                if (dalProgressivo < periodo.dal)
+                if (dalProgressivo < periodo.dal && dalProgressivo <= alProgressivo)
                 {
                     // Gap from 1-1 with a first period starting 10-1 is 1-1..9-1.
-                    Mancante = new CPeriodo(dalProgressivo, periodo.dal.AddDays(-1));
+                    DateOnly fine = periodo.dal.AddDays(-1);
+                    Mancante = new CPeriodo(dalProgressivo, fine < alProgressivo ? fine : alProgressivo);
                     mancanti.Add(Mancante);
                 }
                 // The cursor only moves forward, so a period nested in an earlier one leaves it
-                // alone; MaxValue is skipped to avoid overflow.
+                // alone; a period reaching MaxValue ends the search to avoid overflow.
+                if (periodo.al == DateOnly.MaxValue)
+                {
+                    coperto = true;
+                    break;
+                }
                 if (periodo.al >= dalProgressivo && periodo.al < DateOnly.MaxValue)
                 {
                     dalProgressivo = periodo.al.AddDays(1);
                 }
             }
-            // A strict comparison means a single leftover day equal to the upper bound is not
-            // reported.
-            if (dalProgressivo < alProgressivo)
+            // An inclusive comparison means a single leftover day equal to the upper bound is
+            // reported too.
+            if (!coperto && dalProgressivo <= alProgressivo)
             {
                 Mancante = new CPeriodo(dalProgressivo, alProgressivo);
                 mancanti.Add(Mancante);
