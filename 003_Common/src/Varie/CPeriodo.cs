@@ -101,14 +101,14 @@ namespace Common.Varie
                     // The MinValue checks stop AddDays(-1) from leaving the DateOnly range.
                     if (pPeriodo.dal != DateOnly.MinValue)
                     {
-                        // The strict comparison drops a one-day leading piece.
-                        if (this.dal < pPeriodo.dal.AddDays(-1))
+                        // The inclusive comparison keeps a one-day leading piece.
+                        if (this.dal <= pPeriodo.dal.AddDays(-1))
                             pPeriodi.Add(new CPeriodo(this.dal, pPeriodo.dal.AddDays(-1)));
                     }
                     pPeriodi.Add(pPeriodo);
                     if (pPeriodo.al != DateOnly.MaxValue)
                     {
-                        if (pPeriodo.al.AddDays(1) < this.al)
+                        if (pPeriodo.al.AddDays(1) <= this.al)
                             pPeriodi.Add(new CPeriodo(pPeriodo.al.AddDays(1), this.al));
                     }
 
@@ -139,7 +139,7 @@ namespace Common.Varie
                 {
                     if (pPeriodo.dal != DateOnly.MinValue)
                     {
-                        if (this.dal < pPeriodo.dal.AddDays(-1))
+                        if (this.dal <= pPeriodo.dal.AddDays(-1))
                             pPeriodi.Add(new CPeriodo(this.dal, pPeriodo.dal.AddDays(-1)));
                     }
                     pPeriodi.Add(new CPeriodo(pPeriodo.dal, this.al));
