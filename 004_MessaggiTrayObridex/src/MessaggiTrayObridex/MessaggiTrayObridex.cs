@@ -374,7 +374,7 @@ namespace MessaggiTrayObridex.GestioneBackup
     {
         public CMessaggioRichiestaElencoFiles()
         {
-            Action = TipoMessaggioEnum.RispostaInviaBackup;
+            Action = TipoMessaggioEnum.RichiestaElencoFileBackup;
         }
     }
 
