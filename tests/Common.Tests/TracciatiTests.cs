@@ -51,6 +51,17 @@ public class TracciatiTests : IDisposable
         Assert.True(esito.IsOK, esito.GetTesto("; "));
         var record = Assert.IsType<CRecordFisso>(Assert.Single(letto.Record));
         Assert.Equivalent(RecordFisso, record);
+
+        // Fields are written in their Ordine, whatever order the properties are declared in.
+        var invertito = new CTracciatoFisso { SeparatoreRighe = "\r\n", Lunghezza = 2 + 2 };
+        invertito.Record.Add(new CRecordInvertito());
+        Assert.Equal("AB\r\n", invertito.TrasformaInTesto());
+    }
+
+    public class CRecordInvertito : CRecord
+    {
+        [Posizionale(2, 2, 1)] public string B { get; set; } = "B";
+        [Posizionale(1, 1, 1)] public string A { get; set; } = "A";
     }
 
     [Fact]
@@ -72,6 +83,8 @@ public class TracciatiTests : IDisposable
 
         var esito = tracciato.Importa("ARossi     0001234531132024S007\r\n");
         Assert.True(esito.IsErrore);
+        // An amount that is not a number is an error, not a zero.
+        Assert.True(tracciato.Importa("ARossi     000X234531122024S007\r\n").IsErrore);
     }
 
     // ---- CTracciatoCSV ----
