@@ -47,6 +47,7 @@ public class ValidazioneTests
     {
         [Required] public string Nome { get; set; } = "Mario";
         [NotDefaultValue] public int Codice { get; set; } = 1;
+        [NotDefaultValue(PermettiValoreNullo = true)] public string? Note { get; set; }
         [File] public string Documento { get; set; } = "";
         public CFiliale Sede { get; set; } = new();
         public List<CFiliale> Filiali { get; set; } = new();
