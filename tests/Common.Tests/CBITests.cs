@@ -80,7 +80,7 @@ public class CBITests
     [Fact]
     public void CIBAN_Scorpora_SuIbanConSpazi()
     {
-        // Slip 3: the parts are sliced from the cleaned IBAN, and CodicePaese is set.
+        // The parts are sliced from the cleaned IBAN, and CodicePaese is set.
         var parti = CIBAN.Scorpora("IT60 X054 2811 1010 0000 0123 456");
 
         Assert.Equal(("IT", "60", "X", "05428", "11101", "000000123456"), (parti.CodicePaese, parti.CheckIBAN, parti.CIN, parti.ABI, parti.CAB, parti.NumeroCC));

@@ -82,7 +82,7 @@ public class CodiceFiscaleTests
     [Fact]
     public void IsValido_Testuale_Omocodice_OK()
     {
-        // Slip 2: the omocodia letters L..V stand for digits in the numeric positions.
+        // The omocodia letters L..V stand for digits in the numeric positions.
         var esito = CADE_CF.IsValido_Testuale("RSSMRA85T10A56NH");
 
         Assert.True(esito.IsOK, esito.GetTesto("; "));

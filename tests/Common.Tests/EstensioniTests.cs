@@ -10,7 +10,7 @@ public class EstensioniTests
     [Fact]
     public void Concatena_DueArgomenti_SeparaConVirgola()
     {
-        // Slip 1: the two-argument overload uses the ", " default.
+        // The two-argument overload uses the ", " default.
         Assert.Equal("a, b", "a".Concatena("b"));
         Assert.Equal("a", "a".Concatena(" "));
     }
@@ -35,7 +35,7 @@ public class EstensioniTests
     [Fact]
     public void ProprietàPerPercorso_NomeSconosciuto_Null()
     {
-        // Slip 5: an unknown name gives null instead of throwing.
+        // An unknown name gives null instead of throwing.
         var nodo = new CNodo { Figlio = new CNodo() };
 
         Assert.Null(typeof(CNodo).GetPropertyEx("NonEsiste"));
@@ -52,7 +52,7 @@ public class EstensioniTests
     [Fact]
     public void CAnnotazioneSostituisci_DoParse_RestituisceIlValoreDaSalvare()
     {
-        // Slip 7: the replacement reaches the caller.
+        // The replacement reaches the caller.
         var annotazione = new CSostituisciX();
 
         Assert.Equal("Y", annotazione.DoParse("X"));

@@ -79,7 +79,7 @@ public class IstatTests
     [Fact]
     public void CaricaListaLuoghi_RigaCorta_SaltataSenzaPerdereLeAltre()
     {
-        // Slip 9: a 6-field row is dropped on its own; the rows after it are still read.
+        // A 6-field row is dropped on its own; the rows after it are still read.
         const string testo = "Roma;RM;Lazio;H501;0;Roma;\nCorto;XX;Regione;Z999;0;Corto\nMilano;MI;Lombardia;F205;1;Milano;Mailand\n";
         var luoghi = new CIstat().CaricaListaLuoghi(testo, null!);
 

@@ -204,7 +204,7 @@ public class TracciatiTests : IDisposable
     [Fact]
     public void TracciatoOld_LeggiDaFile_FileMancante_Errore()
     {
-        // Slip 8: a failed read is reported in the outcome.
+        // A failed read is reported in the outcome.
         var esito = new CTracciatoOldCsv().LeggiDaFile(Path.Combine(_cartella, "manca.csv"));
 
         Assert.True(esito.IsErrore);

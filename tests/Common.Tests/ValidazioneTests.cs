@@ -121,7 +121,7 @@ public class ValidazioneTests
     [Fact]
     public void CBaseConCampi_Scartato_NonValido()
     {
-        // Slip 6: the "Scartato" outcome is added to the result.
+        // The "Scartato" outcome is added to the result.
         Assert.True(new CFiliale().IsValido().IsOK);
         Assert.True(new CFiliale { Scartato = true }.IsValido().IsErrore);
     }

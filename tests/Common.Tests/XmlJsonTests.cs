@@ -42,7 +42,7 @@ public class XmlJsonTests
     [Fact]
     public void TracciatoXml_EsportaEReimporta()
     {
-        // Slip 4: the import fills the export object (pTarget), not the layout itself.
+        // The import fills the export object (pTarget), not the layout itself.
         var tracciato = new CTracciatoDocumento();
         tracciato.Documento = new CDocumento
         {

@@ -11,7 +11,7 @@ using Xunit;
 namespace SolteDex.Tests
 {
     /// <summary>
-    /// Browser jobs J1-J7, J21, J22 run as a host runs them, on the WebView2 stand-in (it loads no
+    /// These browser jobs run as a host runs them, on the WebView2 stand-in (it loads no
     /// page): each reaches its own outcome. Where no page comes, the login gives up after its own
     /// short waits (about 11 s); a job waiting on a longer one is ended through its token, as its
     /// caller's Cancel would end it.
@@ -46,7 +46,7 @@ namespace SolteDex.Tests
         #region un lavoro per test
 
         [Fact]
-        public void J1_FattureXML_SenzaPaginaDelPortaleIlLoginFallisce()
+        public void FattureXML_SenzaPaginaDelPortaleIlLoginFallisce()
         {
             string cartella = Path.Combine(Path.GetTempPath(), "fatture_" + Guid.NewGuid().ToString("N"));
             JobBrowser.ConForm(form =>
@@ -62,7 +62,7 @@ namespace SolteDex.Tests
         }
 
         [Fact]
-        public void J2_VerificaIncarichi_RestituisceLaListaVuotaDeiSoggetti()
+        public void VerificaIncarichi_RestituisceLaListaVuotaDeiSoggetti()
         {
             JobBrowser.ConForm(form =>
             {
@@ -81,7 +81,7 @@ namespace SolteDex.Tests
         /// by its caller while it waits for the login form.
         /// </summary>
         [Fact]
-        public void J3_VerificaAdesione_SenzaDate_AnnullataDalChiamanteDuranteIlLogin()
+        public void VerificaAdesione_SenzaDate_AnnullataDalChiamanteDuranteIlLogin()
         {
             JobBrowser.ConForm(form =>
             {
@@ -100,11 +100,11 @@ namespace SolteDex.Tests
         }
 
         /// <summary>
-        /// J4 is called on the manager, as a host does, after giving the form its token: the page of
+        /// DatiAnagraficiIncaricati is called on the manager, as a host does, after giving the form its token: the page of
         /// the portal does not come (its wait is 30 s), and the caller cancels.
         /// </summary>
         [Fact]
-        public void J4_DatiAnagraficiIncaricati_AnnullataDalChiamanteInAttesaDellaPagina()
+        public void DatiAnagraficiIncaricati_AnnullataDalChiamanteInAttesaDellaPagina()
         {
             JobBrowser.ConForm(form =>
             {
@@ -123,7 +123,7 @@ namespace SolteDex.Tests
         }
 
         [Fact]
-        public void J5_F24_SenzaPaginaDelPortaleIlLoginFallisce()
+        public void F24_SenzaPaginaDelPortaleIlLoginFallisce()
         {
             JobBrowser.ConForm(form =>
             {
@@ -137,7 +137,7 @@ namespace SolteDex.Tests
         }
 
         [Fact]
-        public void J6_CertificazioniAU_SenzaPaginaDelPortaleIlLoginFallisce()
+        public void CertificazioniAU_SenzaPaginaDelPortaleIlLoginFallisce()
         {
             JobBrowser.ConForm(form =>
             {
@@ -151,7 +151,7 @@ namespace SolteDex.Tests
         }
 
         [Fact]
-        public void J7_DatiCatastali_SenzaPaginaDelPortaleIlLoginFallisce()
+        public void DatiCatastali_SenzaPaginaDelPortaleIlLoginFallisce()
         {
             JobBrowser.ConForm(form =>
             {
@@ -169,7 +169,7 @@ namespace SolteDex.Tests
         /// address box follows every page the browser goes to), and closing it.
         /// </summary>
         [Fact]
-        public void J21_FinestraDelBrowser_BarraIndirizziEComandiDiNavigazione()
+        public void FinestraDelBrowser_BarraIndirizziEComandiDiNavigazione()
         {
             JobBrowser.ConForm(form =>
             {
@@ -219,7 +219,7 @@ namespace SolteDex.Tests
         /// own version appears once the browser has started.
         /// </summary>
         [Fact]
-        public void J22_VersioneDelRuntimeWebView2()
+        public void VersioneDelRuntimeWebView2()
         {
             InstallInfo info = WebView2Install.GetInfo();
             Assert.Equal(CoreWebView2Environment.GetAvailableBrowserVersionString(), info.Version);

@@ -14,7 +14,7 @@ using Xunit;
 namespace SolteDex.Tests
 {
     /// <summary>
-    /// J20: the client CComunicazioniObridexService against the stand-in service (stubs/ObridexService),
+    /// The client CComunicazioniObridexService against the stand-in service (stubs/ObridexService),
     /// each test with its own data folder and a free port on 127.0.0.1.
     /// </summary>
     public class ObridexServiceTests : IDisposable
