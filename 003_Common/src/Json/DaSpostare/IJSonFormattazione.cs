@@ -10,5 +10,5 @@ namespace Common.Json.DaSpostare {
     /// <summary>
     /// Shared contract: formatting rules are keyed by entity type.
     /// </summary>
-    public interface IJSonFormattazione { public Dictionary<Type, CFormatterInfo> FormattatoriJson {get; set; }}
+    public partial interface IJSonFormattazione { public Dictionary<Type, CFormatterInfo> FormattatoriJson {get; set; }}
 }

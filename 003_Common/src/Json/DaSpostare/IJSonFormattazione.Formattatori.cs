@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 namespace Common.Json.DaSpostare;
 
-public interface IJSonFormattazione
+public partial interface IJSonFormattazione
 	{
-	Dictionary<Type, CFormatterInfo> FormattatoriJson { get; set; }
-
 	#region	FormattatoriJson
 
 	/// <summary>
