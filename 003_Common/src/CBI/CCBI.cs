@@ -215,8 +215,8 @@ namespace Common.CBI
             // shorter input.
             if (ibanPulito.Length != LunghezzaIBAN)
             {
-                CEsitoBase esitoSottoCampo1 = new(pEsitoSeNonValido) { Descrizione = $"Lunghezza non corretta ({ibanPulito.Length} caratteri invece di {LunghezzaIBAN})" };
-                esito.AggiungiEsito(esitoSottoCampo1);
+                CEsitoBase esitoLunghezza = new(pEsitoSeNonValido) { Descrizione = $"Lunghezza non corretta ({ibanPulito.Length} caratteri invece di {LunghezzaIBAN})" };
+                esito.AggiungiEsito(esitoLunghezza);
                 return esito;
             }
 

@@ -106,17 +106,17 @@ namespace Common.Istanza
         }
         public Stream GetStreamRisorsaIncorporata(string pNome, Assembly pAssemblyInCuiCercare)
         {
-            string lNomeRegex = pNome;
+            string lSuffisso = pNome;
             // An empty name stays empty here and then gets a single dot, which matches every
             // resource ending in a dot.
             if (!pNome.StartsWith("."))
             {
-                lNomeRegex = "." + lNomeRegex;
+                lSuffisso = "." + lSuffisso;
             }
             // Matches by suffix, ignoring case, so a name without its leading dot gets one first:
             // "dati.txt" becomes ".dati.txt" and cannot match a resource ending in
             // "altridati.txt".
-            List<string> lTrovate = pAssemblyInCuiCercare.GetManifestResourceNames().Where(n => n.EndsWith(lNomeRegex, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<string> lTrovate = pAssemblyInCuiCercare.GetManifestResourceNames().Where(n => n.EndsWith(lSuffisso, StringComparison.OrdinalIgnoreCase)).ToList();
             if (lTrovate.Count == 0)
             {
                 // If the error handler returns instead of throwing, execution continues and

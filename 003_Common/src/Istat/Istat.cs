@@ -65,11 +65,11 @@ namespace Common.Istat
         public List<IIstatCAP> CaricaCapUfficiali(IEnumerable<string> pSorgenteDati)
         {
             // An empty list, never null, is returned when no source is given.
-            List<IIstatCAP> ltest = new();
+            List<IIstatCAP> lCap = new();
 
             if (pSorgenteDati is null)
             {
-                return ltest;
+                return lCap;
             }
 
             foreach (string riga in pSorgenteDati)
@@ -87,10 +87,10 @@ namespace Common.Istat
                 // own IIstatCAP type and mapping.
                 IIstatCAP vCAP = IstanziaCAP();
                 ImportaCAP(vCAP, campi[2].Trim().ToUpper(), campi[3].Trim().ToUpper());
-                ltest.Add(vCAP);
+                lCap.Add(vCAP);
             }
 
-            return ltest;
+            return lCap;
         }
 
         /// <summary>
@@ -121,15 +121,15 @@ namespace Common.Istat
             // parsed.
             if (!string.IsNullOrWhiteSpace(pTestoComuni))
             {
-                CCSV_Comuni lFileCommuni = new()
+                CCSV_Comuni lFileComuni = new()
                 {
                     Intestazione = false
                 };
-                lFileCommuni.Leggi(pTestoComuni);
+                lFileComuni.Leggi(pTestoComuni);
                 // A blank municipality is inserted before the real ones to serve as the default
                 // entry; GetListaLuoghi can remove it by its empty land-registry code.
                 lresult.Add(CreaComune("", "", "", "", false, "", ""));
-                foreach (CCSV_Comune riga in lFileCommuni.Record)
+                foreach (CCSV_Comune riga in lFileComuni.Record)
                 {
                     lresult.Add(CreaComune(riga.Denominazione.Valore,
                         riga.SiglaProvincia.Valore,
@@ -215,16 +215,16 @@ namespace Common.Istat
         public CIstat_Comune GetComuneCasuale(Random? pRandom = null, bool pEscludiCessati = true)
         {
             Random random = (pRandom is not null) ? pRandom : new Random();
-            CIstat_Comune lNazioneRandom;
+            CIstat_Comune lComuneRandom;
             // This retries until an active municipality is drawn. With an empty Comuni list,
             // Next(0, 0) returns 0 and indexing throws; if every entry is ceased, the loop never
             // ends.
             do
             {
-                lNazioneRandom = Comuni[random.Next(0, Comuni.Count)];
-            } while (pEscludiCessati && lNazioneRandom.Cessato == true);
+                lComuneRandom = Comuni[random.Next(0, Comuni.Count)];
+            } while (pEscludiCessati && lComuneRandom.Cessato == true);
 
-            return lNazioneRandom;
+            return lComuneRandom;
         }
 
         /// <summary>

@@ -67,13 +67,13 @@ namespace Common.Tracciati
                 OutputLetturaFile.Titolo = "Lettura da file";
                 OutputLetturaFile.RiferimentoValoreElaborato = pPercorso;
 
-                var Esito1 = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso, Encoding);
-                OutputLetturaFile.AggiungiEsito(Esito1);
+                var esitoLettura = Istanza.Globale.App.FileSystem.ReadAllText(pPercorso, Encoding);
+                OutputLetturaFile.AggiungiEsito(esitoLettura);
                 // The import runs only if the file could be read.
                 if (OutputLetturaFile.IsErrore == false)
                 {
-                    var Esito2 = Importa(Esito1.Dato);
-                    OutputLetturaFile.AggiungiEsito(Esito2);
+                    var esitoImportazione = Importa(esitoLettura.Dato);
+                    OutputLetturaFile.AggiungiEsito(esitoImportazione);
                 }
             }
             
@@ -91,9 +91,9 @@ namespace Common.Tracciati
                 // is skipped.
                 if(string.IsNullOrEmpty(pPercorso))
                 {
-                    var Esito3 = new CEsitoBase(EsitoOperazione.Errore);
-                    Esito3.Descrizione = "Indicare il nome del file da creare.";
-                    OutputSalvaFile.AggiungiEsito(Esito3);
+                    var esitoPercorso = new CEsitoBase(EsitoOperazione.Errore);
+                    esitoPercorso.Descrizione = "Indicare il nome del file da creare.";
+                    OutputSalvaFile.AggiungiEsito(esitoPercorso);
                 }
 
                 // Empty text is treated as an error, so a layout that does not override
@@ -102,16 +102,16 @@ namespace Common.Tracciati
 
                 if(string.IsNullOrEmpty(Dati))
                 {
-                    var Esito4 = new CEsitoBase(EsitoOperazione.Errore);
-                    Esito4.Descrizione = "Nessun dato da scrivere nel file";
-                    OutputSalvaFile.AggiungiEsito(Esito4);
+                    var esitoDati = new CEsitoBase(EsitoOperazione.Errore);
+                    esitoDati.Descrizione = "Nessun dato da scrivere nel file";
+                    OutputSalvaFile.AggiungiEsito(esitoDati);
                 }
 
                 // Writing happens only if no earlier step added an error.
                 if (OutputSalvaFile.IsOK)
                 {
-                    var Esito5 = Istanza.Globale.App.FileSystem.WriteAllText(pPercorso, Dati, this.Encoding);
-                    OutputSalvaFile.AggiungiEsito(Esito5);
+                    var esitoScrittura = Istanza.Globale.App.FileSystem.WriteAllText(pPercorso, Dati, this.Encoding);
+                    OutputSalvaFile.AggiungiEsito(esitoScrittura);
                 }
             }
 

@@ -39,16 +39,16 @@ namespace Common.Validatori
         /// </summary>
         public object Dato { get; set; }
         
-        private string myVar;
+        private string _descrizione;
         /// <summary>
         /// Descrizione dell'esito
         /// </summary>
         public string Descrizione
         {
-            get => myVar;
+            get => _descrizione;
             set
             {
-                myVar = value;
+                _descrizione = value;
             }
         }
 

@@ -284,14 +284,14 @@ namespace Common.Validatori
 
             // At save time the entity is first completed through CompletaOggetto, so the checks
             // below see the completed values.
-            CEsitoBase_Validazione _anagraficaRes = new CEsitoBase_Validazione(pEntità, EsitoOperazione.OK, "");
+            CEsitoBase_Validazione _esitoValidazione = new CEsitoBase_Validazione(pEntità, EsitoOperazione.OK, "");
             if (pMomentoDiValidazione == MomentoDiValidazione.Salvataggio)
             {
-                _anagraficaRes.AggiungiEsito(pEntità.CompletaOggetto(pOpzioni), pIgnoraSeOK:true);
+                _esitoValidazione.AggiungiEsito(pEntità.CompletaOggetto(pOpzioni), pIgnoraSeOK:true);
             }
 
-            _anagraficaRes.Titolo = "Validazione";
-            _anagraficaRes.Descrizione = pEntità.ToStringNoDebug;
+            _esitoValidazione.Titolo = "Validazione";
+            _esitoValidazione.Descrizione = pEntità.ToStringNoDebug;
 
             // elenco di proprietà da elaborare nel log degli esiti
             List<PropertyInfo> _proprietà = new List<PropertyInfo>();
@@ -316,7 +316,7 @@ namespace Common.Validatori
 
             foreach (var _proprietàDaElaborare in _proprietà)
             {
-                TryValidateProperty_New(pEntità, _serviceProvider, _proprietàDaElaborare, _anagraficaRes);
+                TryValidateProperty_New(pEntità, _serviceProvider, _proprietàDaElaborare, _esitoValidazione);
 
                 // Child CBase entities, in collections or single references, are validated
                 // recursively only when IsValido reports OK. pEntitàDaIgnorare is shared across
@@ -334,7 +334,7 @@ namespace Common.Validatori
                                 if (!pEntitàDaIgnorare.Contains(_child))
                                 {
                                     pEntitàDaIgnorare.Add(_child);
-                                    _anagraficaRes.AggiungiEsiti(Validazione(_child, pOpzioni, pMomentoDiValidazione, pEntitàDaIgnorare).Esiti);
+                                    _esitoValidazione.AggiungiEsiti(Validazione(_child, pOpzioni, pMomentoDiValidazione, pEntitàDaIgnorare).Esiti);
                                 }
                             }
                         }
@@ -350,7 +350,7 @@ namespace Common.Validatori
                             if (!pEntitàDaIgnorare.Contains(_child))
                             {
                                 pEntitàDaIgnorare.Add(_child);
-                                _anagraficaRes.AggiungiEsiti(Validazione(_child, pOpzioni, pMomentoDiValidazione, pEntitàDaIgnorare).Esiti);
+                                _esitoValidazione.AggiungiEsiti(Validazione(_child, pOpzioni, pMomentoDiValidazione, pEntitàDaIgnorare).Esiti);
                             }
                         }
                     }
@@ -404,10 +404,10 @@ namespace Common.Validatori
                     _validatoreRes.AggiungiEsito(_validatore.EseguiFunzioneValidazione(pEntità, _funzioneValidatore, pOpzioni, pEntitàDaIgnorare), pIgnoraSeOK:false);
                 }
 
-                _anagraficaRes.AggiungiEsiti(_validatoreRes.Esiti, false);
+                _esitoValidazione.AggiungiEsiti(_validatoreRes.Esiti, false);
             }
 
-            return _anagraficaRes;
+            return _esitoValidazione;
         }
     }
 }

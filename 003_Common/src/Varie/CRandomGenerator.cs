@@ -202,13 +202,13 @@ public class CRandomGenerator
         string countryCode = "IT";
         string checkDigits = "00";
         // A single random uppercase letter serves as the national check character.
-        string abiCab = GetString(1).ToUpper();
+        string cin = GetString(1).ToUpper();
         string abi = GetInteger(0, 99999).ToString("D5");
         string cab = GetInteger(0, 99999).ToString("D5");
         // GetInteger returns at most 9 digits, so "D12" pads with leading zeros to 12.
         string account = GetInteger(0, 999999999).ToString("D12");
 
-        string ibanWithoutCheck = countryCode + checkDigits + abiCab + abi + cab + account;
+        string ibanWithoutCheck = countryCode + checkDigits + cin + abi + cab + account;
         // Check-digit rule: the first four characters move to the end and letters become 10–35,
         // e.g. 'I' is 18 and 'T' is 29.
         string rearranged = ibanWithoutCheck.Substring(4) + ibanWithoutCheck.Substring(0, 4);
@@ -241,6 +241,6 @@ public class CRandomGenerator
         int checkDigitsValue = 98 - mod;
         string checkDigitsStr = checkDigitsValue.ToString("D2");
 
-        return countryCode + checkDigitsStr + abiCab + abi + cab + account;
+        return countryCode + checkDigitsStr + cin + abi + cab + account;
     }
 }

@@ -84,7 +84,7 @@ public class CCS_Fornitura : CTracciatoADE_2026
 
         // RECORD B
 
-        var Ammministratore = new CCS_RecordB
+        var Amministratore = new CCS_RecordB
         {
             TipoComunicazione = int.Parse(sorgente.ComunicazioneCondominio.TipoComunicazione.GetCodice()),
             ProtocolloTelematico = sorgente.ComunicazioneCondominio.ProtocolloTelematico_Sostitutizione_Annullamento,
@@ -98,29 +98,29 @@ public class CCS_Fornitura : CTracciatoADE_2026
         if (sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica is not null)
         {
             //inserimento amministratore di tipo fisico
-            Ammministratore.Cognome = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Cognome;
-            Ammministratore.Nome = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Nome;
-            Ammministratore.Sesso = GetCodificaSesso(sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Sesso);
-            Ammministratore.DataNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.DataNascita;
-            Ammministratore.ComuneNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.ComuneNascita;
-            Ammministratore.ProvinciaNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.ProvinciaNascita;
+            Amministratore.Cognome = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Cognome;
+            Amministratore.Nome = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Nome;
+            Amministratore.Sesso = GetCodificaSesso(sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.Sesso);
+            Amministratore.DataNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.DataNascita;
+            Amministratore.ComuneNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.ComuneNascita;
+            Amministratore.ProvinciaNascita = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaFisica.ProvinciaNascita;
 
         }
         else
         {
             //inserimento amministratore di tipo giuridico
-            Ammministratore.Denominazione = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.Denominazione;
-            Ammministratore.ComuneDomicilioFiscale = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.ComuneDomicilioFiscale;
-            Ammministratore.ProvinciaDomicilioFiscale = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.ProvinciaDomicilioFiscale;
+            Amministratore.Denominazione = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.Denominazione;
+            Amministratore.ComuneDomicilioFiscale = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.ComuneDomicilioFiscale;
+            Amministratore.ProvinciaDomicilioFiscale = sorgente.ComunicazioneCondominio.DatiAmministratore_PersonaGiuridica.ProvinciaDomicilioFiscale;
         }
 
         // The condominium type code must be numeric because it is parsed to an int.
-        Ammministratore.FlagCondominioMinimo = int.Parse(sorgente.ComunicazioneCondominio.TipoCondominio.GetCodice());
-        Ammministratore.CodiceFiscaleCondominio = sorgente.ComunicazioneCondominio.CodiceFiscale;
-        Ammministratore.ProgressivoCondominioMinimo = sorgente.ComunicazioneCondominio.ProgessivoCondominioMinimo;
-        Ammministratore.CodiceCatastaleUbicazione = sorgente.ComunicazioneCondominio.CodiceCatastaleUbicazione;
+        Amministratore.FlagCondominioMinimo = int.Parse(sorgente.ComunicazioneCondominio.TipoCondominio.GetCodice());
+        Amministratore.CodiceFiscaleCondominio = sorgente.ComunicazioneCondominio.CodiceFiscale;
+        Amministratore.ProgressivoCondominioMinimo = sorgente.ComunicazioneCondominio.ProgessivoCondominioMinimo;
+        Amministratore.CodiceCatastaleUbicazione = sorgente.ComunicazioneCondominio.CodiceCatastaleUbicazione;
 
-        base.Record.Add(Ammministratore);
+        base.Record.Add(Amministratore);
 
         // The nesting order fixes the C record order: intervention, then unit, then spending
         // person. A unit with no spending persons writes no C record.
@@ -209,17 +209,17 @@ public class CCS_Fornitura : CTracciatoADE_2026
         List<CCondominioFiscali> condomini = [];
         // Only used to compare each B flag with the code of the minimal type.
         CS_TipoCondominio tipoCondominio = CS_TipoCondominio.Minimo;
-        foreach (CCS_RecordB receb in Record.OfType<CCS_RecordB>())
+        foreach (CCS_RecordB recordB in Record.OfType<CCS_RecordB>())
 
         {
 
             CCondominioFiscali condominio = new()
             {
-                CodiceFiscale = receb.CodiceFiscaleCondominio,
-                CodiceCatastale = receb.CodiceCatastaleUbicazione,
-                IsCondominioMinimo = receb.FlagCondominioMinimo == int.Parse(tipoCondominio.GetCodice()),
-                CodiceFiscaleAmministratore = receb.CodiceFiscaleSoggettoObbligato,
-                CognomeNomeAmministratore = !string.IsNullOrEmpty(receb.Denominazione) ? receb.Denominazione : receb.Cognome + " " + receb.Nome
+                CodiceFiscale = recordB.CodiceFiscaleCondominio,
+                CodiceCatastale = recordB.CodiceCatastaleUbicazione,
+                IsCondominioMinimo = recordB.FlagCondominioMinimo == int.Parse(tipoCondominio.GetCodice()),
+                CodiceFiscaleAmministratore = recordB.CodiceFiscaleSoggettoObbligato,
+                CognomeNomeAmministratore = !string.IsNullOrEmpty(recordB.Denominazione) ? recordB.Denominazione : recordB.Cognome + " " + recordB.Nome
             };
             condomini.Add(condominio);
         }

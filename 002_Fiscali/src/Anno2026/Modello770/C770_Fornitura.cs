@@ -95,20 +95,20 @@ namespace Fiscali.Anno2026.Modello770
 			if (r.IsOK)
 			{
 				//Da lista SorgenteDati a Righe File Posizionale
-				C770_SorgenteDati lDatoAwait = pDatiInput as C770_SorgenteDati;
+				C770_SorgenteDati lSorgenteDati = pDatiInput as C770_SorgenteDati;
 
 				C770_RecordA lRecordA = new C770_RecordA();
-				lRecordA.TipoFornitore = lDatoAwait.TipoFornitore.GetCodice();
-				lRecordA.CodiceFiscaleFornitore = lDatoAwait.CodiceFiscaleFornitore;
+				lRecordA.TipoFornitore = lSorgenteDati.TipoFornitore.GetCodice();
+				lRecordA.CodiceFiscaleFornitore = lSorgenteDati.CodiceFiscaleFornitore;
 				Record.Add(lRecordA);
 
 
-				foreach (C770_SostitutoImposta Impresa in lDatoAwait.SostitutiImposta)
+				foreach (C770_SostitutoImposta Impresa in lSorgenteDati.SostitutiImposta)
 				{
 					C770_RecordB lRecordB = new C770_RecordB();
 					lRecordB.CodiceFiscaleSostitutoImposta = Impresa.CodiceFiscale;
 					lRecordB.SpazioADisposizione = Impresa.CampoADisposizione;
-					lRecordB.IdentificativoProduttoreSoftware = lDatoAwait.IdentificativoProduttoreSoftware;
+					lRecordB.IdentificativoProduttoreSoftware = lSorgenteDati.IdentificativoProduttoreSoftware;
 					lRecordB.IdentificativoProtocolloTelematico = Impresa.ProtocolloDichiarazione_Identificativo;
 					lRecordB.ProgressivoProtocolloTelematico = Impresa.ProtocolloDichiarazione_Progressivo;
 					// The corrective and supplementary flags are mutually exclusive in the output:
@@ -133,20 +133,20 @@ namespace Fiscali.Anno2026.Modello770
 					// is used without checking the outcome, so a code that cannot be split fails
 					// here. The same administrator is the representative of every withholding
 					// agent in the file.
-					CEsitoBase<CADE_CF_Scorporato> lScorpora = CADE_CF.ScorporaCF_Personale(lDatoAwait.Amministratore.CodiceFiscale);
+					CEsitoBase<CADE_CF_Scorporato> lScorpora = CADE_CF.ScorporaCF_Personale(lSorgenteDati.Amministratore.CodiceFiscale);
 					lRecordB.CodiceFiscaleRappresentante = lScorpora.Dato.CF;
 
 
-					lRecordB.CodiceCaricaRappresentante = int.Parse(lDatoAwait.Amministratore.CodiceCarica.GetCodice());
-					lRecordB.DataCaricaRappresentante = lDatoAwait.Amministratore.DataCarica;
-					lRecordB.CognomeRappresentante = lDatoAwait.Amministratore.Cognome;
-					lRecordB.NomeRappresentante = lDatoAwait.Amministratore.Nome;
+					lRecordB.CodiceCaricaRappresentante = int.Parse(lSorgenteDati.Amministratore.CodiceCarica.GetCodice());
+					lRecordB.DataCaricaRappresentante = lSorgenteDati.Amministratore.DataCarica;
+					lRecordB.CognomeRappresentante = lSorgenteDati.Amministratore.Cognome;
+					lRecordB.NomeRappresentante = lSorgenteDati.Amministratore.Nome;
 					lRecordB.SessoRappresentante = GetCodificaSesso(lScorpora.Dato.Sesso);
 					lRecordB.DataNascitaRappresentante = lScorpora.Dato.DataNascita;
 					lRecordB.ComuneStatoEsteroNascitaRappresentante = lScorpora.Dato.LuogoNascita.Denominazione;
 					lRecordB.SiglaProvinciaNascitaRappresentante = lScorpora.Dato.LuogoNascita.SiglaProvincia;
 
-					lRecordB.TelefonoCellulareRappresentante = lDatoAwait.Amministratore.Telefono;
+					lRecordB.TelefonoCellulareRappresentante = lSorgenteDati.Amministratore.Telefono;
 					lRecordB.TipologiaInvio = int.Parse(Impresa.TipologiaInvio.GetCodice());
 					// The SX box follows only whether a credit summary object exists, and the ST
 					// box needs at least one withholding; the D-record logic below relies on these
@@ -188,7 +188,7 @@ namespace Fiscali.Anno2026.Modello770
 					{
 						C770_RecordD lRecordD = new C770_RecordD();
 						lRecordD.CodiceFiscaleSostitutoImposta = Impresa.CodiceFiscale; // Campo 4
-						lRecordD.ItendificativoProduttoreSoftware = lDatoAwait.IdentificativoProduttoreSoftware; // Campo 5
+						lRecordD.ItendificativoProduttoreSoftware = lSorgenteDati.IdentificativoProduttoreSoftware; // Campo 5
 						lRecordD.ProgressivoModulo = i + 1; // Campo 6
 
 						// Se è il primo gruppo aggiungo i dati del quadro SX solo qui

@@ -35,8 +35,8 @@ namespace Common.Entità.Attributi
             vEsito.RiferimentoValoreElaborato = Proprietà.Name + ": " + Proprietà.GetValue(pEntità)?.ToString();
             vEsito.DescrizioneAggiuntiva = Proprietà.Name + ": " + Proprietà.GetValue(pEntità)?.ToString();
 
-            var vEsitoDoppioni = DoValidazione(pEntità, pOpzioni);
-            vEsito.AggiungiEsito(vEsitoDoppioni);
+            var vEsitoValidazione = DoValidazione(pEntità, pOpzioni);
+            vEsito.AggiungiEsito(vEsitoValidazione);
 
             return vEsito;
         }

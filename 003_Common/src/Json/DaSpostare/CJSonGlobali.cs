@@ -30,8 +30,8 @@ namespace Common.Json.DaSpostare
 
         // Assemblies e tipi caricati
 
-        private static readonly Lazy<List<Assembly>> _eecutingAssemblies = new(() => GetExecutingAssemblies());
-        public static List<Assembly> ExecutingAssemblies => _eecutingAssemblies.Value;
+        private static readonly Lazy<List<Assembly>> _executingAssemblies = new(() => GetExecutingAssemblies());
+        public static List<Assembly> ExecutingAssemblies => _executingAssemblies.Value;
 
         private static readonly Lazy<List<Type>> _loadedTypes = new(() => GetLoadedTypes());
         public static List<Type> LoadedTypes => _loadedTypes.Value;

@@ -315,13 +315,13 @@ public interface IXmlImportExport
 
             // An XML with nothing mappable gives a ratio of 0, which fails any positive threshold;
             // e.g. 3 mapped out of 4 gives 0.75 and passes the default.
-            double lDistanza = lNodiMappabili == 0 ? 0 : (double)lNodiMappati / lNodiMappabili;
+            double lCoerenza = lNodiMappabili == 0 ? 0 : (double)lNodiMappati / lNodiMappabili;
 
-            if (lDistanza < pCoerenzaConXml)
+            if (lCoerenza < pCoerenzaConXml)
             {
                 // Thrown only to reach the catch below, so parse errors and low coherence end up
                 // reported the same way in the result.
-                throw new InvalidOperationException($"Coerenza XML insufficiente: {lDistanza:P}. Richiesto: {pCoerenzaConXml:P}");
+                throw new InvalidOperationException($"Coerenza XML insufficiente: {lCoerenza:P}. Richiesto: {pCoerenzaConXml:P}");
             }
         }
         catch (Exception ex)

@@ -265,7 +265,7 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoLista pCacheCampo, int pIndiceElemento = 0)
         {
-            string valoreResituito = pRiga;
+            string valoreRestituito = pRiga;
 
             // Each list item is written with its own progressive index, counting up from
             // IndiceDiPartenza, so the item's text can number itself.
@@ -273,10 +273,10 @@ namespace Common.Tracciati.Record
             int indice = pCacheCampo.Attributo.IndiceDiPartenza;
             foreach (var item in lista)
             {
-                valoreResituito += ((COggettoConCampi)item).TrasformaInTesto(this, indice);
+                valoreRestituito += ((COggettoConCampi)item).TrasformaInTesto(this, indice);
                 indice++;
             }
-            return valoreResituito;
+            return valoreRestituito;
         }
 
         /// <summary>
@@ -284,20 +284,20 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoPosizionale pCacheCampo, int pIndiceElemento = 0)
         {
-            var valoreResituito = pRiga;
+            var valoreRestituito = pRiga;
             var attributo = pCacheCampo.Attributo;
 
             object valoreCorrente = pCacheCampo.Proprietà.GetValue(pOggettoConCampi);
             // Inizio is 1-based. If the line is still short of the field's start, the gap is
             // filled first: with Inizio 10 and a 5-character line, 4 fill characters are added, so
             // the field begins at column 10.
-            if (valoreResituito.Length < attributo.Inizio - 1)
+            if (valoreRestituito.Length < attributo.Inizio - 1)
             {
-                valoreResituito = valoreResituito.PadRight(attributo.Inizio - 1, this.CarattereRiempimento);
+                valoreRestituito = valoreRestituito.PadRight(attributo.Inizio - 1, this.CarattereRiempimento);
             }
 
-            valoreResituito += ConvertiInValoreTracciato(valoreCorrente, pCacheCampo);
-            return valoreResituito;
+            valoreRestituito += ConvertiInValoreTracciato(valoreCorrente, pCacheCampo);
+            return valoreRestituito;
         }
 
         /// <summary>
@@ -313,19 +313,19 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoCSV pCacheCampo, int pIndiceElemento = 0)
         {
-            var valoreResituito = pRiga;
+            var valoreRestituito = pRiga;
             // Ordine is 1-based, so a separator goes before every field except the first; fields
             // must be written in ascending Ordine.
             if (pCacheCampo.Attributo.Ordine != 1)
             {
-                valoreResituito += this.SeparatoreCampi.ToString();
+                valoreRestituito += this.SeparatoreCampi.ToString();
             }
 
             var valore = pCacheCampo.Proprietà.GetValue(pOggettoConCampi);
 
-            valoreResituito += ConvertiInValoreTracciato(valore, pCacheCampo);
+            valoreRestituito += ConvertiInValoreTracciato(valore, pCacheCampo);
 
-            return valoreResituito;
+            return valoreRestituito;
         }
 
 
