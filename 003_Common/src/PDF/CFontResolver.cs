@@ -14,8 +14,7 @@ public class CFontResolver : IFontResolver {
 	/// </summary>
 	public static XFont BuildFont(PDF_Font pFont, int pSize, XFontStyleEx pStyle) {
 		string _NomeFont = FontMapping[pFont];
-		XFont _FontSalute = new(_NomeFont, pSize, pStyle);
-		return _FontSalute;
+		return new(_NomeFont, pSize, pStyle);
 	}
 	public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic) {
 		

@@ -27,12 +27,12 @@ public static class CHelperPDF
 		XUnit altezzaPagina = new() { Point = immagine.PointHeight };
 
 		// Calcola le dimensioni dell'immagine sulla pagina
-		var h = larghezzaPagina.Point - pMargineSinistro;
+		var larghezzaDisponibile = larghezzaPagina.Point - pMargineSinistro;
 		// The drawn width is the image width minus the margin, and the same margin is used as the
 		// top offset.
-		var imgLarghezza = h;
-		// With the width equal to h, the centring term is zero, so imgX always equals the margin.
-		var imgX = pMargineSinistro + (h - imgLarghezza) / 2;
+		var imgLarghezza = larghezzaDisponibile;
+		// With the width equal to larghezzaDisponibile, the centring term is zero, so imgX always equals the margin.
+		var imgX = pMargineSinistro + (larghezzaDisponibile - imgLarghezza) / 2;
 		// L'altezza disegnata mantiene le proporzioni dell'immagine; la pagina viene dimensionata di conseguenza.
 		var imgAltezza = imgLarghezza * altezzaPagina.Point / larghezzaPagina.Point;
 		pagina.Width = larghezzaPagina;

@@ -110,8 +110,7 @@ namespace Common.Varie
         {
             // Lazy: the property values are read each time the result is enumerated, and no
             // clamping is applied.
-            var aa = pElementi.Select(x => GetPeriodo<T>(x, pNomeCampoDal, pNomeCampoAl));
-            return aa;
+            return pElementi.Select(x => GetPeriodo<T>(x, pNomeCampoDal, pNomeCampoAl));
         }
     }
 }

@@ -169,14 +169,14 @@ namespace Common.Varie
             // period is returned unchanged.
             for (int i = 0; i < elementi.Count - 1; i++)
             {
-                CPeriodo x1 = elementi[i];
+                CPeriodo periodo = elementi[i];
                 // Skips MaxValue because AddDays(1) would go past the DateOnly range and throw.
-                if (x1.al < DateOnly.MaxValue)
+                if (periodo.al < DateOnly.MaxValue)
                 {
-                    DateOnly d = x1.al.AddDays(1);
-                    if (d != elementi[i + 1].dal)
+                    DateOnly giornoSuccessivo = periodo.al.AddDays(1);
+                    if (giornoSuccessivo != elementi[i + 1].dal)
                     {
-                        x1.al = elementi[i + 1].dal.AddDays(-1);
+                        periodo.al = elementi[i + 1].dal.AddDays(-1);
                     }
                 }
             }

@@ -135,11 +135,11 @@ namespace Common.Json.DaSpostare
             {
                 // Reflection is used because the generic method must be closed over a Type that is
                 // only known at run time.
-                dynamic? chiave = GetType().GetMethod("GetFormattatoreEntità")!
+                dynamic? formattatoreEntità = GetType().GetMethod("GetFormattatoreEntità")!
                                         .MakeGenericMethod(currentEntityType)
                                         .Invoke(this, [pCreaSeMancante]);
 
-                if (chiave != null)
+                if (formattatoreEntità != null)
                 {
                     Type currentPropertyType = pProprietà.PropertyType;
 
@@ -147,7 +147,7 @@ namespace Common.Json.DaSpostare
                     // type; the property type does not change the match.
                     while (retVal == null && currentPropertyType != null && currentPropertyType != typeof(object))
                     {
-                        retVal = ((CFormatterInfo?)chiave).GetListaFormatters().FirstOrDefault(x => x.NomeProprietà == pProprietà.Name);
+                        retVal = ((CFormatterInfo?)formattatoreEntità).GetListaFormatters().FirstOrDefault(x => x.NomeProprietà == pProprietà.Name);
                         currentPropertyType = currentPropertyType.BaseType!;
                     }
                 }

@@ -253,8 +253,6 @@ namespace Common.TracciatiOld.Campi
             // because padding never cuts it.
             if (!this.Facoltativo)
             {
-                // False when a required field has no Descrizione.
-                var vEHCausale = this.Descrizione?.ToLower() == "causale";
                 if (IsDefaultValue(Valore))
                 {
                     vEsito.AggiungiEsito(new CEsitoBase(EsitoOperazione.Errore, "Il campo non può essere vuoto"));

@@ -121,9 +121,8 @@ public abstract class COggettoConCampi : CBase
    {
       var vGruppoCampi = new T();
 
-      foreach (var vGruppoSquadra in pListaGruppiCampi)
+      foreach (CGruppoCampi vGruppo in pListaGruppiCampi)
       {
-         CGruppoCampi vGruppo = vGruppoSquadra;
          pRiga = ScriviCampo(pRiga, vGruppo);
       }
 
