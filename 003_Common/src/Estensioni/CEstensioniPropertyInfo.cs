@@ -268,11 +268,7 @@ namespace Common.Estensioni {
                 // Returns the second parsed number, so "decimal(18,2)" gives 2.
                 precisione = value.Item2;
             }
-            if (precisione == null) {
-                return null;
-            } else {
-                return (int)precisione;
-            }
+            return precisione;
         }
 
 

@@ -53,14 +53,8 @@ public static class CDateTimeBase
         // Estraggo la data dalla stringa di record.
         string formatString = "ddMMyy";
         // ParseExact throws FormatException on any input that is not exactly six digits in
-        // day-month-year order, so the null check below never fires; with "yy", "011021" gives 1
-        // October 2021.
-        DateOnly? dataConvertita = DateOnly.ParseExact(pStringa, formatString, CultureInfo.InvariantCulture, DateTimeStyles.None)!;
-
-        if (dataConvertita == null)
-            dataConvertita = DateOnly.MinValue;
-
-        return (DateOnly)dataConvertita!;
+        // day-month-year order; with "yy", "011021" gives 1 October 2021.
+        return DateOnly.ParseExact(pStringa, formatString, CultureInfo.InvariantCulture, DateTimeStyles.None);
     }
 
     /// <summary>

@@ -133,7 +133,7 @@ public class CRandomGenerator
     /// <returns></returns>
     public double GetDouble(double pMinimo, double pMassimo)
     {
-        return Convert.ToDouble(_random.NextDouble()) * (pMassimo - pMinimo) + pMinimo;
+        return _random.NextDouble() * (pMassimo - pMinimo) + pMinimo;
     }
 
     /// <summary>

@@ -196,7 +196,7 @@ namespace Common.Istanza.Cache {
 
 		public T CreaValidatore<T>(string pNome, List<PropertyInfo> pProprietà, List<CBase_FunzioneValidatore> pFunzioniDiValidazione, MomentoDiValidazione pMomentoDiValidazione) where T : CBase_Validatore_Proprietà, new() {
 			var validatore = CreaValidatore<T>(pNome, pFunzioniDiValidazione, pMomentoDiValidazione);
-			(validatore as CBase_Validatore_Proprietà).ProprietàAssociate = pProprietà;
+			validatore.ProprietàAssociate = pProprietà;
 			return validatore;
 		}
 	}

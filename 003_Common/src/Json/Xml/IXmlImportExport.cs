@@ -157,7 +157,7 @@ public interface IXmlImportExport
         }
         else if (lType == typeof(CDataSection))
         {
-            return CreaXElement(pElementName, new XCData((string)(CDataSection)pObject.ToString()), pParent);
+            return CreaXElement(pElementName, new XCData(pObject.ToString()), pParent);
         }
 
         // Gestione di array e collezioni
@@ -242,7 +242,7 @@ public interface IXmlImportExport
 
                 // Only properties marked CXmlHideEnumerable are flattened; other collections get a
                 // wrapper element named after the property.
-                if (lValue is IEnumerable lListValue && (lValue is not string) && (CXmlHideEnumerable)lProperty.GetCustomAttribute(typeof(CXmlHideEnumerable)) != null)
+                if (lValue is IEnumerable lListValue && (lValue is not string) && lProperty.GetCustomAttribute(typeof(CXmlHideEnumerable)) != null)
                 {
                     // Se è una lista o array, gli elementi vengono aggiunti direttamente senza nodo contenitore, con il nome `ElementName` quando presente
                     foreach (var lItem in lListValue)

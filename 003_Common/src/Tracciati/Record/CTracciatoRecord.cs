@@ -176,24 +176,24 @@ namespace Common.Tracciati.Record
             decimal res = default;
             // The parse uses the current culture; a blank field reads as 0, while other text that
             // cannot be parsed raises a conversion error.
-            var numero = decimal.TryParse(pValore, out decimal vn);
-            if (!numero && !string.IsNullOrWhiteSpace(pValore)) { RaiseErroreDiConversione(MethodBase.GetCurrentMethod().Name, pValore, pTipoDaRestituire, pFormatoNelTracciato); }
+            var convertito = decimal.TryParse(pValore, out decimal valoreNumerico);
+            if (!convertito && !string.IsNullOrWhiteSpace(pValore)) { RaiseErroreDiConversione(MethodBase.GetCurrentMethod().Name, pValore, pTipoDaRestituire, pFormatoNelTracciato); }
 
             switch (pFormatoNelTracciato)
             {
                 case "N0":
-                    res = vn;
+                    res = valoreNumerico;
                     break;
                 case "N2":
                     // In "N2" the two decimals are implied: the text "12345" is read as 123.45.
-                    res = vn / 100M;
+                    res = valoreNumerico / 100M;
                     break;
                 case "NV2":
-                    res = vn;
+                    res = valoreNumerico;
                     break;
                 default:
                     // se è stata specificato un formato probabilmente è un intero con qualche formattazione (es. + iniziale)
-                    res = vn;
+                    res = valoreNumerico;
                     break;
             }
             // The value is a decimal at this point, so any other target type (int, double and so
@@ -368,7 +368,7 @@ namespace Common.Tracciati.Record
         {
             // Inizio is 1-based; a line shorter than Inizio-1+Lunghezza throws
             // ArgumentOutOfRangeException.
-            var valore = pRiga.Substring((int)pCacheCampo.Attributo.Inizio - 1, pCacheCampo.Attributo.Lunghezza);
+            var valore = pRiga.Substring(pCacheCampo.Attributo.Inizio - 1, pCacheCampo.Attributo.Lunghezza);
             return ConvertiDaValoreTracciato(valore, pCacheCampo.Proprietà.PropertyType, pCacheCampo.Attributo.Formato);
         }
         /// <summary>
