@@ -109,7 +109,7 @@ namespace Common.CBI
 
             if (pSIA is null || pSIA.Length != LunghezzaSIA)
             {
-                CEsitoBase esitoSottoCampo = new(pEsitoSeNonValido) { Descrizione = $"Il valore 'Codice SIA' deve essere lungo {LunghezzaABI} caratteri" };
+                CEsitoBase esitoSottoCampo = new(pEsitoSeNonValido) { Descrizione = $"Il valore 'Codice SIA' deve essere lungo {LunghezzaSIA} caratteri" };
                 esito.AggiungiEsito(esitoSottoCampo);
             }
 

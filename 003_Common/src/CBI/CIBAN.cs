@@ -39,7 +39,7 @@ public static class CIBAN
 
         string ibanPulito = GetPulito(pIBAN);
         // Only the length is enforced. There is no country-prefix check here.
-        int LunghezzaAttesa = 27; // IBAN italiano
+        int LunghezzaAttesa = CCBI.LunghezzaIBAN; // IBAN italiano
         if (ibanPulito.Length != LunghezzaAttesa)
         {
             // The failure is set on the main outcome itself, and the method returns before the

@@ -457,22 +457,22 @@ namespace Common.Tracciati.Record
             if (pTipo.IsNumerico_Intero())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                // An Allineamento of 0 means none was configured; numbers and dates then default
+                // Allineamento.Default means none was configured; numbers and dates then default
                 // to right alignment with '0' padding, and everything else to left alignment with
                 // CarattereRiempimento.
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = pValore.ToString();
             }
             if (pTipo.IsNumerico_ConDecimali())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = ConvertiInValoreTracciatoNumerico(System.Convert.ToDecimal(pValore), pFormato);
             }
             else if (pTipo.IsDateOnly())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = ConvertiInValoreTracciatoDateOnly((DateOnly)pValore, pFormato);
             }
             else if (pTipo.IsBoolean())
@@ -484,7 +484,7 @@ namespace Common.Tracciati.Record
                 resultText = pValore?.ToString() ?? string.Empty;
             }
             padChar = padChar.IsNull() ? CarattereRiempimento : padChar;
-            if (align == 0) { align = Allineamento.Sinistra; }
+            if (align == Allineamento.Default) { align = Allineamento.Sinistra; }
             return ApplicaPadCampo(resultText, pLunghezza, padChar, align);
         }
         private string ConvertiInValoreTracciatoDateOnly(DateOnly pValore, string pFormato)

@@ -20,7 +20,7 @@ namespace Common.Entità.Attributi.TipiCampi
 
             string vValore = Proprietà.GetValue(pEntità) as string;
             // Il numero di zeri è esatto e non flessibile
-            if (this.IsValoreDaValidare(vValore, new String('0', 5)))
+            if (this.IsValoreDaValidare(vValore, new String('0', CIstat.LunghezzaCAP)))
             {
                 var vEsitoCAP = CIstat.CAP_IsValido(vValore, this.EsitoSeNonValido);
                 vEsito.AggiungiEsito(vEsitoCAP);
