@@ -437,7 +437,7 @@ namespace CodicePerDLL
 
 
                 String uri = args.TryGetWebMessageAsString();
-                this._logWriter?.LogWrite($"URL Cambiato: {uri.ToString()}", LogGravitaEnum.dettagliato);
+                this._logWriter?.LogWrite($"URL Cambiato: {uri}", LogGravitaEnum.dettagliato);
 
                 this.UrlCambiato?.Invoke(this, uri);
 
@@ -453,7 +453,7 @@ namespace CodicePerDLL
 
                 if (uri == "https://telematici.agenziaentrate.gov.it/Servizi/CloseSession.jsp")
                 {
-                    this._logWriter?.LogWrite($"Attenzione, il sito Ade ha risposto con un errore di sessione non valida. " + uri.ToString(), LogGravitaEnum.errore);
+                    this._logWriter?.LogWrite($"Attenzione, il sito Ade ha risposto con un errore di sessione non valida. " + uri, LogGravitaEnum.errore);
                     await Task.Delay(1000);
                 }
 
@@ -540,7 +540,7 @@ namespace CodicePerDLL
                 {
                     navigazioneCompletata = true;
                     string url = ((CoreWebView2)sender).Source;
-                    this._logWriter?.LogWrite($"URL completato: {url.ToString()}", LogGravitaEnum.dettagliato);
+                    this._logWriter?.LogWrite($"URL completato: {url}", LogGravitaEnum.dettagliato);
                     _webBrowser.CoreWebView2.DOMContentLoaded -= eventHandlerDOMNavigationCompleted;
                 };
 
@@ -797,21 +797,21 @@ namespace CodicePerDLL
                         string newFileName = prefissoNomeFile + Path.GetFileName(args.ResultFilePath);
 
                         // accedo a opzioni e salvo cambiando la destinazione del file
-                        string percorsoDownlodsFiles = Path.Combine(this.Opzioni.CartellaDownloadFiles, "");
+                        string percorsoDownloadFiles = Path.Combine(this.Opzioni.CartellaDownloadFiles, "");
 
                         // OPZIONE PER CREARE CARTELLA CON NOME CONDOMINIO
                         if (this.Opzioni.SeparaInCartellePerCondominio == true)
                         {
-                            percorsoDownlodsFiles = Path.Combine(pNomeCartellaPersonalizzata, "");
+                            percorsoDownloadFiles = Path.Combine(pNomeCartellaPersonalizzata, "");
                         }
 
 
-                        if (System.IO.Directory.Exists(percorsoDownlodsFiles) == false)
+                        if (System.IO.Directory.Exists(percorsoDownloadFiles) == false)
                         {
-                            System.IO.Directory.CreateDirectory(percorsoDownlodsFiles);
+                            System.IO.Directory.CreateDirectory(percorsoDownloadFiles);
                         }
 
-                        string percorsoFile = Path.Combine(percorsoDownlodsFiles, newFileName);
+                        string percorsoFile = Path.Combine(percorsoDownloadFiles, newFileName);
                         // elimino vecchio file se esiste
                         if (File.Exists(percorsoFile))
                         {
@@ -1160,46 +1160,43 @@ namespace CodicePerDLL
         /// </summary>
         public async Task<bool> querySelectorAll(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "').length");
-            return (nullemo != "0" && nullemo != "null");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "').length");
+            return (risultatoScript != "0" && risultatoScript != "null");
         }
 
         public async Task<string> getTextContent(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].textContent");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].textContent");
 
-            if (nullemo == null || nullemo == "null")
+            if (risultatoScript == null || risultatoScript == "null")
             {
-                nullemo = "";
+                risultatoScript = "";
             }
             // The result is still JSON-encoded. This strips the escaped newline and tab sequences
             // as literal two-character text, but any surrounding quotes stay.
-            nullemo = nullemo.Replace("\\n", "").Replace("\\t", "").Trim();
-            return nullemo;
+            risultatoScript = risultatoScript.Replace("\\n", "").Replace("\\t", "").Trim();
+            return risultatoScript;
         }
 
         public async Task<string> getTextValue(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].value");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].value");
 
-            if (nullemo == null || nullemo == "null")
+            if (risultatoScript == null || risultatoScript == "null")
             {
-                nullemo = "";
+                risultatoScript = "";
             }
-            nullemo = nullemo.Replace("\\n", "").Replace("\\t", "").Trim();
-            return nullemo;
+            risultatoScript = risultatoScript.Replace("\\n", "").Replace("\\t", "").Trim();
+            return risultatoScript;
         }
 
 
 
         public async Task<string> getCurrentUrlAsync()
         {
-            string nullemo = await _webBrowser.ExecuteScriptAsync("location.href");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("location.href");
             // location.href comes back as a JSON string, so it is deserialized to drop the quotes.
-            return System.Text.Json.JsonSerializer.Deserialize<string>(nullemo);
+            return System.Text.Json.JsonSerializer.Deserialize<string>(risultatoScript);
         }
 
 

@@ -38,13 +38,13 @@ namespace SolteDex.Classi
                 // From here on the extracted xml is used. The original input may already have been
                 // moved or deleted by convertiP7mToXml.
                 pNomeFileXML = res_convert.datoAggiuntivo;
-                var res_c1 = ConvertXMLtoHTML(pNomeFileXML);
-                if (res_c1.esito != EsitoOperazioneEnum.ok)
+                var esitoHtml = ConvertXMLtoHTML(pNomeFileXML);
+                if (esitoHtml.esito != EsitoOperazioneEnum.ok)
                 {
                     return CEsitoOperazione<string>.CreaEsitoErrore(
-                        "errore nella conversione da xml in html:" + res_c1.descrizione, TipoErroreEnum.nonDefinito);
+                        "errore nella conversione da xml in html:" + esitoHtml.descrizione, TipoErroreEnum.nonDefinito);
                 }
-                nomeFileHtml = res_c1.datoAggiuntivo;
+                nomeFileHtml = esitoHtml.datoAggiuntivo;
                 if (string.IsNullOrEmpty(nomeFileHtml))
                 {
                     return CEsitoOperazione<string>.CreaEsitoErrore(
@@ -57,13 +57,13 @@ namespace SolteDex.Classi
                 {
                     File.Delete(nomeFilePdf);
                 }
-                var res_c2 = ConvertHtmlToPdf(nomeFileHtml);
-                if (!res_c2.IsOk)
+                var esitoPdf = ConvertHtmlToPdf(nomeFileHtml);
+                if (!esitoPdf.IsOk)
                 {
                     return CEsitoOperazione<string>.CreaEsitoErrore(
                         "errore nella conversione da html a pdf", TipoErroreEnum.nonDefinito);
                 }
-                nomeFilePdfRestituito = res_c2.datoAggiuntivo;
+                nomeFilePdfRestituito = esitoPdf.datoAggiuntivo;
                 if (File.Exists(nomeFileHtml))
                 {
                     File.Delete(nomeFileHtml);
@@ -157,10 +157,10 @@ namespace SolteDex.Classi
                 {
                     if (pProvaConversioneBase64)
                     {
-                        var res_coverAdBase64 = CUtility.ConvertiFileDaBase64AStringa(pNomeFileSorgenteXml);
-                        if (res_coverAdBase64.IsOk && res_coverAdBase64.datoAggiuntivo != null)
+                        var esitoConversioneBase64 = CUtility.ConvertiFileDaBase64AStringa(pNomeFileSorgenteXml);
+                        if (esitoConversioneBase64.IsOk && esitoConversioneBase64.datoAggiuntivo != null)
                         {
-                            byte[] newBytes = res_coverAdBase64.datoAggiuntivo as byte[];
+                            byte[] newBytes = esitoConversioneBase64.datoAggiuntivo as byte[];
                             string temp = Path.GetTempFileName();
                             File.WriteAllBytes(temp, newBytes);
                             pNomeFileSorgenteXml = temp;
@@ -208,13 +208,13 @@ namespace SolteDex.Classi
                 }
                 //Reperisco il risultato mediante Trasformazione - lo salvo come html
                 resultNomeFileHtml = Path.ChangeExtension(pNomeFileXML, ".html");
-                var SchemaXSLtrasform = new XslCompiledTransform();
-                SchemaXSLtrasform.Load(pSchemaXsl);
-                var xslt = new XmlDocument() { };
-                xslt.Load(pNomeFileXML);
+                var trasformazioneXsl = new XslCompiledTransform();
+                trasformazioneXsl.Load(pSchemaXsl);
+                var documentoXml = new XmlDocument() { };
+                documentoXml.Load(pNomeFileXML);
                 StreamWriter stream = new StreamWriter(resultNomeFileHtml);
                 XmlReader reader = XmlReader.Create(pNomeFileXML);
-                SchemaXSLtrasform.Transform(reader, null, stream);
+                trasformazioneXsl.Transform(reader, null, stream);
                 var testo = stream.ToString();
                 reader.Close();
                 stream.Close();

@@ -146,7 +146,7 @@ namespace SolteDex.Classi
 		/// and saves the receipt as a PDF in CartellaPdfRichiestaPin, when one is given. Every exit that adds an
 		/// outcome uses pForzaInserimento.
 		/// </summary>
-		private async Task<bool> NavigazioneCaso2(CRichiestaAttivazioneCondominio condominio)
+		private async Task<bool> RichiestaPinSoggetto(CRichiestaAttivazioneCondominio condominio)
 		{
 			bool result = false;
 			string script = "";
@@ -371,10 +371,10 @@ namespace SolteDex.Classi
 						else if (loginData.CodiceFiscale != "" && loginData.CodicePin != "")
 						{
 							Logga("Procedo alla richiesta PIN del soggetto fiscale " + condominio.CodiceFiscaleCondominio, LogGravitaEnum.per_utente);
-							// The result of NavigazioneCaso2 is not checked, and Elaborato stays
+							// The result of RichiestaPinSoggetto is not checked, and Elaborato stays
 							// false. Whether the subject is retried depends only on
 							// RichiestaPINSuperata.
-							await NavigazioneCaso2(condominio);
+							await RichiestaPinSoggetto(condominio);
 							return true;
 						}
 						err = esitoOperazione.AggiungiEsitoSoggetto(condominio.CodiceFiscaleCondominio, EsitoOperazioneEnum.avviso, TipoErroreEnum.erroreMancaPin, "Il soggetto fiscale " + cfCondominio + " non è ancora registrato su 'fiscoOnline', occorre fare la procedura di registrazione: https://telematici.agenziaentrate.gov.it/Abilitazione/Fisconline.jsp , per completarla servirà il tuo PIN. Se non ce l'hai e non sai come ottenerlo richiedilo qui: https://telematici.agenziaentrate.gov.it/Abilitazione/SceltaAbil.do", pForzaInserimento: true);

@@ -92,8 +92,8 @@ namespace SolteDex.Classi
                 browserHost.GestoreBrowser.InizioLavoro();
 
                 // validazione parametri in ingresso
-                CEsitoOperazione veritifica = Validazione();
-                if (veritifica.esito != EsitoOperazioneEnum.ok) { return AssegnaEsitoErrore(TipoErroreEnum.erroreparametriLogin, $"Errore nei parametri di lancio {veritifica}"); };
+                CEsitoOperazione esitoValidazione = Validazione();
+                if (esitoValidazione.esito != EsitoOperazioneEnum.ok) { return AssegnaEsitoErrore(TipoErroreEnum.erroreparametriLogin, $"Errore nei parametri di lancio {esitoValidazione}"); };
 
 
                 // il cuore dell'applicazione
@@ -153,8 +153,8 @@ namespace SolteDex.Classi
                 browserHost.GestoreBrowser.InizioLavoro();
 
                 // validazione parametri in ingresso
-                CEsitoOperazione veritifica = Validazione();
-                if (veritifica.esito != EsitoOperazioneEnum.ok) { return AssegnaEsitoErrore(TipoErroreEnum.erroreparametriLogin, $"Errore nei parametri di lancio {veritifica}"); };
+                CEsitoOperazione esitoValidazione = Validazione();
+                if (esitoValidazione.esito != EsitoOperazioneEnum.ok) { return AssegnaEsitoErrore(TipoErroreEnum.erroreparametriLogin, $"Errore nei parametri di lancio {esitoValidazione}"); };
 
 
                 // il cuore dell'applicazione
@@ -256,8 +256,8 @@ namespace SolteDex.Classi
                     // none.
                     if (cancellationToken.IsCancellationRequested)
                     {
-                        CEsitoSoggetto fileAppendPerInterruzioneManuale = esitoOperazione.AggiungiEsitoSoggetto(lCondominio.cf_piva, EsitoOperazioneEnum.errore, TipoErroreEnum.operazioneAnnullata, "procedura interrotta dall'utente", false, "", OperazioneSuFileEnum.Apri);
-                        SegnalaAnomalia(fileAppendPerInterruzioneManuale.descrizione);
+                        CEsitoSoggetto esitoInterruzione = esitoOperazione.AggiungiEsitoSoggetto(lCondominio.cf_piva, EsitoOperazioneEnum.errore, TipoErroreEnum.operazioneAnnullata, "procedura interrotta dall'utente", false, "", OperazioneSuFileEnum.Apri);
+                        SegnalaAnomalia(esitoInterruzione.descrizione);
                         return esitoOperazione;
                     }
 

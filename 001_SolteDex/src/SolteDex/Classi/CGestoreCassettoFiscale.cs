@@ -156,22 +156,22 @@ namespace SolteDex.Classi
 			{
 				// The sub-outcome is added with false, so the local result is not changed. The
 				// method returns a new error outcome carrying the same description.
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Impossibile raggiungere la pagina di cambio utenza", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Impossibile raggiungere la pagina di cambio utenza", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoErrore.descrizione);
 
 			}
 			if (!await browserHost.GestoreBrowser.WaitForVisibilityText("label", "textContent", "Incaricato", 10))
 			{
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovata possibilità di scegliere 'incaricato', verificare che il cassetto fiscale sia configurato per poter vedere i soggetti fiscali amministrati", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovata possibilità di scegliere 'incaricato', verificare che il cassetto fiscale sia configurato per poter vedere i soggetti fiscali amministrati", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoErrore.descrizione);
 			}
 			if (!await browserHost.GestoreBrowser.WaitForVisibility("input[value='2']"))
 			{
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovato checkbox 'incaricato'", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovato checkbox 'incaricato'", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoErrore.descrizione);
 			}
 			// The radio button with value 2 is checked directly, without dispatching any event.
 			string JScode = $@"document.querySelectorAll('input[value=""2""]')[0].checked = true;";
@@ -214,9 +214,9 @@ namespace SolteDex.Classi
 				trovatoMeStesso = false;
 			if (!trovatoIncaricato && !trovatoMeStesso)
 			{
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.soggettoNonCollegato, $"Il soggetto fiscale scelto ( {pCFCondominio} ) non è presente tra gli incaricati disponibili per questa utenza.", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.soggettoNonCollegato, $"Il soggetto fiscale scelto ( {pCFCondominio} ) non è presente tra gli incaricati disponibili per questa utenza.", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito,sottoesitoErrore.descrizione);
 			}
 
 			Logga("prima di seleziona soggetto fiscale", LogGravitaEnum.dettagliato);
@@ -245,9 +245,9 @@ namespace SolteDex.Classi
 
 			if (!await browserHost.GestoreBrowser.WaitForVisibility("button.btn.btn-primary[type='submit']", 10))
 			{
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovato bottone 'Conferma'", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Nella form di selezione tipo utenza non trovato bottone 'Conferma'", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, sottoesitoErrore.descrizione);
 			}
 
 			Logga("click su ok...dopo selezione soggetto fiscale", LogGravitaEnum.dettagliato);
@@ -260,11 +260,11 @@ namespace SolteDex.Classi
 			// tax code after submit.
 			if (!await browserHost.GestoreBrowser.WaitForVisibilityText("#user-info","textContent", pCFCondominio))
 			{
-				CEsitoSoggetto sottoesitoVuoto = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, $"Cambio utenza non riuscito. Verificare funzionamento rete e connettività sito AdE. Soggetto: {pCFCondominio}", false);
-				SegnalaAnomalia(sottoesitoVuoto.descrizione);
+				CEsitoSoggetto sottoesitoErrore = esito.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, $"Cambio utenza non riuscito. Verificare funzionamento rete e connettività sito AdE. Soggetto: {pCFCondominio}", false);
+				SegnalaAnomalia(sottoesitoErrore.descrizione);
 				if (CIstanzaScraping.IsDebugging)
 					browserHost.MostraFinestraBrowser(false, false);
-				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, sottoesitoVuoto.descrizione);
+				return new CEsitoOperazione(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, sottoesitoErrore.descrizione);
 			}
 			// Failing to read the name does not fail the switch. The payload is simply left unset.
 			if (pOttieniAncheNome == true)

@@ -618,7 +618,7 @@ namespace SolteDex.Classi
                     // again are added to the fresh queue instead of to the list being looped over.
                     List<CDatiCatastaliUI_Richiesta> listaDaRiprovare = new List<CDatiCatastaliUI_Richiesta>(_listaDaRiprovare);
                     _listaDaRiprovare.Clear();
-                    foreach (CDatiCatastaliUI_Richiesta uiDurata in listaDaRiprovare)
+                    foreach (CDatiCatastaliUI_Richiesta uiDaRiprovare in listaDaRiprovare)
                     {
                         if (cancellationToken.IsCancellationRequested)
                         {
@@ -628,7 +628,7 @@ namespace SolteDex.Classi
                         }
                         // Each item gets one retry pass per building. The retry does not report
                         // progress and does not count toward the progress counter.
-                        await ElaboraUnitaImmobiliare(uiDurata, condominio);
+                        await ElaboraUnitaImmobiliare(uiDaRiprovare, condominio);
                     }
                 }
             }

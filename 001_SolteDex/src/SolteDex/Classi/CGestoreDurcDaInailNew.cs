@@ -220,8 +220,8 @@ namespace SolteDex.Classi
 
             await browserHost.GestoreBrowser.NavigaEAttendiPagina(C_URL_LOGIN_INAIL, 30);
             domElem = "a[data-toggle='pill'][href='#tab2']";
-            var schedaCiclcNisClicked = await browserHost.GestoreBrowser.WaitForVisibility(domElem, 30);
-            if (!schedaCiclcNisClicked)
+            var schedaCnsVisibile = await browserHost.GestoreBrowser.WaitForVisibility(domElem, 30);
+            if (!schedaCnsVisibile)
             {
                 //Segnalare l'anomalia
                 esitoOperazione.AssegnaEsito(EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, $"Non trovato elemento {domElem} scelta Accesso tramite CNS in pagina login", "");
@@ -284,7 +284,7 @@ namespace SolteDex.Classi
                     progress.Report(new CProgressoElaborazione()
                     {
                         NumeroElemento = counterRichiesteDurc,
-                        PercentualeAvanzamento = (((int)counterRichiesteDurc * 100) / totaleCondomini),
+                        PercentualeAvanzamento = ((counterRichiesteDurc * 100) / totaleCondomini),
                         TotaleElementi = totaleCondomini,
                         OggettoElaborato = codiceFiscaleDurc
                     });

@@ -794,7 +794,7 @@ namespace SolteDex.Classi
 
 		private async Task<bool> VaiAllaPrimaPaginaAmministratori()
 		{
-			string jsBottoneUltimaPagina = @"
+			string jsBottonePrimaPagina = @"
                     var trovaBottonePrimaPagina = function() {
                       var risultato = false;
                       var quanti = document.querySelectorAll(""a.page-link"").length;
@@ -812,7 +812,7 @@ namespace SolteDex.Classi
                     trovaBottonePrimaPagina() ? 'TROVATO' : 'NONTROVATO';
                 ";
 
-			string strResult = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(jsBottoneUltimaPagina);
+			string strResult = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(jsBottonePrimaPagina);
 			bool trovatoBottonePrimaPagina = JsonSerializer.Deserialize<string>(strResult) == "TROVATO";
 
 			return true;
@@ -989,8 +989,8 @@ namespace SolteDex.Classi
 					// This key is built exactly like ChiaveFattura but without its "N/A"
 					// placeholders, so the exclusion list matches only rows where all three fields
 					// are present.
-					var numeroPiva = riga.NumeroFattura + riga.DataEmissione + riga.IdentificativoFornitore;
-					if (_parametriLancio.listaFattureDaEscludere.Contains(numeroPiva))
+					var chiaveFattura = riga.NumeroFattura + riga.DataEmissione + riga.IdentificativoFornitore;
+					if (_parametriLancio.listaFattureDaEscludere.Contains(chiaveFattura))
 					{
 						Logga("Fattura non elaborata perché in elenco fatture da non scaricare", LogGravitaEnum.dettagliato);
 						continue;
@@ -1697,9 +1697,9 @@ namespace SolteDex.Classi
 			// The returned index picks which selector appeared: 0 is the link without a VAT number
 			// and 1 is the submit button with one. A negative value means neither appeared in
 			// time.
-			int OkAbilitazioneFatture = await browserHost.GestoreBrowser.WaitForVisibility(new System.Collections.Generic.List<string>() { domSenzaPIVA, domConPIVA }, 10);
+			int indiceSelettoreTrovato = await browserHost.GestoreBrowser.WaitForVisibility(new System.Collections.Generic.List<string>() { domSenzaPIVA, domConPIVA }, 10);
 
-			if (OkAbilitazioneFatture < 0)
+			if (indiceSelettoreTrovato < 0)
 			{
 				AggiungiSottoEsitoErrore(
 					pCFCondominio,
@@ -1710,7 +1710,7 @@ namespace SolteDex.Classi
 			}
 
 			// soggetto fiscale con partita iva: gestione del wizard di scelta tipo utenza
-			if (OkAbilitazioneFatture == 1)
+			if (indiceSelettoreTrovato == 1)
 			{
 				Logga("Profilo " + pCFCondominio + " con partita iva...gestione wizard", LogGravitaEnum.dettagliato);
 				await browserHost.GestoreBrowser.querySelectorAllClick(domConPIVA);
@@ -1871,10 +1871,10 @@ namespace SolteDex.Classi
 								// Page indexPagina is reached by clicking pager link number
 								// indicePagina - 1, so this depends on the order of the
 								// a.page-link elements.
-								int convertiIndice2BaseNumerica = indicePagina - 1;
+								int indiceLinkPagina = indicePagina - 1;
 								string domselElencoPagine = "a.page-link";
-								Logga($"**** Click su pagina: {convertiIndice2BaseNumerica} di {quantePagine}", LogGravitaEnum.per_utente);
-								strInput = "document.querySelectorAll('" + domselElencoPagine + "')[<<pagina>>].click();".Replace("<<pagina>>", convertiIndice2BaseNumerica.ToString());
+								Logga($"**** Click su pagina: {indiceLinkPagina} di {quantePagine}", LogGravitaEnum.per_utente);
+								strInput = "document.querySelectorAll('" + domselElencoPagine + "')[<<pagina>>].click();".Replace("<<pagina>>", indiceLinkPagina.ToString());
 								await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(strInput);
 							}
 
@@ -2590,10 +2590,9 @@ condomini;
 
 			await InizializzaWebBrowser("https://portale.agenziaentrate.gov.it/PortaleWeb/home");
 
-			string s = "*";
 			// The "*" filter sends every request from every context through the handler above,
 			// which is how the tokens are captured.
-			browserHost.GestoreBrowser.getBrowser().CoreWebView2.AddWebResourceRequestedFilter(s, CoreWebView2WebResourceContext.All);
+			browserHost.GestoreBrowser.getBrowser().CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
 			browserHost.GestoreBrowser.getBrowser().CoreWebView2.WebResourceRequested += CoreWebView2_WebResourceRequested;
 
 			CEsitoOperazione esitoLogin = await _gestoreLogin.EseguiLoginSeNecessario(loginData, true);
@@ -3264,12 +3263,12 @@ function norm(v) {
             }
         ";
 				JSHelper.SetTemplate(this.GetSelezionaPerPivaScript());
-				string inputOptX = JSHelper.ApplyReplacements(new Dictionary<string, string>{
+				string jsSelezionaPiva = JSHelper.ApplyReplacements(new Dictionary<string, string>{
 					{ "CFCONDOMINIO", cfCondominioNorm },
 					{ "FUNZIONE_NORM", jsNormFunction }
 				});
 
-				if (!(await this.EseguiJavascript<bool>(inputOptX)).IsOk)
+				if (!(await this.EseguiJavascript<bool>(jsSelezionaPiva)).IsOk)
 				{
 					var esitoAccessoFattCom = esitoOperazione.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Non riuscita la selezione della piva: " + pCFCondominio + " per tipo accesso " + pCondominio.accedi_come,true);
                     SegnalaAnomalia(esitoAccessoFattCom.descrizione);

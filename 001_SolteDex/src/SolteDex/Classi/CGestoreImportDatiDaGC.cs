@@ -19,7 +19,7 @@ namespace SolteDex.Classi
         #region MEMBERS
         SQLiteConnection _sqlConnection;
         string _percorsoFileComuni = string.Empty;
-        string _percorsoFileSqlLite = string.Empty;
+        string _percorsoFileSQLite = string.Empty;
         string _percorsoDirectoryOutputCsv = string.Empty;
         string _connString = string.Empty;
 
@@ -94,7 +94,7 @@ namespace SolteDex.Classi
 
             try
             {
-                _percorsoFileSqlLite = pPercorsoFileSQLite;
+                _percorsoFileSQLite = pPercorsoFileSQLite;
                 _percorsoDirectoryOutputCsv = pPercorsoDirectoryOutputCsv;
 
                 //1) nel caso in cui non siano presenti utenza e password 
@@ -141,7 +141,7 @@ namespace SolteDex.Classi
 
         private void SetConnection()
         {
-            _connString = "Data Source=" + _percorsoFileSqlLite;
+            _connString = "Data Source=" + _percorsoFileSQLite;
             _sqlConnection = new SQLiteConnection(_connString);
         }
 
@@ -157,7 +157,7 @@ namespace SolteDex.Classi
         {
             var operazioneValidazione = base.Validazione();
 
-            if (string.IsNullOrEmpty(_percorsoFileSqlLite))
+            if (string.IsNullOrEmpty(_percorsoFileSQLite))
             {
               return operazioneValidazione.AssegnaEsito(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, $"Non è stato indicato il file sqlLite da importare.");
             }
@@ -168,9 +168,9 @@ namespace SolteDex.Classi
             }
 
 
-            if (!File.Exists(_percorsoFileSqlLite))
+            if (!File.Exists(_percorsoFileSQLite))
             {
-                return operazioneValidazione.AssegnaEsito(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, $"Il file sqlLite da importare '{_percorsoFileSqlLite}' non esiste.");
+                return operazioneValidazione.AssegnaEsito(EsitoOperazioneEnum.errore, TipoErroreEnum.nonDefinito, $"Il file sqlLite da importare '{_percorsoFileSQLite}' non esiste.");
             }
 
             if (!Directory.Exists(_percorsoDirectoryOutputCsv))
@@ -1378,30 +1378,30 @@ namespace SolteDex.Classi
                         esito.AggiungiEsitoSoggetto("Soggetti", EsitoOperazioneEnum.avviso, TipoErroreEnum.nonDefinito, "Il soggetto " + nominativo.RagioneSociale + " ha più di 2 indirizzi, soltanto i primi due indirizzisaranno importati.");
                     }
                     int i = 0;
-                    foreach (DataRow rigaIndirirzzi in elencoIndirizzi.Rows)
+                    foreach (DataRow rigaIndirizzi in elencoIndirizzi.Rows)
                     {
                         i++;
                         if (i == 1)
                         {
-                            nominativo.Indirizzo = rigaIndirirzzi["Via"].ToString();
+                            nominativo.Indirizzo = rigaIndirizzi["Via"].ToString();
                             nominativo.NumeroCivico = "";
-                            nominativo.Cap = rigaIndirirzzi["Cap"].ToString();
-                            nominativo.Citta = rigaIndirirzzi["Comune"].ToString();
-                            nominativo.Provincia = rigaIndirirzzi["Provincia"].ToString();
+                            nominativo.Cap = rigaIndirizzi["Cap"].ToString();
+                            nominativo.Citta = rigaIndirizzi["Comune"].ToString();
+                            nominativo.Provincia = rigaIndirizzi["Provincia"].ToString();
                             nominativo.CodiceNazione = "";
                         }
                         else if (i == 2)
                         {
-                            nominativo.IndirizzoPostale = rigaIndirirzzi["Via"].ToString();
+                            nominativo.IndirizzoPostale = rigaIndirizzi["Via"].ToString();
                             nominativo.NumeroCivicoPostale = "";
-                            nominativo.CapPostale = rigaIndirirzzi["Cap"].ToString();
-                            nominativo.CittaPostale = rigaIndirirzzi["Comune"].ToString();
-                            nominativo.ProvinciaPostale = rigaIndirirzzi["Provincia"].ToString();
+                            nominativo.CapPostale = rigaIndirizzi["Cap"].ToString();
+                            nominativo.CittaPostale = rigaIndirizzi["Comune"].ToString();
+                            nominativo.ProvinciaPostale = rigaIndirizzi["Provincia"].ToString();
                             nominativo.CodiceNazionePostale = "";
                         }
                         else
                         {
-                            var descrizioneEsitoOperazione ="Il soggetto " + nominativo.RagioneSociale  + " ha più di 2 indirizzi, l'indirizzo " + rigaIndirirzzi["Via"].ToString() +   " non è stato importato";
+                            var descrizioneEsitoOperazione ="Il soggetto " + nominativo.RagioneSociale  + " ha più di 2 indirizzi, l'indirizzo " + rigaIndirizzi["Via"].ToString() +   " non è stato importato";
                             Logga(descrizioneEsitoOperazione, LogGravitaEnum.per_utente);                                                        
                             esito.AggiungiEsitoSoggetto("Soggetti", EsitoOperazioneEnum.avviso, TipoErroreEnum.nonDefinito, descrizioneEsitoOperazione);
                         }
@@ -1588,31 +1588,31 @@ namespace SolteDex.Classi
                         esito.AggiungiEsitoSoggetto("", EsitoOperazioneEnum.avviso, TipoErroreEnum.nonDefinito, $"Il soggetto {nominativo.RagioneSociale} ha più di 2 indirizzi, soltanto i primi due indirizzisaranno importati.");
                     }
                     int i = 0;
-                    foreach (DataRow rigaIndirirzzi in elencoIndirizzi.Rows)
+                    foreach (DataRow rigaIndirizzi in elencoIndirizzi.Rows)
                     {
                         i++;
                         if (i == 1)
                         {
-                            nominativo.Indirizzo = rigaIndirirzzi["Via"].ToString();
+                            nominativo.Indirizzo = rigaIndirizzi["Via"].ToString();
                             nominativo.NumeroCivico = "";
-                            nominativo.Cap = rigaIndirirzzi["Cap"].ToString();
-                            nominativo.Citta = rigaIndirirzzi["Comune"].ToString();
-                            nominativo.Provincia = rigaIndirirzzi["Provincia"].ToString();
+                            nominativo.Cap = rigaIndirizzi["Cap"].ToString();
+                            nominativo.Citta = rigaIndirizzi["Comune"].ToString();
+                            nominativo.Provincia = rigaIndirizzi["Provincia"].ToString();
                             nominativo.CodiceNazione = "";
                         }
                         else if (i == 2)
                         {
-                            nominativo.IndirizzoPostale = rigaIndirirzzi["Via"].ToString();
+                            nominativo.IndirizzoPostale = rigaIndirizzi["Via"].ToString();
                             nominativo.NumeroCivicoPostale = "";
-                            nominativo.CapPostale = rigaIndirirzzi["Cap"].ToString();
-                            nominativo.CittaPostale = rigaIndirirzzi["Comune"].ToString();
-                            nominativo.ProvinciaPostale = rigaIndirirzzi["Provincia"].ToString();
+                            nominativo.CapPostale = rigaIndirizzi["Cap"].ToString();
+                            nominativo.CittaPostale = rigaIndirizzi["Comune"].ToString();
+                            nominativo.ProvinciaPostale = rigaIndirizzi["Provincia"].ToString();
                             nominativo.CodiceNazionePostale = "";
                         }
                         else
                         {
                             Logga("Il soggetto " + nominativo.RagioneSociale + " ha più di 2 indirizzi, l'indirizzo " + 
-                                rigaIndirirzzi["Via"].ToString() + " non è stato importato", LogGravitaEnum.per_utente);
+                                rigaIndirizzi["Via"].ToString() + " non è stato importato", LogGravitaEnum.per_utente);
                         }
                     }
 
@@ -2173,7 +2173,7 @@ namespace SolteDex.Classi
 
 
                 Dictionary<string, CCodiceConId> conti = new Dictionary<string, CCodiceConId>();
-                Dictionary<string, CCodiceConId> scotiConti = new Dictionary<string, CCodiceConId>();
+                Dictionary<string, CCodiceConId> sottoConti = new Dictionary<string, CCodiceConId>();
 
                 var operazioneContiPerRinumerazione = getContiPerRinumerazione();
                 if (operazioneContiPerRinumerazione.IsErrore)
@@ -2181,9 +2181,9 @@ namespace SolteDex.Classi
                     return CEsitoOperazione<List<CPianoDeiContiCSV>>.CreaEsitoErrore($"Errore nel caricamento dati conti per rinumerazione {operazioneContiPerRinumerazione.descrizione}");
                 }
                 var elencoContiPerRinumerazione = operazioneContiPerRinumerazione.datoAggiuntivo;
-                string mxCondo = "";
-                string mxGestioneId = "";
-                int contaGestiono = 0;
+                string gestioneIdPrecedente = "";
+                string chiaveConto = "";
+                int contatoreConti = 0;
                 foreach (DataRow riga in elencoContiPerRinumerazione.Rows)
                 {
 
@@ -2192,27 +2192,27 @@ namespace SolteDex.Classi
                     // getContiPerRinumerazione. Each key appears only once in the result, so Add
                     // does not meet a duplicate. Changing the query's grouping without changing
                     // this key would make Add throw.
-                    mxGestioneId = getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString());
+                    chiaveConto = getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString());
 
-                    // Despite its name, mxCondo holds the last GestioneId seen, so the counter
+                    // gestioneIdPrecedente holds the last GestioneId seen, so the counter
                     // restarts at 1 for every fiscal year. The query sorts by GestioneId, which
                     // keeps each year's accounts together. For example, three accounts in year 7
                     // and two in year 9 get codes 1, 2, 3 and then 1, 2.
-                    if (riga["GestioneId"].ToString() != mxCondo)
+                    if (riga["GestioneId"].ToString() != gestioneIdPrecedente)
                     {
-                        contaGestiono = 0;
-                        mxCondo = riga["GestioneId"].ToString();
+                        contatoreConti = 0;
+                        gestioneIdPrecedente = riga["GestioneId"].ToString();
                     }
 
-                    contaGestiono++;
+                    contatoreConti++;
 
                     CCodiceConId dato = new CCodiceConId
                     {
-                        codice = contaGestiono,
+                        codice = contatoreConti,
                         id = riga["ConversionId"].ToString()
                     };
 
-                    conti.Add(mxGestioneId, dato);
+                    conti.Add(chiaveConto, dato);
                 }
 
 
@@ -2222,29 +2222,29 @@ namespace SolteDex.Classi
                     return CEsitoOperazione<List<CPianoDeiContiCSV>>.CreaEsitoErrore($"Errore nel caricamento dati sottoconti per rinumerazione {operazioneSottoContiPerRinumerazione.descrizione}");
                 }
                 var elencoSottoContiPerRinumerazione = operazioneSottoContiPerRinumerazione.datoAggiuntivo;
-                int mxScotiConti = 0;
-                mxGestioneId = "";
-                string mxGestioneSottoContoId = "";
+                int contatoreSottoConti = 0;
+                chiaveConto = "";
+                string chiaveSottoConto = "";
                 foreach (DataRow riga in elencoSottoContiPerRinumerazione.Rows)
                 {
-                    mxGestioneSottoContoId = getChiaveSottoConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString(), riga["DescrizioneSottoConto"].ToString());
+                    chiaveSottoConto = getChiaveSottoConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString(), riga["DescrizioneSottoConto"].ToString());
 
                     //la chiave sottoconto contine la chiave conto. 
-                    if (getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString()) != mxGestioneId)
+                    if (getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString()) != chiaveConto)
                     {
-                        mxScotiConti = 0;
-                        mxGestioneId = getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString());
+                        contatoreSottoConti = 0;
+                        chiaveConto = getChiaveConto(riga["GestioneId"].ToString(), riga["Descrizione"].ToString(), riga["MillesimoId"].ToString());
                     }
 
-                    mxScotiConti++;
+                    contatoreSottoConti++;
 
                     CCodiceConId dato = new CCodiceConId
                     {
-                        codice = mxScotiConti,
+                        codice = contatoreSottoConti,
                         id = riga["ConversionId"].ToString()
                     };
 
-                    scotiConti.Add(mxGestioneSottoContoId, dato);
+                    sottoConti.Add(chiaveSottoConto, dato);
                 }
 
 
@@ -2261,8 +2261,8 @@ namespace SolteDex.Classi
 
                     foreach (DataRow riga in elenco.Rows)
                     {
-                        mxGestioneId = getChiaveConto(riga["GestioneId"].ToString(), riga["DescrizioneConto"].ToString(), riga["MillesimoId"].ToString());
-                        mxGestioneSottoContoId = getChiaveSottoConto(riga["GestioneId"].ToString(), riga["DescrizioneConto"].ToString(), riga["MillesimoId"].ToString(), riga["DescrizioneSottoConto"].ToString());
+                        chiaveConto = getChiaveConto(riga["GestioneId"].ToString(), riga["DescrizioneConto"].ToString(), riga["MillesimoId"].ToString());
+                        chiaveSottoConto = getChiaveSottoConto(riga["GestioneId"].ToString(), riga["DescrizioneConto"].ToString(), riga["MillesimoId"].ToString(), riga["DescrizioneSottoConto"].ToString());
 
                         //visto che sono presi per gestioneId/conto id + nuova numerazione. 
                         CPianoDeiContiCSV nuovaRiga = new CPianoDeiContiCSV();
@@ -2274,16 +2274,16 @@ namespace SolteDex.Classi
                         // during renumbering. getPianoDeiConti groups by the same columns, so any
                         // account it returns has a key in the dictionary. If the key is missing,
                         // the indexer throws and the outer catch turns that into an error.
-                        nuovaRiga.id_capitolo = conti[mxGestioneId].id;
-                        nuovaRiga.Codice = conti[mxGestioneId].codice;
+                        nuovaRiga.id_capitolo = conti[chiaveConto].id;
+                        nuovaRiga.Codice = conti[chiaveConto].codice;
                         nuovaRiga.NomeCapitolo = riga["DescrizioneConto"].ToString();
                         nuovaRiga.id_tabella = riga["TabellaConvesionId"].ToString();
                         nuovaRiga.CodiceTabella = riga["CodiceTabella"].ToString().Trim();
                         // The sub-account query joins Conti and Gestioni but does not filter on
                         // the condominium tax code. Its key set therefore includes every
                         // sub-account that getPianoDeiConti can return.
-                        nuovaRiga.id_sottocapitolo = scotiConti[mxGestioneSottoContoId].id;
-                        nuovaRiga.CodiceSottocapitolo = scotiConti[mxGestioneSottoContoId].codice;
+                        nuovaRiga.id_sottocapitolo = sottoConti[chiaveSottoConto].id;
+                        nuovaRiga.CodiceSottocapitolo = sottoConti[chiaveSottoConto].codice;
                         nuovaRiga.NomeSottocapitolo = riga["DescrizioneSottoConto"].ToString();
                         nuovaRiga.ImportoPrev = "0";
                         _listaPianoDeiConti.Add(nuovaRiga);

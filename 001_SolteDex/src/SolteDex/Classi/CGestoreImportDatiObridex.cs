@@ -235,8 +235,8 @@ namespace SolteDex.Classi {
 
 				// Only the first five accounts fit the fixed iban1…iban5 columns. Any further
 				// account is not exported.
-				const int maxColoreBancaria = 5;
-				for(int i=0; i<maxColoreBancaria; i++) {
+				const int maxColonneBancarie = 5;
+				for(int i=0; i<maxColonneBancarie; i++) {
 					if(i < condominio.CoordinateBancarie.Count) {
 						CCoordinateBancarieCSV cb1 = condominio.CoordinateBancarie[i];
 						switch(i) {
@@ -844,7 +844,7 @@ namespace SolteDex.Classi {
 					CCoordinateCatasto cc = new CCoordinateCatasto { sezione = unitaImmobiliareCatastale.sezione, foglio = unitaImmobiliareCatastale.foglio, particella = unitaImmobiliareCatastale.particella, est_particella = unitaImmobiliareCatastale.est_particella, sub = unitaImmobiliareCatastale.sub};
 					string idUI = GetIdUI(cc, condominio.c_fisc);
 					if(!String.IsNullOrEmpty(idUI)) {
-						unitaImmobiliareCatastale.Id = idUI.ToString();
+						unitaImmobiliareCatastale.Id = idUI;
 					} else {
 						AggiungiSottoEsitoWarning("Importazione dati da MrDoc", TipoErroreEnum.erroreImprevisto, "Errore nel recupero dell'id univoco per l'unità immobiliare " + unitaImmobiliareCatastale.codice_fiscale);
 						continue;
@@ -866,15 +866,15 @@ namespace SolteDex.Classi {
 					unitaImmobiliareCatastale.id_nominativo = "";
 					unitaImmobiliareCatastale.cognome = dettaglioMrDoc.Cognome;
 					unitaImmobiliareCatastale.nome = dettaglioMrDoc.Nome;
-					string nonimativoDiComito = "";
+					string nominativo = "";
 					// When first and last name are both empty, the full name or company column is
 					// used as the display name.
 					if(string.IsNullOrEmpty(unitaImmobiliareCatastale.cognome) && string.IsNullOrEmpty(unitaImmobiliareCatastale.nome)) {
-						nonimativoDiComito = dettaglioMrDoc.NominativoODenominazione;
+						nominativo = dettaglioMrDoc.NominativoODenominazione;
 					} else {
-						nonimativoDiComito = unitaImmobiliareCatastale.cognome + " " + unitaImmobiliareCatastale.nome;
+						nominativo = unitaImmobiliareCatastale.cognome + " " + unitaImmobiliareCatastale.nome;
 					}
-					unitaImmobiliareCatastale.ragione_sociale = nonimativoDiComito;
+					unitaImmobiliareCatastale.ragione_sociale = nominativo;
 					unitaImmobiliareCatastale.partita_iva = "";
 
 					unitaImmobiliareCatastale.importo_spesa = 0;
@@ -919,9 +919,9 @@ namespace SolteDex.Classi {
 					AggiungiSottoEsitoErrore("Creazione esercizio", TipoErroreEnum.erroreImprevisto, "Errore nella creazione dell'esercizio " + esitoEsercizio.descrizione);
 				}
 
-				CEsitoOperazione esitoCompletaMillisimiPianoDeiContiDaMrDoc = CompletaAnagraficheDaAltreSorgenti(condominio);
-				if(esitoCompletaMillisimiPianoDeiContiDaMrDoc.esito != EsitoOperazioneEnum.ok) {
-					AggiungiSottoEsitoErrore("Completamento dati anagrafici da altre sorgenti", TipoErroreEnum.erroreImprevisto, "Errore nell'elaborazione " + esitoCompletaMillisimiPianoDeiContiDaMrDoc.descrizione);
+				CEsitoOperazione esitoCompletaAnagrafiche = CompletaAnagraficheDaAltreSorgenti(condominio);
+				if(esitoCompletaAnagrafiche.esito != EsitoOperazioneEnum.ok) {
+					AggiungiSottoEsitoErrore("Completamento dati anagrafici da altre sorgenti", TipoErroreEnum.erroreImprevisto, "Errore nell'elaborazione " + esitoCompletaAnagrafiche.descrizione);
 				}
 
 				ApplicaGestioneMaritoMoglie(condominio);
@@ -1333,7 +1333,7 @@ namespace SolteDex.Classi {
 						unitaImmobiliareCatastale.tipo_abit = ValoreCampo(rigaCLPC, 31, 1);
 						string idUI = GetIdUI(cc, condominio.c_fisc);
 						if(!String.IsNullOrEmpty(idUI)) {
-							unitaImmobiliareCatastale.Id = idUI.ToString();
+							unitaImmobiliareCatastale.Id = idUI;
 						} else {
 							AggiungiSottoEsitoWarning("Lettura file", TipoErroreEnum.erroreImprevisto, "Errore nel recupero dell'id univoco per l'unità immobiliare " + unitaImmobiliareCatastale.codice_fiscale);
 							continue;
@@ -1413,9 +1413,9 @@ namespace SolteDex.Classi {
 
 				// This enrichment runs after the exercise is created because the table imports
 				// that follow read the first exercise's Id.
-				CEsitoOperazione esitoCompletaMillisimiPianoDeiContiDaMrDoc = CompletaAnagraficheDaAltreSorgenti(condominio);
-				if(esitoCompletaMillisimiPianoDeiContiDaMrDoc.esito != EsitoOperazioneEnum.ok) {
-					AggiungiSottoEsitoErrore("Completamento dati anagrafici da altre sorgenti", TipoErroreEnum.erroreImprevisto, "Errore nell'elaborazione " + esitoCompletaMillisimiPianoDeiContiDaMrDoc.descrizione);
+				CEsitoOperazione esitoCompletaAnagrafiche = CompletaAnagraficheDaAltreSorgenti(condominio);
+				if(esitoCompletaAnagrafiche.esito != EsitoOperazioneEnum.ok) {
+					AggiungiSottoEsitoErrore("Completamento dati anagrafici da altre sorgenti", TipoErroreEnum.erroreImprevisto, "Errore nell'elaborazione " + esitoCompletaAnagrafiche.descrizione);
 				}
 
 				ApplicaGestioneMaritoMoglie(condominio);

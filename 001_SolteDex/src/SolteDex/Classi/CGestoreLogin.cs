@@ -402,7 +402,7 @@ namespace SolteDex.Classi
                     return CEsitoOperazione<DateTime>.CreaEsitoErrore("Impossibile determinare scadenza password", TipoErroreEnum.nonDefinito);
                 }
                 
-                String sJsNomeUtenteConnesso = @"
+                String sJsScadenzaPassword = @"
                       var fnGetScadenzaPwd = function() {
                           var result = """";
                           var pwdParagraphs =document.querySelectorAll('p:has(a[href=""/PortaleWeb/profilo/credenziali-certificati/cambioPassword""])');
@@ -416,7 +416,7 @@ namespace SolteDex.Classi
                       fnGetScadenzaPwd();
                 ";
 
-                string risultatoJsScadenzaPassword = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(sJsNomeUtenteConnesso);
+                string risultatoJsScadenzaPassword = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(sJsScadenzaPassword);
                 // A null or "null" result is turned into an empty string, which then fails the
                 // regex and gives the error result.
                 if(risultatoJsScadenzaPassword == null || risultatoJsScadenzaPassword == "null")

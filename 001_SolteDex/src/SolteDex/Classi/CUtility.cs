@@ -695,7 +695,7 @@ namespace SolteDex.Classi
             {
                 if (paramPI.Length == 11)
                 {
-                    int iTsomma = 0;
+                    int iCifraControllo = 0;
                     int iPisum = 0;
                     int iI = 0;
                     int iC1 = 0;
@@ -717,10 +717,10 @@ namespace SolteDex.Classi
                         iPisum = iPisum + iC1;
 
                     }
-                    iTsomma = Int32.Parse(paramPI.Substring(10, 1));
+                    iCifraControllo = Int32.Parse(paramPI.Substring(10, 1));
                     // The check digit is (10 - sum%10) % 10. A sum of 43 expects 7, and a sum of
                     // 40 expects 0.
-                    if (((iPisum % 10) == 0 && iTsomma == 0) || ((10 - (iPisum % 10)) == iTsomma))
+                    if (((iPisum % 10) == 0 && iCifraControllo == 0) || ((10 - (iPisum % 10)) == iCifraControllo))
                     {
                         return true;
                     }

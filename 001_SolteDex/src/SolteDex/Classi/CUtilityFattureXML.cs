@@ -75,23 +75,23 @@ namespace SolteDex.Classi
                 // already in pDatiFattura are left as they are.
                 if (ext.ToLower() == ".xml".ToLower())
                 {
-                    var esitoadeu = CDatiFatturaADE.LeggiDatiFatturaDaFileXML(percorsoXml);
-                    if (esitoadeu.esito == EsitoOperazioneEnum.ok)
+                    var esitoLettura = CDatiFatturaADE.LeggiDatiFatturaDaFileXML(percorsoXml);
+                    if (esitoLettura.esito == EsitoOperazioneEnum.ok)
                     {
-                        var fatturaa_xml = esitoadeu.datoAggiuntivo;
+                        var datiFatturaXml = esitoLettura.datoAggiuntivo;
 
-                        pDatiFattura.TipoDocumento = fatturaa_xml.DescrizioneTipoDocumento;
+                        pDatiFattura.TipoDocumento = datiFatturaXml.DescrizioneTipoDocumento;
                         // A date that cannot be parsed becomes DateTime.MinValue instead of
                         // failing the whole invoice.
-                        pDatiFattura.DataEmissione = CUtility.ConvertiStringInDateTimeFormatoInglese(fatturaa_xml.data) ?? DateTime.MinValue;
-                        pDatiFattura.Imponibile = fatturaa_xml.totaleImponibile;
-                        pDatiFattura.Imposta = fatturaa_xml.totaleImposta;
-                        pDatiFattura.IdCessionarioCommittente = fatturaa_xml.codiceFiscaleCessionarioCommittente;
-                        pDatiFattura.RagSocCessionarioCommittente = fatturaa_xml.denominazioneCessionarioCommittente;
-                        pDatiFattura.IdCedentePrestatore = fatturaa_xml.codiceFiscaleCedentePrestatore;
-                        pDatiFattura.RagSocCedentePrestatore = fatturaa_xml.denominazioneCedentePrestatore;
+                        pDatiFattura.DataEmissione = CUtility.ConvertiStringInDateTimeFormatoInglese(datiFatturaXml.data) ?? DateTime.MinValue;
+                        pDatiFattura.Imponibile = datiFatturaXml.totaleImponibile;
+                        pDatiFattura.Imposta = datiFatturaXml.totaleImposta;
+                        pDatiFattura.IdCessionarioCommittente = datiFatturaXml.codiceFiscaleCessionarioCommittente;
+                        pDatiFattura.RagSocCessionarioCommittente = datiFatturaXml.denominazioneCessionarioCommittente;
+                        pDatiFattura.IdCedentePrestatore = datiFatturaXml.codiceFiscaleCedentePrestatore;
+                        pDatiFattura.RagSocCedentePrestatore = datiFatturaXml.denominazioneCedentePrestatore;
                         // A null list and an empty list both count as no attachments.
-                        pDatiFattura.HaAllegati = fatturaa_xml.Allegati != null && fatturaa_xml.Allegati.Count > 0;
+                        pDatiFattura.HaAllegati = datiFatturaXml.Allegati != null && datiFatturaXml.Allegati.Count > 0;
                     }
                 }
 

@@ -85,7 +85,7 @@ namespace CodicePerDLL.Classi.Varie
                 string codice = "XXXX";
                 if (line.StartsWith("D"))
                 {
-                    var riga1770 = CreaOggetto(line, annoRif);
+                    var riga770 = CreaOggetto(line, annoRif);
 
                     //E' sempre 75
                     for (int i = 0; i < 75; i++)
@@ -117,51 +117,51 @@ namespace CodicePerDLL.Classi.Varie
                                 // several records.
                                 if (_c != codice)
                                 {
-                                    AggiungiALista(riga1770);
-                                    riga1770 = CreaOggetto(line, annoRif);
+                                    AggiungiALista(riga770);
+                                    riga770 = CreaOggetto(line, annoRif);
                                     codice = _c;
                                 }
                                 
-                                riga1770.Codice = _c;
+                                riga770.Codice = _c;
                                 if (sezioneCodice.StartsWith("ST"))
                                 {
                                     if (campoProgressivo == 1)
                                     {
-                                        riga1770.PeriodoRiferimento = valore;
+                                        riga770.PeriodoRiferimento = valore;
                                     }
                                     else if (campoProgressivo == 2)
                                     {
                                         // Numbers are parsed with the current culture, so the
                                         // decimal separator depends on the machine settings.
-                                        riga1770.RitenuteOperate = double.Parse(valore);
+                                        riga770.RitenuteOperate = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 7)
                                     {
-                                        riga1770.ImportoVersato = double.Parse(valore);
+                                        riga770.ImportoVersato = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 11)
                                     {
-                                        riga1770.CodiceTributo = valore;
+                                        riga770.CodiceTributo = valore;
                                     }
                                     else if (campoProgressivo == 14)
                                     {
                                         // Payment date is eight digits, day-month-year, e.g.
                                         // "16032023".
-                                        riga1770.DataVersamento = DateTime.ParseExact(valore, "ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture);
+                                        riga770.DataVersamento = DateTime.ParseExact(valore, "ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                     else if (campoProgressivo == 8)
                                     {
-                                        riga1770.Interessi = double.Parse(valore);
+                                        riga770.Interessi = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 9)
                                     {
                                         // Only the value "1" marks a late correction; anything
                                         // else counts as false.
-                                        riga1770.Ravvedimento = valore == "1";
+                                        riga770.Ravvedimento = valore == "1";
                                     }
                                     else if (campoProgressivo == 10)
                                     {
-                                        riga1770.Note = valore;
+                                        riga770.Note = valore;
                                     }
 
                                 }
@@ -169,27 +169,27 @@ namespace CodicePerDLL.Classi.Varie
                                 {
                                     if (campoProgressivo == 1)
                                     {
-                                        riga1770.SX4_1 = double.Parse(valore);
+                                        riga770.SX4_1 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 2)
                                     {
-                                        riga1770.SX4_2 = double.Parse(valore);
+                                        riga770.SX4_2 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 3)
                                     {
-                                        riga1770.SX4_3 = double.Parse(valore);
+                                        riga770.SX4_3 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 4)
                                     {
-                                        riga1770.SX4_4 = double.Parse(valore);
+                                        riga770.SX4_4 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 5)
                                     {
-                                        riga1770.SX4_5 = double.Parse(valore);
+                                        riga770.SX4_5 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 6)
                                     {
-                                        riga1770.SX4_6 = double.Parse(valore);
+                                        riga770.SX4_6 = double.Parse(valore);
                                     }
                                 }
                                 else if (sezioneCodice.StartsWith("SX032"))
@@ -202,11 +202,11 @@ namespace CodicePerDLL.Classi.Varie
                                      */
                                     if (campoProgressivo == 1)
                                     {
-                                        riga1770.SX32_1 = double.Parse(valore);
+                                        riga770.SX32_1 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 2)
                                     {
-                                        riga1770.SX32_2 = double.Parse(valore);
+                                        riga770.SX32_2 = double.Parse(valore);
                                     }
 
                                 }
@@ -218,11 +218,11 @@ namespace CodicePerDLL.Classi.Varie
                                      */
                                     if (campoProgressivo == 1)
                                     {
-                                        riga1770.SX33_1 = double.Parse(valore);
+                                        riga770.SX33_1 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 2)
                                     {
-                                        riga1770.SX33_2 = double.Parse(valore);
+                                        riga770.SX33_2 = double.Parse(valore);
                                     }
                                 }
                                 else if (sezioneCodice.StartsWith("SX034"))
@@ -231,11 +231,11 @@ namespace CodicePerDLL.Classi.Varie
                                     //(SX34/2) Credito scaturito da ritenute di capitale.……...2
                                     if (campoProgressivo == 1)
                                     {
-                                        riga1770.SX34_1 = double.Parse(valore);
+                                        riga770.SX34_1 = double.Parse(valore);
                                     }
                                     else if (campoProgressivo == 2)
                                     {
-                                        riga1770.SX34_2 = double.Parse(valore);
+                                        riga770.SX34_2 = double.Parse(valore);
                                     }
                                 }
                             }
@@ -245,7 +245,7 @@ namespace CodicePerDLL.Classi.Varie
 
                     // The last open record is stored; a "D" line with no ST/SX blocks throws here
                     // because Codice was never set.
-                    AggiungiALista(riga1770);
+                    AggiungiALista(riga770);
                 }
             }
         }
