@@ -344,8 +344,9 @@ namespace CodicePerDLL
             {
 
                 // Re-initialization is skipped when a core already exists, unless the options
-                // force it. Forcing it attaches the event handlers and the document-created script
-                // a second time.
+                // force it. Forcing it keeps a single subscription per event handler and adds the
+                // document-created script only once per core.
+                bool coreGiaPresente = _webBrowser.CoreWebView2 != null;
                 if (_webBrowser.CoreWebView2 != null && !(Opzioni.AncheSeGiaIstanziato))
                 {
                     esito.AssegnaEsito(EsitoOperazioneEnum.avviso, "Browser già inizializzato");
@@ -371,15 +372,21 @@ namespace CodicePerDLL
 
 
                 // Aggiornamento automatico Address Bar
+                _webBrowser.CoreWebView2.WebMessageReceived -= UpdateAddressBar;
                 _webBrowser.CoreWebView2.WebMessageReceived += UpdateAddressBar;
+                _webBrowser.NavigationStarting -= WebBrowser_NavigationStarting;
                 _webBrowser.NavigationStarting += WebBrowser_NavigationStarting;
 
                 // eventuale gestione reload pagina automatica
+                _webBrowser.SourceChanged -= _webBrowser_SourceChanged;
                 _webBrowser.SourceChanged += _webBrowser_SourceChanged;
 
                 // Runs JavaScript on every page load to send the current URL back to the host and post it along with an object.
-                await _webBrowser.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(
-                    "window.chrome.webview.postMessage(window.document.URL);"); ;
+                if (!coreGiaPresente)
+                {
+                    await _webBrowser.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(
+                        "window.chrome.webview.postMessage(window.document.URL);"); ;
+                }
 
                 _webBrowser.CoreWebView2.Settings.IsStatusBarEnabled = true;
                 _webBrowser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = true;
@@ -430,7 +437,7 @@ namespace CodicePerDLL
 
 
                 String uri = args.TryGetWebMessageAsString();
-                this._logWriter?.LogWrite($"URL Cambiato: {uri.ToString()}", LogGravitaEnum.dettagliato);
+                this._logWriter?.LogWrite($"URL Cambiato: {uri}", LogGravitaEnum.dettagliato);
 
                 this.UrlCambiato?.Invoke(this, uri);
 
@@ -446,7 +453,7 @@ namespace CodicePerDLL
 
                 if (uri == "https://telematici.agenziaentrate.gov.it/Servizi/CloseSession.jsp")
                 {
-                    this._logWriter?.LogWrite($"Attenzione, il sito Ade ha risposto con un errore di sessione non valida. " + uri.ToString(), LogGravitaEnum.errore);
+                    this._logWriter?.LogWrite($"Attenzione, il sito Ade ha risposto con un errore di sessione non valida. " + uri, LogGravitaEnum.errore);
                     await Task.Delay(1000);
                 }
 
@@ -533,7 +540,7 @@ namespace CodicePerDLL
                 {
                     navigazioneCompletata = true;
                     string url = ((CoreWebView2)sender).Source;
-                    this._logWriter?.LogWrite($"URL completato: {url.ToString()}", LogGravitaEnum.dettagliato);
+                    this._logWriter?.LogWrite($"URL completato: {url}", LogGravitaEnum.dettagliato);
                     _webBrowser.CoreWebView2.DOMContentLoaded -= eventHandlerDOMNavigationCompleted;
                 };
 
@@ -731,7 +738,7 @@ namespace CodicePerDLL
                 CoreWebView2DownloadOperation downloadOp = args.DownloadOperation;
                 // StateChanged is attached per download. Both Completed and Interrupted set
                 // downloadCompletato, so the wait loop ends either way. An interrupted download
-                // still leaves esito as ok.
+                // sets esito to error.
                 downloadOp.StateChanged += async (sender2, args2) =>
                 {
                     this._logWriter?.LogWrite($"StateChanged...", LogGravitaEnum.dettagliato);
@@ -756,6 +763,8 @@ namespace CodicePerDLL
 
                         case CoreWebView2DownloadState.Interrupted:
                             this._logWriter?.LogWrite($"Download StateChanged: Interrupted, reason: " + downloadOp.InterruptReason, LogGravitaEnum.errore);
+                            esito.esito = EsitoOperazioneEnum.errore;
+                            esito.descrizione = "Download interrotto: " + downloadOp.InterruptReason;
                             downloadCompletato = true;                            
                             this._logWriter?.LogWrite($"download interrotto!", LogGravitaEnum.dettagliato);
                             _webBrowser.CoreWebView2.DownloadStarting -= eventHandlerDownload;
@@ -788,21 +797,21 @@ namespace CodicePerDLL
                         string newFileName = prefissoNomeFile + Path.GetFileName(args.ResultFilePath);
 
                         // accedo a opzioni e salvo cambiando la destinazione del file
-                        string percorsoDownlodsFiles = Path.Combine(this.Opzioni.CartellaDownloadFiles, "");
+                        string percorsoDownloadFiles = Path.Combine(this.Opzioni.CartellaDownloadFiles, "");
 
                         // OPZIONE PER CREARE CARTELLA CON NOME CONDOMINIO
                         if (this.Opzioni.SeparaInCartellePerCondominio == true)
                         {
-                            percorsoDownlodsFiles = Path.Combine(pNomeCartellaPersonalizzata, "");
+                            percorsoDownloadFiles = Path.Combine(pNomeCartellaPersonalizzata, "");
                         }
 
 
-                        if (System.IO.Directory.Exists(percorsoDownlodsFiles) == false)
+                        if (System.IO.Directory.Exists(percorsoDownloadFiles) == false)
                         {
-                            System.IO.Directory.CreateDirectory(percorsoDownlodsFiles);
+                            System.IO.Directory.CreateDirectory(percorsoDownloadFiles);
                         }
 
-                        string percorsoFile = Path.Combine(percorsoDownlodsFiles, newFileName);
+                        string percorsoFile = Path.Combine(percorsoDownloadFiles, newFileName);
                         // elimino vecchio file se esiste
                         if (File.Exists(percorsoFile))
                         {
@@ -1151,46 +1160,43 @@ namespace CodicePerDLL
         /// </summary>
         public async Task<bool> querySelectorAll(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "').length");
-            return (nullemo != "0" && nullemo != "null");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "').length");
+            return (risultatoScript != "0" && risultatoScript != "null");
         }
 
         public async Task<string> getTextContent(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].textContent");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].textContent");
 
-            if (nullemo == null || nullemo == "null")
+            if (risultatoScript == null || risultatoScript == "null")
             {
-                nullemo = "";
+                risultatoScript = "";
             }
             // The result is still JSON-encoded. This strips the escaped newline and tab sequences
             // as literal two-character text, but any surrounding quotes stay.
-            nullemo = nullemo.Replace("\\n", "").Replace("\\t", "").Trim();
-            return nullemo;
+            risultatoScript = risultatoScript.Replace("\\n", "").Replace("\\t", "").Trim();
+            return risultatoScript;
         }
 
         public async Task<string> getTextValue(string pID)
         {
-            string nullemo = "0";
-            nullemo = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].value");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("document.querySelectorAll('" + pID.Replace("'", "\\'") + "')[0].value");
 
-            if (nullemo == null || nullemo == "null")
+            if (risultatoScript == null || risultatoScript == "null")
             {
-                nullemo = "";
+                risultatoScript = "";
             }
-            nullemo = nullemo.Replace("\\n", "").Replace("\\t", "").Trim();
-            return nullemo;
+            risultatoScript = risultatoScript.Replace("\\n", "").Replace("\\t", "").Trim();
+            return risultatoScript;
         }
 
 
 
         public async Task<string> getCurrentUrlAsync()
         {
-            string nullemo = await _webBrowser.ExecuteScriptAsync("location.href");
+            string risultatoScript = await _webBrowser.ExecuteScriptAsync("location.href");
             // location.href comes back as a JSON string, so it is deserialized to drop the quotes.
-            return System.Text.Json.JsonSerializer.Deserialize<string>(nullemo);
+            return System.Text.Json.JsonSerializer.Deserialize<string>(risultatoScript);
         }
 
 

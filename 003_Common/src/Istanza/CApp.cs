@@ -106,17 +106,17 @@ namespace Common.Istanza
         }
         public Stream GetStreamRisorsaIncorporata(string pNome, Assembly pAssemblyInCuiCercare)
         {
-            string lNomeRegex = pNome;
+            string lSuffisso = pNome;
             // An empty name stays empty here and then gets a single dot, which matches every
             // resource ending in a dot.
             if (!pNome.StartsWith("."))
             {
-                lNomeRegex = "." + lNomeRegex;
+                lSuffisso = "." + lSuffisso;
             }
             // Matches by suffix, ignoring case, so a name without its leading dot gets one first:
             // "dati.txt" becomes ".dati.txt" and cannot match a resource ending in
             // "altridati.txt".
-            List<string> lTrovate = pAssemblyInCuiCercare.GetManifestResourceNames().Where(n => n.EndsWith(lNomeRegex, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<string> lTrovate = pAssemblyInCuiCercare.GetManifestResourceNames().Where(n => n.EndsWith(lSuffisso, StringComparison.OrdinalIgnoreCase)).ToList();
             if (lTrovate.Count == 0)
             {
                 // If the error handler returns instead of throwing, execution continues and
@@ -329,10 +329,10 @@ namespace Common.Istanza
             FormatoData8 = lCulturaInfo.DateTimeFormat.ShortDatePattern.Replace("yyyy", "yy");
             FormatoData10 = lCulturaInfo.DateTimeFormat.ShortDatePattern;
             FormatoDataEstesa = lCulturaInfo.DateTimeFormat.LongDatePattern;
-            // Both date-time formats take the culture's full pattern, which also includes seconds
-            // and the weekday name.
-            FormatoData10OraMinuti = lCulturaInfo.DateTimeFormat.FullDateTimePattern;
-            FormatoData10OraMinutiSecondi = lCulturaInfo.DateTimeFormat.FullDateTimePattern;
+            // Both date-time formats combine the culture's short date pattern with its short or
+            // long time pattern.
+            FormatoData10OraMinuti = lCulturaInfo.DateTimeFormat.ShortDatePattern + " " + lCulturaInfo.DateTimeFormat.ShortTimePattern;
+            FormatoData10OraMinutiSecondi = lCulturaInfo.DateTimeFormat.ShortDatePattern + " " + lCulturaInfo.DateTimeFormat.LongTimePattern;
             FormatoOraMinuti = lCulturaInfo.DateTimeFormat.ShortTimePattern;
             FormatoOraMinutiSecondi = lCulturaInfo.DateTimeFormat.LongTimePattern;
             SeparatoreDecimale = lCulturaInfo.NumberFormat.NumberDecimalSeparator;

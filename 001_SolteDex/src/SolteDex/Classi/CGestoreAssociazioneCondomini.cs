@@ -133,7 +133,7 @@ namespace SolteDex.Classi
 			// ExecuteScriptAsync returns JSON, so the text is deserialized first. An empty second
 			// .formrisp block, or one holding only the subject's own tax code, means no earlier
 			// PIN request was found.
-			if ((text != "null" && text.Trim().Length == 0) || text.Trim() == condominio.CodiceFiscaleCondominio)
+			if (text == null || text.Trim().Length == 0 || text.Trim() == condominio.CodiceFiscaleCondominio)
 			{
 				return false;
 			}
@@ -143,10 +143,10 @@ namespace SolteDex.Classi
 		/// <summary>
 		/// Runs the portal's PIN request flow for one subject. It first checks for an earlier
 		/// request, then for an existing registration. If neither is found, it submits the request
-		/// and saves the receipt as a PDF in CartellaPdfRichiestaPin. Every exit that adds an
+		/// and saves the receipt as a PDF in CartellaPdfRichiestaPin, when one is given. Every exit that adds an
 		/// outcome uses pForzaInserimento.
 		/// </summary>
-		private async Task<bool> NavigazioneCaso2(CRichiestaAttivazioneCondominio condominio)
+		private async Task<bool> RichiestaPinSoggetto(CRichiestaAttivazioneCondominio condominio)
 		{
 			bool result = false;
 			string script = "";
@@ -253,6 +253,10 @@ namespace SolteDex.Classi
 					text = text.Trim();
 					Logga("Registrato soggetto fiscale " + condominio.CodiceFiscaleCondominio + " per il rappresentante legale " + loginData.CodiceFiscale + " La prima parte del PIN è stata ottenuta", LogGravitaEnum.successo);
 					string cartellaPdfRichiestaPin = CartellaPdfRichiestaPin;
+					if (string.IsNullOrEmpty(cartellaPdfRichiestaPin))
+					{
+						return result;
+					}
 					if (!Directory.Exists(cartellaPdfRichiestaPin))
 					{
 						Directory.CreateDirectory(cartellaPdfRichiestaPin);
@@ -367,10 +371,10 @@ namespace SolteDex.Classi
 						else if (loginData.CodiceFiscale != "" && loginData.CodicePin != "")
 						{
 							Logga("Procedo alla richiesta PIN del soggetto fiscale " + condominio.CodiceFiscaleCondominio, LogGravitaEnum.per_utente);
-							// The result of NavigazioneCaso2 is not checked, and Elaborato stays
+							// The result of RichiestaPinSoggetto is not checked, and Elaborato stays
 							// false. Whether the subject is retried depends only on
 							// RichiestaPINSuperata.
-							await NavigazioneCaso2(condominio);
+							await RichiestaPinSoggetto(condominio);
 							return true;
 						}
 						err = esitoOperazione.AggiungiEsitoSoggetto(condominio.CodiceFiscaleCondominio, EsitoOperazioneEnum.avviso, TipoErroreEnum.erroreMancaPin, "Il soggetto fiscale " + cfCondominio + " non è ancora registrato su 'fiscoOnline', occorre fare la procedura di registrazione: https://telematici.agenziaentrate.gov.it/Abilitazione/Fisconline.jsp , per completarla servirà il tuo PIN. Se non ce l'hai e non sai come ottenerlo richiedilo qui: https://telematici.agenziaentrate.gov.it/Abilitazione/SceltaAbil.do", pForzaInserimento: true);

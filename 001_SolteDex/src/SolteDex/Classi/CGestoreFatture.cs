@@ -686,9 +686,15 @@ namespace SolteDex.Classi
 				return true;
 			}
 
-			// Enrolment runs only when the link is present and no "Hai aderito" banner is shown.
+			// Enrolment runs only when the link is present, no "Hai aderito" banner is shown and
+			// aderisciAutomaticamenteServizio is set.
 			if (presenzaAdesione && ! presenzaAdesioneEffettuata )
 			{
+				if (!aderisciAutomaticamenteServizio)
+				{
+					AggiungiSottoEsitoErrore(cfCondominio, TipoErroreEnum.adesioneFattureNonEffettuata, "Non è stata effettuata l'adesione al servizio di consultazione e acquisizione delle fatture elettroniche");
+					return false;
+				}
 				// adesione al servizio
 				Logga("l'elaborazione del soggetto fiscale '" + cfCondominio + "' richiede adesione al servizio", LogGravitaEnum.per_utente);
 				strInput = "document.querySelectorAll(\"[href='#/home/adesione'].ng-scope\")[0].click();";
@@ -788,7 +794,7 @@ namespace SolteDex.Classi
 
 		private async Task<bool> VaiAllaPrimaPaginaAmministratori()
 		{
-			string jsBottoneUltimaPagina = @"
+			string jsBottonePrimaPagina = @"
                     var trovaBottonePrimaPagina = function() {
                       var risultato = false;
                       var quanti = document.querySelectorAll(""a.page-link"").length;
@@ -806,7 +812,7 @@ namespace SolteDex.Classi
                     trovaBottonePrimaPagina() ? 'TROVATO' : 'NONTROVATO';
                 ";
 
-			string strResult = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(jsBottoneUltimaPagina);
+			string strResult = await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(jsBottonePrimaPagina);
 			bool trovatoBottonePrimaPagina = JsonSerializer.Deserialize<string>(strResult) == "TROVATO";
 
 			return true;
@@ -939,9 +945,9 @@ namespace SolteDex.Classi
 					progress.Report(new CProgressoElaborazione()
 					{
 						NumeroElemento = this._counter,
-						PercentualeAvanzamento = (this._counter * 100) / listaCondomini.Count,
-						TotaleElementi = listaCondomini.Count,
-						MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {cfCondominio} " + string.Format(@"({0} di {1}) Fattura {2} di {3}", _counter, listaCondomini.Count, indiceFattura + 1, righeApi.Count)
+						PercentualeAvanzamento = (this._counter * 100) / _parametriLancio.ListaSoggettiFiscali.Count,
+						TotaleElementi = _parametriLancio.ListaSoggettiFiscali.Count,
+						MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {cfCondominio} " + string.Format(@"({0} di {1}) Fattura {2} di {3}", _counter, _parametriLancio.ListaSoggettiFiscali.Count, indiceFattura + 1, righeApi.Count)
 
 					});
 				}
@@ -983,8 +989,8 @@ namespace SolteDex.Classi
 					// This key is built exactly like ChiaveFattura but without its "N/A"
 					// placeholders, so the exclusion list matches only rows where all three fields
 					// are present.
-					var numeroPiva = riga.NumeroFattura + riga.DataEmissione + riga.IdentificativoFornitore;
-					if (_parametriLancio.listaFattureDaEscludere.Contains(numeroPiva))
+					var chiaveFattura = riga.NumeroFattura + riga.DataEmissione + riga.IdentificativoFornitore;
+					if (_parametriLancio.listaFattureDaEscludere.Contains(chiaveFattura))
 					{
 						Logga("Fattura non elaborata perché in elenco fatture da non scaricare", LogGravitaEnum.dettagliato);
 						continue;
@@ -1252,10 +1258,10 @@ namespace SolteDex.Classi
 				TipoDocumento = pRiga.TipoDocumento,
 				NumeroFattura = pRiga.NumeroFattura,
 				DataEmissione = CUtility.ConvertiStringInDateTime(pRiga.DataEmissione) ?? DateTime.MinValue,
-				IdCessionarioCommittente = _parametriLancio.fattureAcquisto ? null : pRiga.IdentificativoFornitore,
-				RagSocCessionarioCommittente = _parametriLancio.fattureAcquisto ? null : pRiga.NomeFornitore,
-				IdCedentePrestatore = _parametriLancio.fattureAcquisto ? pRiga.IdentificativoFornitore : null,
-				RagSocCedentePrestatore = _parametriLancio.fattureAcquisto ? pRiga.NomeFornitore : null,
+				IdCessionarioCommittente = _parametriLancio.fattureAcquisto ? pRiga.IdentificativoFornitore : null,
+				RagSocCessionarioCommittente = _parametriLancio.fattureAcquisto ? pRiga.NomeFornitore : null,
+				IdCedentePrestatore = _parametriLancio.fattureAcquisto ? null : pRiga.IdentificativoFornitore,
+				RagSocCedentePrestatore = _parametriLancio.fattureAcquisto ? null : pRiga.NomeFornitore,
 				Imponibile = CUtility.ConvertiStringInDecimal(pRiga.Imponibile) ?? 0,
 				Imposta = CUtility.ConvertiStringInDecimal(pRiga.Imposta) ?? 0,
 				FattureConsegnate = pRiga.FattureConsegnate,
@@ -1691,9 +1697,9 @@ namespace SolteDex.Classi
 			// The returned index picks which selector appeared: 0 is the link without a VAT number
 			// and 1 is the submit button with one. A negative value means neither appeared in
 			// time.
-			int OkAbilitazioneFatture = await browserHost.GestoreBrowser.WaitForVisibility(new System.Collections.Generic.List<string>() { domSenzaPIVA, domConPIVA }, 10);
+			int indiceSelettoreTrovato = await browserHost.GestoreBrowser.WaitForVisibility(new System.Collections.Generic.List<string>() { domSenzaPIVA, domConPIVA }, 10);
 
-			if (OkAbilitazioneFatture < 0)
+			if (indiceSelettoreTrovato < 0)
 			{
 				AggiungiSottoEsitoErrore(
 					pCFCondominio,
@@ -1704,7 +1710,7 @@ namespace SolteDex.Classi
 			}
 
 			// soggetto fiscale con partita iva: gestione del wizard di scelta tipo utenza
-			if (OkAbilitazioneFatture == 1)
+			if (indiceSelettoreTrovato == 1)
 			{
 				Logga("Profilo " + pCFCondominio + " con partita iva...gestione wizard", LogGravitaEnum.dettagliato);
 				await browserHost.GestoreBrowser.querySelectorAllClick(domConPIVA);
@@ -1865,10 +1871,10 @@ namespace SolteDex.Classi
 								// Page indexPagina is reached by clicking pager link number
 								// indicePagina - 1, so this depends on the order of the
 								// a.page-link elements.
-								int convertiIndice2BaseNumerica = indicePagina - 1;
+								int indiceLinkPagina = indicePagina - 1;
 								string domselElencoPagine = "a.page-link";
-								Logga($"**** Click su pagina: {convertiIndice2BaseNumerica} di {quantePagine}", LogGravitaEnum.per_utente);
-								strInput = "document.querySelectorAll('" + domselElencoPagine + "')[<<pagina>>].click();".Replace("<<pagina>>", convertiIndice2BaseNumerica.ToString());
+								Logga($"**** Click su pagina: {indiceLinkPagina} di {quantePagine}", LogGravitaEnum.per_utente);
+								strInput = "document.querySelectorAll('" + domselElencoPagine + "')[<<pagina>>].click();".Replace("<<pagina>>", indiceLinkPagina.ToString());
 								await browserHost.GestoreBrowser.getBrowser().ExecuteScriptAsync(strInput);
 							}
 
@@ -1900,9 +1906,9 @@ namespace SolteDex.Classi
 									progress.Report(new CProgressoElaborazione()
 									{
 										NumeroElemento = this._counter,
-										PercentualeAvanzamento = (this._counter * 100) / listaCondomini.Count,
-										TotaleElementi = listaCondomini.Count,
-										MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {pCFCondominio} " + string.Format("({0} di {1}) ", _counter, listaCondomini.Count) + String.Format("Fattura {0} di {1}", quanteFattureEffettive, quanteFattureTotali)
+										PercentualeAvanzamento = (this._counter * 100) / _parametriLancio.ListaSoggettiFiscali.Count,
+										TotaleElementi = _parametriLancio.ListaSoggettiFiscali.Count,
+										MessaggioPersonalizzato = $"Elaborazione soggetto fiscale {pCFCondominio} " + string.Format("({0} di {1}) ", _counter, _parametriLancio.ListaSoggettiFiscali.Count) + String.Format("Fattura {0} di {1}", quanteFattureEffettive, quanteFattureTotali)
 
 									});
 								}
@@ -2376,14 +2382,14 @@ namespace SolteDex.Classi
 				prefisso = "#/fatture/dettaglio/";
 			}
 			idFattura = riga.Link.Replace(prefisso, "");
-			if (posA > idFattura.Length)
+			if (posDa + posA > idFattura.Length)
 			{
-				posA = idFattura.Length;
+				posA = idFattura.Length - posDa;
 			}
 			// The second argument of Substring is a length, so this takes posA characters starting
 			// at index posDa. The Commercialisti caller passes (1, 14) and skips the leading
 			// character; the Amministratori caller passes (0, 14) and keeps it. The check above
-			// caps posA at the length of the id.
+			// caps posA so the window ends within the id.
 			idFattura = idFattura.Substring(posDa, posA);
 
 			return string.Format(urlDownloadFileFattura + "{0}?tipoFile={1}&download=1&v={2}",
@@ -2584,10 +2590,9 @@ condomini;
 
 			await InizializzaWebBrowser("https://portale.agenziaentrate.gov.it/PortaleWeb/home");
 
-			string s = "*";
 			// The "*" filter sends every request from every context through the handler above,
 			// which is how the tokens are captured.
-			browserHost.GestoreBrowser.getBrowser().CoreWebView2.AddWebResourceRequestedFilter(s, CoreWebView2WebResourceContext.All);
+			browserHost.GestoreBrowser.getBrowser().CoreWebView2.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
 			browserHost.GestoreBrowser.getBrowser().CoreWebView2.WebResourceRequested += CoreWebView2_WebResourceRequested;
 
 			CEsitoOperazione esitoLogin = await _gestoreLogin.EseguiLoginSeNecessario(loginData, true);
@@ -3258,12 +3263,12 @@ function norm(v) {
             }
         ";
 				JSHelper.SetTemplate(this.GetSelezionaPerPivaScript());
-				string inputOptX = JSHelper.ApplyReplacements(new Dictionary<string, string>{
+				string jsSelezionaPiva = JSHelper.ApplyReplacements(new Dictionary<string, string>{
 					{ "CFCONDOMINIO", cfCondominioNorm },
 					{ "FUNZIONE_NORM", jsNormFunction }
 				});
 
-				if (!(await this.EseguiJavascript<bool>(inputOptX)).IsOk)
+				if (!(await this.EseguiJavascript<bool>(jsSelezionaPiva)).IsOk)
 				{
 					var esitoAccessoFattCom = esitoOperazione.AggiungiEsitoSoggetto(pCFCondominio, EsitoOperazioneEnum.errore, TipoErroreEnum.erroreNavigazioneSitoAdE, "Non riuscita la selezione della piva: " + pCFCondominio + " per tipo accesso " + pCondominio.accedi_come,true);
                     SegnalaAnomalia(esitoAccessoFattCom.descrizione);

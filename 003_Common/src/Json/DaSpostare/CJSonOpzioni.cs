@@ -72,8 +72,8 @@ namespace Common.Json.DaSpostare
             Type checkType = typeof(T);
 
             // Arms are tested in order: abstract types are caught first, and the enumerable check
-            // comes before the CBaseOld and generic class checks, so a collection never falls into
-            // the class arm.
+            // comes before the CBaseOld and generic class checks, so a collection of CBaseOld never
+            // falls into the class arm.
             return checkType switch
             {
                 _ when checkType.IsAbstract => new CFormatterInfoProprietà<T>(),
@@ -81,7 +81,7 @@ namespace Common.Json.DaSpostare
                 _ when checkType == typeof(string) => new CFormatterInfoProprietàStringa(),
                 _ when checkType == typeof(int) => new CFormatterInfoProprietà<int>(),
                 _ when checkType == typeof(bool) => new CFormatterInfoProprietàBool(),
-                _ when checkType.IsGenericEnumerable() => IstanziaFormattatoreProprietàLista((dynamic)GetDefaultValue(checkType)),
+                _ when checkType.IsGenericEnumerable() && typeof(CBaseOld).IsAssignableFrom(checkType.GetGenericArguments()[0]) => IstanziaFormattatoreProprietàLista((dynamic)GetDefaultValue(checkType)),
                 _ when checkType == typeof(CBaseOld) || (checkType.IsSubclassOf(typeof(CBaseOld))) => IstanziaFormattatoreProprietàCBase((dynamic)GetDefaultValue(checkType)),
                 _ when checkType.IsClass => IstanziaFormattatoreProprietàClasse((dynamic)GetDefaultValue(checkType)),
                 _ => null
@@ -135,19 +135,19 @@ namespace Common.Json.DaSpostare
             {
                 // Reflection is used because the generic method must be closed over a Type that is
                 // only known at run time.
-                dynamic? chiave = GetType().GetMethod("GetFormattatoreEntità")!
+                dynamic? formattatoreEntità = GetType().GetMethod("GetFormattatoreEntità")!
                                         .MakeGenericMethod(currentEntityType)
                                         .Invoke(this, [pCreaSeMancante]);
 
-                if (chiave != null)
+                if (formattatoreEntità != null)
                 {
                     Type currentPropertyType = pProprietà.PropertyType;
 
                     // The inner loop repeats the same name-only search for each property base
                     // type; the property type does not change the match.
-                    while (retVal == null && currentPropertyType != typeof(object))
+                    while (retVal == null && currentPropertyType != null && currentPropertyType != typeof(object))
                     {
-                        retVal = ((CFormatterInfo?)chiave).GetListaFormatters().FirstOrDefault(x => x.NomeProprietà == pProprietà.Name);
+                        retVal = ((CFormatterInfo?)formattatoreEntità).GetListaFormatters().FirstOrDefault(x => x.NomeProprietà == pProprietà.Name);
                         currentPropertyType = currentPropertyType.BaseType!;
                     }
                 }
@@ -160,9 +160,8 @@ namespace Common.Json.DaSpostare
         }
         public CFormatterInfoProprietà<TProprietà>? GetFormattatoreProprietà<TEntità, TProprietà>(string pNomeProprietà = "", bool pCreaSeMancante = true)
         {
-            // The null-forgiving operator assumes creation; with pCreaSeMancante false and no
-            // entity registered this throws NullReferenceException.
-            return GetFormattatoreEntità<TEntità>(pCreaSeMancante)!
+            // With pCreaSeMancante false and no entity registered the result is null.
+            return GetFormattatoreEntità<TEntità>(pCreaSeMancante)?
                 .GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
         }
 

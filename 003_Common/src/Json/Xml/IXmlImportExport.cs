@@ -157,7 +157,7 @@ public interface IXmlImportExport
         }
         else if (lType == typeof(CDataSection))
         {
-            return CreaXElement(pElementName, new XCData((string)(CDataSection)pObject.ToString()), pParent);
+            return CreaXElement(pElementName, new XCData(pObject.ToString()), pParent);
         }
 
         // Gestione di array e collezioni
@@ -242,7 +242,7 @@ public interface IXmlImportExport
 
                 // Only properties marked CXmlHideEnumerable are flattened; other collections get a
                 // wrapper element named after the property.
-                if (lValue is IEnumerable lListValue && (lValue is not string) && (CXmlHideEnumerable)lProperty.GetCustomAttribute(typeof(CXmlHideEnumerable)) != null)
+                if (lValue is IEnumerable lListValue && (lValue is not string) && lProperty.GetCustomAttribute(typeof(CXmlHideEnumerable)) != null)
                 {
                     // Se è una lista o array, gli elementi vengono aggiunti direttamente senza nodo contenitore, con il nome `ElementName` quando presente
                     foreach (var lItem in lListValue)
@@ -315,13 +315,13 @@ public interface IXmlImportExport
 
             // An XML with nothing mappable gives a ratio of 0, which fails any positive threshold;
             // e.g. 3 mapped out of 4 gives 0.75 and passes the default.
-            double lDistanza = lNodiMappabili == 0 ? 0 : (double)lNodiMappati / lNodiMappabili;
+            double lCoerenza = lNodiMappabili == 0 ? 0 : (double)lNodiMappati / lNodiMappabili;
 
-            if (lDistanza < pCoerenzaConXml)
+            if (lCoerenza < pCoerenzaConXml)
             {
                 // Thrown only to reach the catch below, so parse errors and low coherence end up
                 // reported the same way in the result.
-                throw new InvalidOperationException($"Coerenza XML insufficiente: {lDistanza:P}. Richiesto: {pCoerenzaConXml:P}");
+                throw new InvalidOperationException($"Coerenza XML insufficiente: {lCoerenza:P}. Richiesto: {pCoerenzaConXml:P}");
             }
         }
         catch (Exception ex)

@@ -174,25 +174,26 @@ namespace Common.Tracciati.Record
         private object ConvertiDaValoreTracciatoNumerico(string pValore, Type pTipoDaRestituire, string pFormatoNelTracciato)
         {
             decimal res = default;
-            // The parse uses the current culture and its result is not checked, so text that
-            // cannot be parsed silently becomes 0.
-            var numero = decimal.TryParse(pValore, out decimal vn);
+            // The parse uses the current culture; a blank field reads as 0, while other text that
+            // cannot be parsed raises a conversion error.
+            var convertito = decimal.TryParse(pValore, out decimal valoreNumerico);
+            if (!convertito && !string.IsNullOrWhiteSpace(pValore)) { RaiseErroreDiConversione(MethodBase.GetCurrentMethod().Name, pValore, pTipoDaRestituire, pFormatoNelTracciato); }
 
             switch (pFormatoNelTracciato)
             {
                 case "N0":
-                    res = vn;
+                    res = valoreNumerico;
                     break;
                 case "N2":
                     // In "N2" the two decimals are implied: the text "12345" is read as 123.45.
-                    res = vn / 100M;
+                    res = valoreNumerico / 100M;
                     break;
                 case "NV2":
-                    res = vn;
+                    res = valoreNumerico;
                     break;
                 default:
                     // se è stata specificato un formato probabilmente è un intero con qualche formattazione (es. + iniziale)
-                    res = vn;
+                    res = valoreNumerico;
                     break;
             }
             // The value is a decimal at this point, so any other target type (int, double and so
@@ -264,7 +265,7 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoLista pCacheCampo, int pIndiceElemento = 0)
         {
-            string valoreResituito = pRiga;
+            string valoreRestituito = pRiga;
 
             // Each list item is written with its own progressive index, counting up from
             // IndiceDiPartenza, so the item's text can number itself.
@@ -272,10 +273,10 @@ namespace Common.Tracciati.Record
             int indice = pCacheCampo.Attributo.IndiceDiPartenza;
             foreach (var item in lista)
             {
-                valoreResituito += ((COggettoConCampi)item).TrasformaInTesto(this, indice);
+                valoreRestituito += ((COggettoConCampi)item).TrasformaInTesto(this, indice);
                 indice++;
             }
-            return valoreResituito;
+            return valoreRestituito;
         }
 
         /// <summary>
@@ -283,20 +284,20 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoPosizionale pCacheCampo, int pIndiceElemento = 0)
         {
-            var valoreResituito = pRiga;
+            var valoreRestituito = pRiga;
             var attributo = pCacheCampo.Attributo;
 
             object valoreCorrente = pCacheCampo.Proprietà.GetValue(pOggettoConCampi);
             // Inizio is 1-based. If the line is still short of the field's start, the gap is
             // filled first: with Inizio 10 and a 5-character line, 4 fill characters are added, so
             // the field begins at column 10.
-            if (valoreResituito.Length < attributo.Inizio - 1)
+            if (valoreRestituito.Length < attributo.Inizio - 1)
             {
-                valoreResituito = valoreResituito.PadRight(attributo.Inizio - 1, this.CarattereRiempimento);
+                valoreRestituito = valoreRestituito.PadRight(attributo.Inizio - 1, this.CarattereRiempimento);
             }
 
-            valoreResituito += ConvertiInValoreTracciato(valoreCorrente, pCacheCampo);
-            return valoreResituito;
+            valoreRestituito += ConvertiInValoreTracciato(valoreCorrente, pCacheCampo);
+            return valoreRestituito;
         }
 
         /// <summary>
@@ -312,19 +313,19 @@ namespace Common.Tracciati.Record
         /// </summary>
         protected internal virtual string AggiungiValoreARigaTracciato(string pRiga, COggettoConCampi pOggettoConCampi, CacheCampoCSV pCacheCampo, int pIndiceElemento = 0)
         {
-            var valoreResituito = pRiga;
+            var valoreRestituito = pRiga;
             // Ordine is 1-based, so a separator goes before every field except the first; fields
             // must be written in ascending Ordine.
             if (pCacheCampo.Attributo.Ordine != 1)
             {
-                valoreResituito += this.SeparatoreCampi.ToString();
+                valoreRestituito += this.SeparatoreCampi.ToString();
             }
 
             var valore = pCacheCampo.Proprietà.GetValue(pOggettoConCampi);
 
-            valoreResituito += ConvertiInValoreTracciato(valore, pCacheCampo);
+            valoreRestituito += ConvertiInValoreTracciato(valore, pCacheCampo);
 
-            return valoreResituito;
+            return valoreRestituito;
         }
 
 
@@ -367,7 +368,7 @@ namespace Common.Tracciati.Record
         {
             // Inizio is 1-based; a line shorter than Inizio-1+Lunghezza throws
             // ArgumentOutOfRangeException.
-            var valore = pRiga.Substring((int)pCacheCampo.Attributo.Inizio - 1, pCacheCampo.Attributo.Lunghezza);
+            var valore = pRiga.Substring(pCacheCampo.Attributo.Inizio - 1, pCacheCampo.Attributo.Lunghezza);
             return ConvertiDaValoreTracciato(valore, pCacheCampo.Proprietà.PropertyType, pCacheCampo.Attributo.Formato);
         }
         /// <summary>
@@ -456,22 +457,22 @@ namespace Common.Tracciati.Record
             if (pTipo.IsNumerico_Intero())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                // An Allineamento of 0 means none was configured; numbers and dates then default
+                // Allineamento.Default means none was configured; numbers and dates then default
                 // to right alignment with '0' padding, and everything else to left alignment with
                 // CarattereRiempimento.
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = pValore.ToString();
             }
             if (pTipo.IsNumerico_ConDecimali())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = ConvertiInValoreTracciatoNumerico(System.Convert.ToDecimal(pValore), pFormato);
             }
             else if (pTipo.IsDateOnly())
             {
                 if (padChar.IsNull()) { padChar = '0'; }
-                if (align == 0) { align = Allineamento.Destra; }
+                if (align == Allineamento.Default) { align = Allineamento.Destra; }
                 resultText = ConvertiInValoreTracciatoDateOnly((DateOnly)pValore, pFormato);
             }
             else if (pTipo.IsBoolean())
@@ -483,7 +484,7 @@ namespace Common.Tracciati.Record
                 resultText = pValore?.ToString() ?? string.Empty;
             }
             padChar = padChar.IsNull() ? CarattereRiempimento : padChar;
-            if (align == 0) { align = Allineamento.Sinistra; }
+            if (align == Allineamento.Default) { align = Allineamento.Sinistra; }
             return ApplicaPadCampo(resultText, pLunghezza, padChar, align);
         }
         private string ConvertiInValoreTracciatoDateOnly(DateOnly pValore, string pFormato)

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 namespace Common.Json.DaSpostare;
 
-public interface IJSonFormattazione
+public partial interface IJSonFormattazione
 	{
-	Dictionary<Type, CFormatterInfo> FormattatoriJson { get; set; }
-
 	#region	FormattatoriJson
 
 	/// <summary>
@@ -29,7 +27,7 @@ public interface IJSonFormattazione
 
 	public CFormatterInfoProprietà<TProprietà> GetFormattatoreProprietà<TEntità, TProprietà>(string pNomeProprietà = "", bool pCreaSeMancante = true)
 		{
-		return GetFormattatoreEntità<TEntità>(pCreaSeMancante).GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
+		return GetFormattatoreEntità<TEntità>(pCreaSeMancante)?.GetFormattatoreProprietà<TProprietà>(pNomeProprietà, pCreaSeMancante);
 		}
 
 	/// <summary>
