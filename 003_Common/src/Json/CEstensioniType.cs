@@ -18,16 +18,16 @@ public static class CEstensioniType
 		}
 		while (_Stack.Count > 0) {
 			var _ItemType = _Stack.Pop();
+			// DeclaredOnly stops inherited properties from being collected twice while walking
+			// the hierarchy, and an override is left to the base type that declares the property.
+			var _Dichiarate = _ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+				.Where(x => { var m = x.GetMethod ?? x.SetMethod; return m is null || m.GetBaseDefinition().DeclaringType == m.DeclaringType; });
 			if (pTipi is null) {
-				// DeclaredOnly stops inherited properties from being collected twice while walking
-				// the hierarchy.
-				_Properties.AddRange(_ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.Where(x => { var m = x.GetMethod ?? x.SetMethod; return m is null || m.GetBaseDefinition().DeclaringType == m.DeclaringType; }));
+				_Properties.AddRange(_Dichiarate);
 			} else {
 				// A property matches if its type is assignable to one of pTipi, or it is a List<>
 				// of such an element type.
-				_Properties.AddRange(_ItemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.Where(x => { var m = x.GetMethod ?? x.SetMethod; return m is null || m.GetBaseDefinition().DeclaringType == m.DeclaringType; })
+				_Properties.AddRange(_Dichiarate
 					.Where(x => pTipi.Any(t => t.IsAssignableFrom(x.PropertyType) ||
 					                           x.PropertyType.IsGenericType &&
 					                           x.PropertyType.GetGenericTypeDefinition() == typeof(List<>) &&

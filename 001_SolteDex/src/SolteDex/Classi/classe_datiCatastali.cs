@@ -199,7 +199,8 @@ namespace SolteDex.Classi
 
             // 11 characters is a VAT number, 16 a personal tax code; content is not checked, only
             // length.
-            if ((this.cf_proprietario ?? "").Length != 11 && (this.cf_proprietario ?? "").Length != 16)
+            int lunghezzaCfProprietario = (this.cf_proprietario ?? "").Length;
+            if (lunghezzaCfProprietario != 11 && lunghezzaCfProprietario != 16)
             {
                 esito.esito = EsitoOperazioneEnum.errore;
                 esito.codiceErrore = TipoErroreEnum.DatiRichiestaNonValidi;
