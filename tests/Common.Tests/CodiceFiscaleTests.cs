@@ -30,6 +30,10 @@ public class CodiceFiscaleTests
         Assert.Equal(Sesso.Femmina, esito.Dato.Sesso);
         Assert.Equal(new DateOnly(1990, 6, 5), esito.Dato.DataNascita);
         Assert.Equal("Milano", esito.Dato.LuogoNascita!.Denominazione);
+
+        // a thread culture in month/day order reads the same date
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+        Assert.Equal(new DateOnly(1990, 6, 5), CADE_CF.ScorporaCF_Personale(esito.Dato.CF).Dato.DataNascita);
     }
 
     [Theory]

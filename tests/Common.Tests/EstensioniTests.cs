@@ -1,5 +1,6 @@
 using Common.Annotazioni;
 using Common.Estensioni;
+using Common.Varie;
 
 namespace Common.Tests;
 
@@ -57,5 +58,16 @@ public class EstensioniTests
 
         Assert.Equal("Y", annotazione.DoParse("X"));
         Assert.Equal("Z", annotazione.DoParse("Z"));
+    }
+
+    [Fact]
+    public void CDateTimeBase_AnnoIncompletoEOra()
+    {
+        // A two-digit year is widened; an impossible day comes back unchanged.
+        Assert.Equal("01/10/2021", CDateTimeBase.SostituisciAnnoIncompleto("01/10/21"));
+        Assert.Equal("31/02/21", CDateTimeBase.SostituisciAnnoIncompleto("31/02/21"));
+        // Hour and minute alone are a time.
+        Assert.True(CDateTimeBase.StringIsTime("10:30", out TimeOnly? ora));
+        Assert.Equal(new TimeOnly(10, 30), ora);
     }
 }

@@ -56,6 +56,23 @@ public class TracciatiTests : IDisposable
         var invertito = new CTracciatoFisso { SeparatoreRighe = "\r\n", Lunghezza = 2 + 2 };
         invertito.Record.Add(new CRecordInvertito());
         Assert.Equal("AB\r\n", invertito.TrasformaInTesto());
+
+        // A date with no format is written in the form it is read back in.
+        var date = new CTracciatoData { SeparatoreRighe = "\r\n", Lunghezza = 8 + 2 };
+        date.Record.Add(new CRecordData { Data = new DateOnly(2024, 12, 31) });
+        var rilette = new CTracciatoData { Lunghezza = 8 + 2 };
+        Assert.True(rilette.Importa(date.TrasformaInTesto()).IsOK);
+        Assert.Equal(new DateOnly(2024, 12, 31), Assert.IsType<CRecordData>(Assert.Single(rilette.Record)).Data);
+    }
+
+    public class CRecordData : CRecord
+    {
+        [Posizionale(1, 1, 8)] public DateOnly Data { get; set; }
+    }
+
+    public class CTracciatoData : CTracciatoFisso
+    {
+        public override CRecord IstanziaRecord(string pRiga) => new CRecordData();
     }
 
     public class CRecordInvertito : CRecord

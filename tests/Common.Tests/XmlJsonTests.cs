@@ -31,6 +31,9 @@ public class XmlJsonTests
         // Voci go straight under the root, Righe inside their own wrapper element.
         [CXmlHideEnumerable] public List<CVoce> Voci { get; set; } = new();
         public List<CRiga> Righe { get; set; } = new();
+        public int? Colli { get; set; }
+        public DayOfWeek Consegna { get; set; }
+        public string Riepilogo => Numero + " " + Totale;
     }
 
     public class CTracciatoDocumento : CTracciatoXml
@@ -49,12 +52,16 @@ public class XmlJsonTests
             Numero = "A/1", Totale = 12.5m, Sconto = 2.5, Data = new DateOnly(2024, 3, 15),
             Principale = new CVoce { Codice = "P", Quantità = 1 },
             Voci = { new CVoce { Codice = "X", Quantità = 2 }, new CVoce { Codice = "Y", Quantità = 3 } },
-            Righe = { new CRiga { Descrizione = "R1" }, new CRiga { Descrizione = "R2" } }
+            Righe = { new CRiga { Descrizione = "R1" }, new CRiga { Descrizione = "R2" } },
+            Colli = 3, Consegna = DayOfWeek.Friday
         };
         string xml = tracciato.TrasformaInTesto();
         Assert.Contains("<CTracciatoDocumento>", xml);
         Assert.Contains("<Totale>12.5</Totale>", xml);
         Assert.Contains("<Data>2024-03-15</Data>", xml);
+        Assert.Contains("<Consegna>Friday</Consegna>", xml);
+        // with no name given, the root element is named after the object's type
+        Assert.Contains("<CDocumento>", ((IXmlImportExport)tracciato).GeneraXml(tracciato.Documento));
 
         var letto = new CTracciatoDocumento();
         var esito = letto.Importa(xml);
@@ -76,6 +83,18 @@ public class XmlJsonTests
     public void CJSonOpzioni_EsportaJson()
     {
         Assert.Contains("\"Codice\": \"X\"", new CJSonOpzioni().EsportaJson(new CVoce { Codice = "X" }));
+
+        // a property hidden on one instance stays visible on the others, also when a default rule names it
+        Globale.Istanza.JSonOpzioniDefault.AggiungiFormattatoreProprietà<CArticolo, string>("", "Codice");
+        var nascondeCodice = new CJSonOpzioni();
+        nascondeCodice.NascondiProprietà<CArticolo, string>("Codice");
+        Assert.DoesNotContain("Codice", nascondeCodice.EsportaJson(new CArticolo { Codice = "X" }));
+        Assert.Contains("\"Codice\": \"X\"", new CJSonOpzioni().EsportaJson(new CArticolo { Codice = "X" }));
+    }
+
+    public class CArticolo : CBaseOld
+    {
+        public string Codice { get; set; } = "";
     }
 
     public abstract class CAnimale : CBase

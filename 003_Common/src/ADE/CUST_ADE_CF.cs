@@ -542,9 +542,9 @@ namespace Common.ADE {
                     } else {
                         oCF.Sesso = Sesso.Maschio;
                     }
-                    // The date string is parsed in day/month/year form using the current culture,
-                    // so the result depends on the thread culture.
-                    oCF.DataNascita = DateOnly.FromDateTime(Convert.ToDateTime(nGiorno.ToString() + "/" + stMeseCarattere + "/" + stAnno));
+                    // The date string is parsed in day/month/year form with the Italian culture,
+                    // whatever the thread culture.
+                    oCF.DataNascita = DateOnly.FromDateTime(Convert.ToDateTime(nGiorno.ToString() + "/" + stMeseCarattere + "/" + stAnno, System.Globalization.CultureInfo.GetCultureInfo("it-IT")));
                     // A two-digit year that parses into the future is moved back a century.
                     if (oCF.DataNascita.Year > DateTime.Today.Year) {
                         oCF.DataNascita = oCF.DataNascita.AddYears(-100);

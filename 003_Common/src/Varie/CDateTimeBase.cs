@@ -177,8 +177,8 @@ public static class CDateTimeBase
         if (!regex.IsMatch(shortDate)) return shortDate;
 
         // Invariant culture maps two-digit years through its calendar cutoff, so "99" becomes 1999
-        // and "21" becomes 2021; an impossible day such as "31/02/21" throws.
-        var dateObj = DateTime.ParseExact(shortDate, shortFormat, CultureInfo.InvariantCulture);
+        // and "21" becomes 2021; an impossible day such as "31/02/21" is returned unchanged.
+        if (!DateTime.TryParseExact(shortDate, shortFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateObj)) return shortDate;
 
         return dateObj.ToString(longFormat);
     }
@@ -248,11 +248,10 @@ public static class CDateTimeBase
             if (!string.IsNullOrEmpty(pSegnaposto))
                 ora = ora?.Replace(pSegnaposto, "0");
 
-            // Length 6 or 8 is required; "10:30" (5 chars) is therefore rejected while "10:30:00"
-            // is accepted.
+            // Length 5, 6 or 8 is required, so "10:30" and "10:30:00" are accepted.
             int? len = ora.Length;
 
-            if (len == 6 || len == 8)
+            if (len == 5 || len == 6 || len == 8)
             {
                 if (TimeOnly.TryParse(ora, out var d))
                 {

@@ -22,6 +22,16 @@ namespace Common.Json.DaSpostare
         }
         protected List<CFormatterInfoProprietà> Proprietà { get; set; } = [];
 
+        /// <summary>
+        /// A copy with its own copies of the property formatters, so changing one set of rules
+        /// leaves the other as it was.
+        /// </summary>
+        public CFormatterInfo Copia()
+        {
+            CFormatterInfo copia = (CFormatterInfo)MemberwiseClone();
+            copia.Proprietà = Proprietà.Select(x => x.Copia()).ToList();
+            return copia;
+        }
     }
 
     public class CFormatterInfoEntità<TEntità> : CFormatterInfo
@@ -102,6 +112,8 @@ namespace Common.Json.DaSpostare
         protected CFormatterInfoProprietà()
         {
         }
+
+        public CFormatterInfoProprietà Copia() => (CFormatterInfoProprietà)MemberwiseClone();
 
         /// <summary>
         /// A null value is replaced by SostituzioneNull, which itself may be null.

@@ -206,14 +206,14 @@ namespace Common.Json.DaSpostare
     {
         /// <summary>
         /// A new instance copies the global default rules at construction; rules added to the
-        /// defaults later are not seen.
+        /// defaults later are not seen, and rules changed on the instance stay on it.
         /// </summary>
         public CJSonOpzioni() : base()
         {
             this.OpzioniEsportazione = IstanzaJsonSerializerOptions();
             // AddRange on a Dictionary throws on a duplicate key if the map already holds an
             // entry.
-            this.FormattatoriJson.AddRange(Globale.Istanza.JSonOpzioniDefault.FormattatoriJson);
+            this.FormattatoriJson.AddRange(Globale.Istanza.JSonOpzioniDefault.FormattatoriJson.ToDictionary(x => x.Key, x => x.Value.Copia()));
         }
     }
 }

@@ -92,6 +92,14 @@ public interface IXmlImportExport
         {
             return DateTimeOffset.TryParse(pValue, out var lDtoff) ? lDtoff : null;
         }
+        else if (pTipo.IsEnum)
+        {
+            return Enum.Parse(pTipo, pValue);
+        }
+        else if (Nullable.GetUnderlyingType(pTipo) is Type lTipoSottostante)
+        {
+            return ConvertiValore(pValue, lTipoSottostante);
+        }
 
         return null;
     }
@@ -110,7 +118,8 @@ public interface IXmlImportExport
     {
         // With no encoding given, the default UTF-8 writes a BOM only when pUseBOM is true.
         Encoding lEncoding = pEncoding ?? new UTF8Encoding(pUseBOM);
-        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName);
+        // With no name given, the root is named after the object's type.
+        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName ?? pObject.GetType().Name);
 
         using (var lStream = new MemoryStream())
         {
@@ -139,7 +148,7 @@ public interface IXmlImportExport
         Type lType = pObject.GetType();
 
         // Gestione tipi primitivi e stringhe
-        if (lType.IsPrimitive || lType == typeof(string) || lType == typeof(decimal))
+        if (lType.IsPrimitive || lType.IsEnum || lType == typeof(string) || lType == typeof(decimal))
         {
             return CreaXElement(pElementName, pObject, pParent);
         }
@@ -474,7 +483,8 @@ public interface IXmlImportExport
                 // Gestione mapping per proprietà semplice o oggetto complesso 
                 var lXmlChildElement = pXmlElement.Element(lDefaultNamespace + prop.Name) ?? pXmlElement.Elements().FirstOrDefault(e => e.Name.LocalName == prop.Name);
                 
-                if (lXmlChildElement != null)
+                // A get-only property is written out but cannot be set back.
+                if (lXmlChildElement != null && prop.CanWrite)
                 {
                     var lValue = ConvertiValore((string)lXmlChildElement, lPropType);
 

@@ -492,9 +492,8 @@ namespace Common.Tracciati.Record
             // An unset date is written as an empty field, which padding then turns into zeros when
             // no fill character is given.
             if (pValore == new DateOnly()) { return string.Empty; }
-            // The default output format "dd/MM/yyyy" is not the default input format "ddMMyyyy",
-            // so a date written without a format will not read back without one.
-            return pValore.ToString(pFormato ?? "dd/MM/yyyy");
+            // With no format the date is written as the reader reads it, e.g. "31122024".
+            return pValore.ToString(pFormato ?? "ddMMyyyy");
         }
 
 
