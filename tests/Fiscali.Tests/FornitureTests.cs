@@ -54,13 +54,19 @@ public class FornitureTests
     [Fact]
     public void CU_ScrittaAlleColonneAttese_RilettaUguale_Condomini()
     {
-        var (testo, r) = Scrivi(TipoFornituraADE.CU, CSorgentiEsempio.CU(), "ABDHZ");
+        var sorgente = CSorgentiEsempio.CU();
+        // a company's eleven-digit code with a leading zero, and a seventeen-digit protocol
+        sorgente.SostitutiImposta[0].Firmatario_CodiceFiscaleSocietàOEnteDichiarante = "01234567897";
+        sorgente.SostitutiImposta[0].Percettori[0].ProtocolloTelematico_Identificativo = 26012345678901234;
+        var (testo, r) = Scrivi(TipoFornituraADE.CU, sorgente, "ABDHZ");
 
         Assert.Equal(("CUR26", "01", "80012345676     "), (C(r[0], 16, 5), C(r[0], 21, 2), C(r[0], 23, 16)));
         Assert.Equal("80012345676     00000001", C(r[1], 2, 24));
         Assert.Equal("CONDOMINIO VIA ROMA 1".PadRight(60), C(r[1], 137, 60));
         Assert.Equal("RSSMRA80A01H501U13ROSSI", C(r[1], 311, 23));
         Assert.Equal(("00000001", "01"), (C(r[1], 402, 8), C(r[1], 410, 2)));
+        Assert.Equal("01234567897", C(r[1], 373, 11));
+        Assert.Equal("26012345678901234", C(r[2], 47, 17));
         Assert.Equal("BNCLCU85M01F205P00001", C(r[2], 26, 21));
         Assert.Equal("1", C(r[2], 89, 1));
         Assert.Contains("DA001002CONDOMINIO VIA RDA001002+OMA 1", r[2]);
@@ -80,10 +86,13 @@ public class FornitureTests
     [Fact]
     public void Mod770_ScrittoAlleColonneAttese_RilettoUguale_Condomini()
     {
-        var (testo, r) = Scrivi(TipoFornituraADE.Mod770, CSorgentiEsempio.Mod770(), "ABDZ");
+        var sorgente = CSorgentiEsempio.Mod770();
+        sorgente.SostitutiImposta[0].ProtocolloDichiarazione_Identificativo = 26012345678901234;
+        var (testo, r) = Scrivi(TipoFornituraADE.Mod770, sorgente, "ABDZ");
 
         Assert.Equal("7702601RSSMRA80A01H501U", C(r[0], 16, 23));
         Assert.Equal("80012345676     00000001", C(r[1], 2, 24));
+        Assert.Equal("26012345678901234", C(r[1], 91, 17));
         Assert.Equal("1516", C(r[1], 503, 4));
         // S2: DataCarica in ddMMyyyy (was "15/03/20").
         Assert.Equal("RSSMRA80A01H501U1315032020", C(r[1], 797, 26));

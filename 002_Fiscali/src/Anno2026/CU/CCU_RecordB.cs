@@ -46,10 +46,9 @@ namespace Fiscali.Anno2026.CU {
     [Posizionale(20,329, 24), NotDefaultValue]                                      public string CognomeRappresentante           { get; set; }
     [Posizionale(21,353, 20), NotDefaultValue]                                      public string NomeRappresentante              { get; set; }
     /// <summary>
-    /// This field is typed int with a width of 11 columns. Any leading zero in the stored number is
-    /// not kept by the type.
+    /// The eleven digits are kept as text, leading zeros included.
     /// </summary>
-    [Posizionale(22,373, 11), PartitaIva]                                           public int    CodiceFiscaleSocietàDichiarante { get; set; }
+    [Posizionale(22,373, 11), PartitaIva]                                           public string CodiceFiscaleSocietàDichiarante { get; set; }
     [Posizionale(23,384, 18)]                                                       public string Filler5                         { get; set; }
     [Posizionale(24,402,  8)]                                                       public int    NumeroComunicazioni             { get; set; }
     [Posizionale(25,410,  1)]                                                       public bool   CasellaQuadroCT                 { get; set; }

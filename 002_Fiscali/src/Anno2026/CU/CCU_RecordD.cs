@@ -22,11 +22,10 @@ namespace Fiscali.Anno2026.CU {
     [Posizionale( 4, 26, 16), CodiceFiscale]                                                                        public string CodiceFiscalePercipiente        { get; set; }
     [Posizionale( 5, 42,  5), NotDefaultValue]                                                                      public int    ProgressivoCertificazione       { get; set; }
     /// <summary>
-    /// A 17-column field is typed int here, so its values are limited to the int range. The
-    /// identifier and progressive together name the earlier certification being cancelled or
-    /// replaced.
+    /// A 17-column field of up to seventeen digits. The identifier and progressive together name
+    /// the earlier certification being cancelled or replaced.
     /// </summary>
-    [Posizionale( 6, 47, 17)]                                                                                       public int    ProtocolloTelematico_Identificativo { get; set; }
+    [Posizionale( 6, 47, 17)]                                                                                       public long   ProtocolloTelematico_Identificativo { get; set; }
     [Posizionale( 7, 64,  6)]                                                                                       public int    ProtocolloTelematico_Progressivo    { get; set; }
     [Posizionale( 8, 70, 14)]                                                                                       public string SpazioDisposizioneUtente        { get; set; }
     [Posizionale( 9, 84,  1)]                                                                                       public string TipoOperazione                  { get; set; }

@@ -42,11 +42,10 @@ public class C770_RecordB : CRecord
     [Posizionale(8, 90, 1)]
     public bool FlagConferma { get; set; }
     /// <summary>
-    /// Seventeen digits is more than an int can hold, so only values up to int.MaxValue, ten
-    /// digits, can be stored; the column is padded to 17 characters.
+    /// Seventeen digits, more than an int can hold; the column is padded to 17 characters.
     /// </summary>
     [Posizionale(9, 91, 17)]
-    public int IdentificativoProtocolloTelematico { get; set; }
+    public long IdentificativoProtocolloTelematico { get; set; }
     [Posizionale(10, 108, 6)]
     public int ProgressivoProtocolloTelematico { get; set; }
     [Posizionale(11, 114, 1)]

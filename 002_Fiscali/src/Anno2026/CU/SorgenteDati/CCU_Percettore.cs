@@ -44,7 +44,7 @@ namespace Fiscali.Anno2026.CU.SorgenteDati {
     public bool Frontaliere { get; set; }
 
     /// <summary><para><strong>Protocollo telematico della Dichiarazione corretta.</strong></para><para>Indicazione obbligatoria per le certificazioni che si intendono annullare o integrare.</para></summary>
-    public int ProtocolloTelematico_Identificativo { get; set; }
+    public long ProtocolloTelematico_Identificativo { get; set; }
     /// <summary><para><strong>Progressivo assegnato</strong>alla certificazione della Dichiarazione corretta.</para><para>Indicazione obbligatoria per le certificazioni che si intendono annullare o integrare.</para></summary>
     public int ProtocolloTelematico_Progressivo { get; set; }
     /// <summary><para><strong>Flag di gestione</strong></para></summary>

@@ -27,7 +27,7 @@ namespace Fiscali.Anno2026.CU.SorgenteDati {
     public string Firmatario_Cognome                                              { get; set; }
     public string Firmatario_Nome                                                 { get; set; }
     /// <summary><para>Codice fiscale della società/Ente dichiarante</para></summary>
-    public int Firmatario_CodiceFiscaleSocietàOEnteDichiarante                    { get; set; }
+    public string Firmatario_CodiceFiscaleSocietàOEnteDichiarante                 { get; set; }
     /// <summary>
     /// Every agent gets this activity code unless the caller replaces it.
     /// </summary>

@@ -115,7 +115,7 @@ namespace Fiscali.Anno2026.Modello770.SorgenteDati
         [TipiCampi.Fiscali.CodiceFiscale]
         public string CodiceFiscale { get; set; }
         public string CampoADisposizione { get; set; }
-        public int ProtocolloDichiarazione_Identificativo { get; set; }
+        public long ProtocolloDichiarazione_Identificativo { get; set; }
         public int ProtocolloDichiarazione_Progressivo { get; set; }
 
         public bool DichiarazioneCorrettiva { get; set; }
