@@ -57,6 +57,11 @@ namespace SolteDex.Tests
                 AssertLoginFallito(esito, form);
                 Assert.Empty(esito.listaEsitiSoggetti);
                 Assert.Equal(cartella, form.GestoreBrowser.Opzioni.CartellaDownloadFiles);
+
+                // a second call on the same form saves into its own folder
+                form.OttieniFattureXMLSync("utente", "password", "12345", Dal, Al, Nessuno(), Nessuno(), Nessuno(),
+                    new CancellationTokenSource(), "", "", false, pCartellaDownloadFileFatture: cartella + "_2", pAttivaLogSuFile: false);
+                Assert.Equal(cartella + "_2", form.GestoreBrowser.Opzioni.CartellaDownloadFiles);
             });
             Assert.False(Directory.Exists(cartella));
         }

@@ -174,6 +174,35 @@ namespace SolteDex.Tests
             Assert.EndsWith(";C80012345678;INI;INIZIALE;INIZIALE;01/01/2023;31/12/2023", esercizi[1]);
             Assert.True(File.Exists(Path.Combine(esito.fileProdotto, "tabelle_millesimali.csv")));
             Assert.True(File.Exists(Path.Combine(esito.fileProdotto, "piano_dei_conti.csv")));
+
+            // with no condominium given, the import takes it from the file
+            richiesta.Condomini = new List<CCondominioCSV>();
+            CEsitoOperazione dalFile = Importa(richiesta);
+            Assert.True(dalFile.esito != EsitoOperazioneEnum.errore, Dettaglio(dalFile));
+            Assert.Equal(esito.fileProdotto, dalFile.fileProdotto);
+        }
+
+        /// <summary>
+        /// With the spouses' merge, the two owners of sub 1 become one combined contact, whose row
+        /// alone carries the unit's budget share.
+        /// </summary>
+        [Fact]
+        public void ImportazioneDatiDaAltroGestionale_MaritoEMoglieInUnNominativo()
+        {
+            string cartella = Pompa.CartellaTemporanea();
+            var richiesta = Richiesta(cartella);
+            richiesta.PercorsoFileClpcMrDoc = CreaFileCLPC(cartella, out string comuni);
+            richiesta.PercorsoFileComuni = comuni;
+            richiesta.TipoFile = TipoFileCLPC_MRDOC.FileCLPLC;
+            richiesta.CreaAncheAnagraficheMaritoMoglie = true;
+            CComuneObridex.PercorsoFileComuni = comuni;
+            richiesta.Condomini = Pompa.SuForm(form => Task.FromResult(new CGestoreImportDatiObridex(form).GetListaCondominiInCLPC(richiesta.PercorsoFileClpcMrDoc))).datoAggiuntivo;
+
+            CEsitoOperazione esito = Importa(richiesta);
+
+            Assert.True(esito.esito != EsitoOperazioneEnum.errore, Dettaglio(esito));
+            var sub1 = Righe(esito, "ui.csv").Where(x => x.Contains(";10;100;;1;")).Select(x => x.Split(';')[27]).ToList();
+            Assert.Equal(new[] { "0", "0", "100" }, sub1);
         }
 
         /// <summary>
@@ -253,6 +282,13 @@ namespace SolteDex.Tests
             var nominativi = Righe(esito, "nominativi.csv");
             Assert.Contains(nominativi, x => x.Contains("RSSMRA80A01H501U") && x.Contains(";Via Roma;1 - Piano: 2;00100;ROMA;"));
             Assert.EndsWith(";01/01/" + (DateTime.Now.Year - 1) + ";31/12/" + (DateTime.Now.Year - 1), Righe(esito, "esercizi.csv")[1]);
+
+            // a tenant record whose subalterni cover both units is one contact, with a row on each
+            richiesta.AnagraficheUlteriori = new List<CNominativoCSV> { new CNominativoCSV { Ruolo = "In", foglio = "10", particella = "100", Subalterno = "1,2", RagioneSociale = "NERI ANNA", CodiceFiscale = "NRENNA90A41H501Q" } };
+            esito = Importa(richiesta);
+            Assert.True(esito.esito != EsitoOperazioneEnum.errore, Dettaglio(esito));
+            Assert.Equal(2, Righe(esito, "ui.csv").Count(x => x.Contains("NRENNA90A41H501Q")));
+            Assert.Single(Righe(esito, "nominativi.csv"), x => x.Contains("NRENNA90A41H501Q"));
         }
 
         [Fact]

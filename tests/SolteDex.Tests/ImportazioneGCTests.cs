@@ -83,6 +83,7 @@ CREATE TABLE Sottoconti(Id INTEGER, ContoId INTEGER, Descrizione TEXT, Conversio
                 Inserisci("Contatti", 4, 1, 2, "mario.rossi@example.it");
                 Inserisci("SettoriFornitori", 1, "Ascensorista");
                 Inserisci("Fornitori", 1, 1, "15", "", "", "Ascensori Verdi SRL", "01234567890", "01234567890", 0, "1040", "4", "22", "0", "0");
+                Inserisci("Fornitori", 2, 1, "16", "", "", "Giardini Neri", "", "09876543210", 1, "1040", "0", "0", "0", "0");
                 Inserisci("\"Scale\"", 1, 1, "A", "Scala A");
                 Inserisci("Ui", 1, 1, "3", "101", "box auto", "2", "100", "5");
                 Inserisci("UiComposizione", 1, 1, 1, "100", 1, "2020-01-01 00:00:00", "0001-01-01 00:00:00");
@@ -127,11 +128,13 @@ CREATE TABLE Sottoconti(Id INTEGER, ContoId INTEGER, Descrizione TEXT, Conversio
             Assert.StartsWith("7;Studio Bianchi;Supercondominio;Condominio Via Roma 1;80012345678;Via Roma 1;;00100;Roma;RM;IT60X0542811101000000123456;SIA01;CUC01;BPMOIT22", condomini[1]);
 
             var nominativi = Righe(uscita, "nominativi.csv");
-            Assert.Equal(3, nominativi.Length);
+            Assert.Equal(4, nominativi.Length);
             Assert.StartsWith("11;Egregio Signore;;;Rossi Mario;RSSMRA80A01H501U;;;Via Verdi 2;;00199;Roma;", nominativi[1]);
             Assert.Contains("mario.rossi@example.it", nominativi[1]);
             Assert.StartsWith("F15;;;;Ascensori Verdi SRL;01234567890;01234567890;", nominativi[2]);
             Assert.Contains(";RF01;Ascensorista;1040;4;22;0;0;", nominativi[2]);
+            // a supplier in the minimum regime
+            Assert.Contains(";RF02;Ascensorista;1040;0;0;0;0;", nominativi[3]);
 
             var esercizi = Righe(uscita, "esercizi.csv");
             Assert.Equal(new[] { "Id;Id_Condominio;Tipo ES.;Nome breve;Nome esteso;Data inizio;Data fine", "31;7;INI;INI;Iniziale;2024-01-01;2024-12-31" }, esercizi);

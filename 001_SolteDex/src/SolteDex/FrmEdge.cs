@@ -335,9 +335,9 @@ namespace SolteDex
                 }
                 else
                 {
-                    // A download folder already present in the options wins over the parameter;
-                    // the parameter is only required when the options have none.
-                    if (string.IsNullOrEmpty(GestoreBrowser.Opzioni.CartellaDownloadFiles))
+                    // A download folder passed as parameter replaces the one in the options; the
+                    // parameter is only required when the options have none.
+                    if (!string.IsNullOrEmpty(pCartellaDownloadFileFatture) || string.IsNullOrEmpty(GestoreBrowser.Opzioni.CartellaDownloadFiles))
                     {
                         if (pCartellaDownloadFileFatture == "")
                         {

@@ -1619,7 +1619,7 @@ namespace SolteDex.Classi
                     nominativo.RegimeFiscale = "RF01";
                     if (riga["RegimeMinimo"].ToString()=="1")
                     {                        
-                            nominativo.RegimeFiscale = "RF01";     
+                            nominativo.RegimeFiscale = "RF02";     
                     }
 
                     // The supplier sector is mapped onto the target's category list.

@@ -112,7 +112,11 @@ namespace SolteDex.Classi {
 
 				OrdinaFiles();
 
-				await EsportaFilesCSV();
+				CEsitoOperazione esitoEsportazione = await EsportaFilesCSV();
+				if(!esitoEsportazione.IsOk) {
+					esitoOperazione.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, "Errore nella generazione dei file csv in\n\n" + GetCartellaExportCSV() + "\n\nDettaglio errore: " + esitoEsportazione.GetTestoCompleto()));
+					return esitoOperazione;
+				}
 				CCondominioCSV condominio = _listaCondomini[0];
 				esitoOperazione.fileProdotto = GetCartellaExportCSV(); ;
 				esitoOperazione.AggiungiEsitoSoggetto("Migrazione dati", esitoOperazione.esito, TipoErroreEnum.nonDefinito, "File csv per migrazione dati generati con successo", false, esitoOperazione.fileProdotto, OperazioneSuFileEnum.Apri);
@@ -938,7 +942,10 @@ namespace SolteDex.Classi {
 		}
 		private void CreaIdEAggiuntiNominativo(CNominativoCSV nominativo) {
 			AssegnaCodiceNominativo(nominativo);
-            _listaNominativi.Add(nominativo);
+			// A record whose subalterni cover several units reaches here once per unit.
+			if(!_listaNominativi.Contains(nominativo)) {
+				_listaNominativi.Add(nominativo);
+			}
 		}
 
 		private string GetIdUIDaCoordinateCatastali(CCoordinateCatasto pCoordinate) {
@@ -1059,6 +1066,11 @@ namespace SolteDex.Classi {
 			CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.ok, TipoErroreEnum.nonDefinito, "");
 			try {
 				await Task.Delay(10);
+				// A CLPC file with no condominium given names it only when it is read, so there is
+				// no folder to clear yet.
+				if(_listaCondomini.Count == 0) {
+					return esito;
+				}
 				string folder = GetCartellaExportCSV();
 				// File.Delete does not throw when a file is missing. An error here means a file is
 				// locked or cannot be accessed.
@@ -1587,6 +1599,7 @@ namespace SolteDex.Classi {
 						if(ui.NominativiDaUnire.Count > 1) {
 							// Several holders are merged into one combined record. That record
 							// alone carries the unit's 100% budget share.
+							AzzeraPerBilancioSuUI(ui.UnitaImmobiliareOrigine);
 							nominativoCumulativo = GeneraNominativoCumulativo(ui.NominativiDaUnire, pCondominio);
 							var uiDaAggiungere = CreaDaUiConPerc(ui.UnitaImmobiliareOrigine, "100", "0", "0", "PR", nominativoCumulativo);
 							this._listaUnitaImmobiliari.Add(uiDaAggiungere);
