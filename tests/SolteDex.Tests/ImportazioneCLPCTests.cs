@@ -189,20 +189,41 @@ namespace SolteDex.Tests
         [Fact]
         public void ImportazioneDatiDaAltroGestionale_MaritoEMoglieInUnNominativo()
         {
-            string cartella = Pompa.CartellaTemporanea();
-            var richiesta = Richiesta(cartella);
-            richiesta.PercorsoFileClpcMrDoc = CreaFileCLPC(cartella, out string comuni);
-            richiesta.PercorsoFileComuni = comuni;
-            richiesta.TipoFile = TipoFileCLPC_MRDOC.FileCLPLC;
+            var richiesta = RichiestaCLPC(Pompa.CartellaTemporanea());
             richiesta.CreaAncheAnagraficheMaritoMoglie = true;
-            CComuneObridex.PercorsoFileComuni = comuni;
-            richiesta.Condomini = Pompa.SuForm(form => Task.FromResult(new CGestoreImportDatiObridex(form).GetListaCondominiInCLPC(richiesta.PercorsoFileClpcMrDoc))).datoAggiuntivo;
 
             CEsitoOperazione esito = Importa(richiesta);
 
             Assert.True(esito.esito != EsitoOperazioneEnum.errore, Dettaglio(esito));
             var sub1 = Righe(esito, "ui.csv").Where(x => x.Contains(";10;100;;1;")).Select(x => x.Split(';')[27]).ToList();
             Assert.Equal(new[] { "0", "0", "100" }, sub1);
+        }
+
+        /// <summary>
+        /// A tenant record of the unit owned by two people gets one tenant row, not one per owner.
+        /// </summary>
+        [Fact]
+        public void ImportazioneDatiDaAltroGestionale_InquilinoDiUnaUnitaConDueProprietari()
+        {
+            var richiesta = RichiestaCLPC(Pompa.CartellaTemporanea());
+            richiesta.AnagraficheUlteriori = new List<CNominativoCSV> { new CNominativoCSV { Ruolo = "In", foglio = "10", particella = "100", Subalterno = "1", RagioneSociale = "NERI ANNA", CodiceFiscale = "NRENNA90A41H501Q" } };
+
+            CEsitoOperazione esito = Importa(richiesta);
+
+            Assert.True(esito.esito != EsitoOperazioneEnum.errore, Dettaglio(esito));
+            Assert.Single(Righe(esito, "ui.csv"), x => x.Contains("NRENNA90A41H501Q"));
+        }
+
+        /// <summary>The request for the file of CreaFileCLPC, with the condominium the file lists.</summary>
+        private static CReqImportDatiPerObridex RichiestaCLPC(string pCartella)
+        {
+            var richiesta = Richiesta(pCartella);
+            richiesta.PercorsoFileClpcMrDoc = CreaFileCLPC(pCartella, out string comuni);
+            richiesta.PercorsoFileComuni = comuni;
+            richiesta.TipoFile = TipoFileCLPC_MRDOC.FileCLPLC;
+            CComuneObridex.PercorsoFileComuni = comuni;
+            richiesta.Condomini = Pompa.SuForm(form => Task.FromResult(new CGestoreImportDatiObridex(form).GetListaCondominiInCLPC(richiesta.PercorsoFileClpcMrDoc))).datoAggiuntivo;
+            return richiesta;
         }
 
         /// <summary>

@@ -1688,8 +1688,10 @@ namespace SolteDex.Classi {
 
 					#region Importo le UI ULTERIORE COME CO-PROPRIETARIO
 					var nominativiPerRuoloCO = GetNominativiPerSub(_request.AnagraficheUlteriori, ui, "Co");
+					// A unit with several rows, one per owner, gets its co-owner and tenant rows once.
+					bool ruoliGiàAggiunti = listaNuoveUI.Any(x => x.Id == ui.Id);
 
-					if(nominativiPerRuoloCO.Count > 0) {
+					if(nominativiPerRuoloCO.Count > 0 && !ruoliGiàAggiunti) {
 						// Co-owners are added as owners with 0% in all three percentages. The cost
 						// stays with the main owner row.
 						AggiungiNominativiEUiPerRuolo(nominativiPerRuoloCO, "0", "0", "0", "PR", _listaNominativi, listaNuoveUI, ui);
@@ -1698,7 +1700,7 @@ namespace SolteDex.Classi {
 
 					#region Importo le UI ULTERIORE COME INQUILINO
 					var nominativiPerRuoloIN = GetNominativiPerSub(_request.AnagraficheUlteriori, ui, "In");
-					if(nominativiPerRuoloIN.Count > 0) {
+					if(nominativiPerRuoloIN.Count > 0 && !ruoliGiàAggiunti) {
 						// Tenants are added with 100% in all three percentages and the IN role.
 						AggiungiNominativiEUiPerRuolo(nominativiPerRuoloIN, "100", "100", "100", "IN", _listaNominativi, listaNuoveUI, ui);
 					}
