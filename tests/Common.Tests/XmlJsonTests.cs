@@ -33,6 +33,8 @@ public class XmlJsonTests
         public List<CRiga> Righe { get; set; } = new();
         public int? Colli { get; set; }
         public DayOfWeek Consegna { get; set; }
+        [CXmlHideEnumerable] public List<string> Note { get; set; } = new();
+        [CXmlHideEnumerable] public List<decimal> Importi { get; set; } = new();
         public string Riepilogo => Numero + " " + Totale;
     }
 
@@ -53,7 +55,8 @@ public class XmlJsonTests
             Principale = new CVoce { Codice = "P", Quantità = 1 },
             Voci = { new CVoce { Codice = "X", Quantità = 2 }, new CVoce { Codice = "Y", Quantità = 3 } },
             Righe = { new CRiga { Descrizione = "R1" }, new CRiga { Descrizione = "R2" } },
-            Colli = 3, Consegna = DayOfWeek.Friday
+            Colli = 3, Consegna = DayOfWeek.Friday,
+            Note = { "n1", "n2", "n3" }, Importi = { 1.5m, 2m, 3m, 4m }
         };
         string xml = tracciato.TrasformaInTesto();
         Assert.Contains("<CTracciatoDocumento>", xml);
@@ -62,12 +65,20 @@ public class XmlJsonTests
         Assert.Contains("<Consegna>Friday</Consegna>", xml);
         // with no name given, the root element is named after the object's type
         Assert.Contains("<CDocumento>", ((IXmlImportExport)tracciato).GeneraXml(tracciato.Documento));
+        // generic item and root types are named without their arity
+        Assert.Contains("<Dictionary><KeyValuePair><Key>a</Key><Value>1</Value></KeyValuePair></Dictionary>",
+            ((IXmlImportExport)tracciato).GeneraXml(new Dictionary<string, int> { ["a"] = 1 }, pIndent: false));
 
         var letto = new CTracciatoDocumento();
         var esito = letto.Importa(xml);
 
         Assert.True(esito.IsOK, esito.GetTesto("; "));
         Assert.Equivalent(tracciato.Documento, letto.Documento, strict: true);
+
+        // string and decimal items count once each, as the elements they are
+        letto = new CTracciatoDocumento();
+        Assert.True(letto.Importa("<R><String>a</String><Decimal>2.5</Decimal><Numero>1</Numero></R>").IsOK);
+        Assert.Equivalent(new { Note = new[] { "a" }, Importi = new[] { 2.5m } }, letto.Documento);
     }
 
     [Fact]

@@ -119,7 +119,7 @@ public interface IXmlImportExport
         // With no encoding given, the default UTF-8 writes a BOM only when pUseBOM is true.
         Encoding lEncoding = pEncoding ?? new UTF8Encoding(pUseBOM);
         // With no name given, the root is named after the object's type.
-        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName ?? pObject.GetType().Name);
+        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName ?? pObject.GetType().Name.Split('`')[0]);
 
         using (var lStream = new MemoryStream())
         {
@@ -177,9 +177,10 @@ public interface IXmlImportExport
             // Scorre ogni elemento dell'array o della collezione
             foreach (var lItem in lEnumerable)
             {
-                // Collection items are named after their runtime type, so a List<int> yields
-                // <Int32> children and a null item yields <Item/>.
-                string lItemElementName = lItem?.GetType().Name ?? "Item";
+                // Collection items are named after their runtime type without its generic arity, so
+                // a List<int> yields <Int32> children, a dictionary <KeyValuePair> children and a
+                // null item <Item/>.
+                string lItemElementName = lItem?.GetType().Name.Split('`')[0] ?? "Item";
                 XElement? lItemElement = GeneraXmlRicorsivo(lItem, lItemElementName, lCollectionElement);
                 if (lItemElement != null)
                 {
@@ -256,7 +257,7 @@ public interface IXmlImportExport
                     // Se è una lista o array, gli elementi vengono aggiunti direttamente senza nodo contenitore, con il nome `ElementName` quando presente
                     foreach (var lItem in lListValue)
                     {
-                        var lItemElement = GeneraXmlRicorsivo(lItem, lElementAttribute?.ElementName ?? lItem.GetType().Name, lComplexElement);
+                        var lItemElement = GeneraXmlRicorsivo(lItem, lElementAttribute?.ElementName ?? lItem.GetType().Name.Split('`')[0], lComplexElement);
                         
                         if (lItemElement != null)
                         {
@@ -440,10 +441,11 @@ public interface IXmlImportExport
                     {
                         // A value that converts is used directly; otherwise a new instance is
                         // created and filled, which needs a parameterless constructor.
-                        var lItemValue = ConvertiValore((string)lXmlItem, lElementType) ?? Activator.CreateInstance(lElementType); // Crea un'istanza vuota se è un oggetto complesso
+                        var lValoreConvertito = ConvertiValore((string)lXmlItem, lElementType);
+                        var lItemValue = lValoreConvertito ?? Activator.CreateInstance(lElementType); // Crea un'istanza vuota se è un oggetto complesso
 
-                        // Se non è primitivo (o un tipo base) chiamo ricorsivamente la funzione di mapping.
-                        if (lItemValue != null && !lElementType.IsPrimitive && lItemValue.GetType() == lElementType)
+                        // Se non è un valore convertito (primitivo, stringa, decimale...) chiamo ricorsivamente la funzione di mapping.
+                        if (lItemValue != null && lValoreConvertito == null && lItemValue.GetType() == lElementType)
                         {
                             PopolaOggettoDaXElement(lItemValue, lXmlItem, ref pNodiMappabili, ref pNodiMappati);
                         }
