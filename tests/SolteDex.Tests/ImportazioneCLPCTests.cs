@@ -200,13 +200,14 @@ namespace SolteDex.Tests
         }
 
         /// <summary>
-        /// A tenant record of the unit owned by two people gets one tenant row, not one per owner.
+        /// A tenant record of the unit owned by two people gets one tenant row, not one per owner;
+        /// a record without a tax code is no match for the others.
         /// </summary>
         [Fact]
         public void ImportazioneDatiDaAltroGestionale_InquilinoDiUnaUnitaConDueProprietari()
         {
             var richiesta = RichiestaCLPC(Pompa.CartellaTemporanea());
-            richiesta.AnagraficheUlteriori = new List<CNominativoCSV> { new CNominativoCSV { Ruolo = "In", foglio = "10", particella = "100", Subalterno = "1", RagioneSociale = "NERI ANNA", CodiceFiscale = "NRENNA90A41H501Q" } };
+            richiesta.AnagraficheUlteriori = new List<CNominativoCSV> { new CNominativoCSV { Ruolo = "In", foglio = "10", particella = "100", Subalterno = "9", RagioneSociale = "BIANCHI LUCA" }, new CNominativoCSV { Ruolo = "In", foglio = "10", particella = "100", Subalterno = "1", RagioneSociale = "NERI ANNA", CodiceFiscale = "NRENNA90A41H501Q" } };
 
             CEsitoOperazione esito = Importa(richiesta);
 

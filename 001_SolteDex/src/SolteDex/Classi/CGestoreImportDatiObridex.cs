@@ -1480,9 +1480,9 @@ namespace SolteDex.Classi {
 		}
 
 		private CNominativoCSV CercaNominativoInAnagraficheUlteriori(string pCodiceFiscale) {
-			// Returns the first record with the same tax code, ignoring case. A null CodiceFiscale
-			// on a record makes Equals throw.
-			return _request.AnagraficheUlteriori.FirstOrDefault(x => x.CodiceFiscale.Equals(pCodiceFiscale, StringComparison.OrdinalIgnoreCase));
+			// Returns the first record with the same tax code, ignoring case. A record without a
+			// CodiceFiscale matches nothing.
+			return _request.AnagraficheUlteriori.FirstOrDefault(x => x.CodiceFiscale?.Equals(pCodiceFiscale, StringComparison.OrdinalIgnoreCase) == true);
 		}
 
 		private void AggiornaNominativo(CNominativoCSV pDaAggiornare, CNominativoCSV pNominativoEsterno) {
