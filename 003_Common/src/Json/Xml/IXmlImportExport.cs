@@ -119,7 +119,7 @@ public interface IXmlImportExport
         // With no encoding given, the default UTF-8 writes a BOM only when pUseBOM is true.
         Encoding lEncoding = pEncoding ?? new UTF8Encoding(pUseBOM);
         // With no name given, the root is named after the object's type.
-        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName ?? pObject.GetType().Name.Split('`')[0]);
+        XElement lElement = GeneraXmlRicorsivo(pObject, pElementName ?? NomeElemento(pObject.GetType()));
 
         using (var lStream = new MemoryStream())
         {
@@ -180,7 +180,7 @@ public interface IXmlImportExport
                 // Collection items are named after their runtime type without its generic arity, so
                 // a List<int> yields <Int32> children, a dictionary <KeyValuePair> children and a
                 // null item <Item/>.
-                string lItemElementName = lItem?.GetType().Name.Split('`')[0] ?? "Item";
+                string lItemElementName = lItem == null ? "Item" : NomeElemento(lItem.GetType());
                 XElement? lItemElement = GeneraXmlRicorsivo(lItem, lItemElementName, lCollectionElement);
                 if (lItemElement != null)
                 {
@@ -257,7 +257,7 @@ public interface IXmlImportExport
                     // Se è una lista o array, gli elementi vengono aggiunti direttamente senza nodo contenitore, con il nome `ElementName` quando presente
                     foreach (var lItem in lListValue)
                     {
-                        var lItemElement = GeneraXmlRicorsivo(lItem, lElementAttribute?.ElementName ?? lItem.GetType().Name.Split('`')[0], lComplexElement);
+                        var lItemElement = GeneraXmlRicorsivo(lItem, lElementAttribute?.ElementName ?? NomeElemento(lItem.GetType()), lComplexElement);
                         
                         if (lItemElement != null)
                         {
@@ -280,6 +280,12 @@ public interface IXmlImportExport
 
         return lComplexElement;
     }
+
+    /// <summary>
+    /// The element name of a type: its name without the generic arity, which is not valid in XML,
+    /// so Dictionary`2 becomes Dictionary.
+    /// </summary>
+    private static string NomeElemento(Type pTipo) => pTipo.Name.Split('`')[0];
 
     /// <summary>
     /// Counts what the loader could map: non-namespace attributes, direct child elements, and text
